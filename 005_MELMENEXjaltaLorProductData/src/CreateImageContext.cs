@@ -599,7 +599,7 @@ namespace MELMENEX.jaltaLor.ProductData {
             case ParameterType.SystemTimer:
                 {
                     if ( param.Size == 1 ) {
-                        byte val = Convert.ToByte( param.ImageValue );
+                        byte val = unchecked((byte)Convert.ToInt64( param.ImageValue ));
 
                         // Clears the bits under the parameter mask and ORs in the value unshifted,
                         // so the value must already sit at the mask's bit position.
@@ -1128,7 +1128,7 @@ namespace MELMENEX.jaltaLor.ProductData {
                 // encodes as mantissa 100, exponent 0.
                 mant *= 2048;
                 exp -= 11;
-                int iMant = (int)(mant + 0.5);
+                int iMant = (int)Math.Floor(mant + 0.5);
                 // Rounding can push the mantissa one step past the signed 12-bit range; halving it
                 // and raising the exponent keeps the value.
                 if (iMant < -2048 || iMant > 2047)

@@ -108,7 +108,7 @@ namespace MELMENEX.jaltaLor.ProductData
 
 			if (bestOption == null)
 			{
-				throw new InvalidOperationException(String.Format(StringResources.LoadString("{EA1A173C-8E61-432d-BA9B-E34FB50F503E}"), timeValue));
+				throw new InvalidOperationException(String.Format(PDBStringResources.LoadString("{EA1A173C-8E61-432d-BA9B-E34FB50F503E}"), timeValue));
 			}
 
 			// timeValue is rewritten to the representable time; e.g. 250 with base 100 and factor

@@ -381,7 +381,7 @@ namespace MELMENEX.jaltaLor.ProductData
 				case ParameterType.V_VOID:
 					throw new NotImplementedException();
 				default:
-					throw new InvalidOperationException(String.Format("{6794D717-F371-4e14-8515-8640A49DBD40}Setting the default value is not supported for parameter type {0}", ParameterType));
+					throw new InvalidOperationException(String.Format("{{6794D717-F371-4e14-8515-8640A49DBD40}}Setting the default value is not supported for parameter type {0}", ParameterType));
 			}
 		}
 

@@ -558,7 +558,7 @@ namespace MELMENEX.jaltaLor.ProductData {
             short bottom = BottomIndex(subSystem.AreaType);
 
             // Check if target position is actor, applicant or plugIn device position.
-            if ((index == top) || (index == bottom) || (top < -1) || (bottom < -1)) {
+            if ((index == top) || (index == bottom) || (top == -1) || (bottom == -1)) {
                 return true;
             }
 
