@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace MELMENEX.jaltaLor.GeneralLogic
+{
+    public static class Utility
+    {
+        /// <summary>
+        /// The folder of the running program.
+        /// </summary>
+        public static string CurrentDirectory
+        {
+            get
+            {
+                Assembly entry = Assembly.GetEntryAssembly() ?? typeof(Utility).Assembly;
+                return Path.GetDirectoryName(entry.Location);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The program's subfolders.
+    /// </summary>
+    public static class JaltaLorSubDirectories
+    {
+        public const string UIPlugins = "UIPlugins";
+    }
+}
