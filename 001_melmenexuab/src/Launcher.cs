@@ -143,7 +143,7 @@ namespace melmenex.uab
         private void updater_DownloadError(object sender, ManifestErrorEventArgs e)
         {
             System.Console.WriteLine("Download Error : {0}", e.Manifest.ManifestId);
-            bool success = true;
+            bool success = false;
             this.ActualStateInfo.SetUpdateState(UpdateState.DownloadError, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.DownloadError, e.Manifest.ManifestId, success);
         }
@@ -171,7 +171,7 @@ namespace melmenex.uab
         private void updater_ActivationError(object sender, ManifestErrorEventArgs e)
         {
             System.Console.WriteLine("Activation Error : {0}", e.Manifest.ManifestId);
-            bool success = true;
+            bool success = false;
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationError, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.ActivationError, e.Manifest.ManifestId, success);
         }
@@ -179,7 +179,7 @@ namespace melmenex.uab
         private void updater_ActivationInitializationAborted(object sender, ManifestEventArgs e)
         {
             System.Console.WriteLine("Activation Initialization Aborted : {0}", e.Manifest.ManifestId);
-            bool success = true;
+            bool success = false;
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationInitializationAborted, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.ActivationInitializationAborted, e.Manifest.ManifestId, success);
         }

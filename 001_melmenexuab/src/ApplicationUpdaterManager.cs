@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using melmenex.uab.Activator;
+
+namespace melmenex.uab
+{
+    /// <summary>
+    /// Checks the server for updates, downloads the chosen ones through the configured downloader,
+    /// and activates the downloaded ones; each step is reported through its event.
+    /// </summary>
+    public class ApplicationUpdaterManager
+    {
+        private static readonly ApplicationUpdaterManager updater = new ApplicationUpdaterManager();
+
+        public event DownloadStartedEventHandler DownloadStarted;
+        public event DownloadProgressEventHandler DownloadProgress;
+        public event DownloadErrorEventHandler DownloadError;
+        public event DownloadCompletedEventHandler DownloadCompleted;
+        public event ActivationStartedEventHandler ActivationStarted;
+        public event ActivationInitializingEventHandler ActivationInitializing;
+        public event ActivationInitializationAbortedEventHandler ActivationInitializationAborted;
+        public event ActivationErrorEventHandler ActivationError;
+        public event ActivationCompletedEventHandler ActivationCompleted;
+
+        public static ApplicationUpdaterManager GetUpdater()
+        {
+            return updater;
+        }
+
+        /// <summary>
+        /// Reads the main manifest and its update manifests from the server path of the configuration.
+        /// Gives the main manifest followed by the update manifests not applied yet, or nothing.
+        /// </summary>
+        public MgmtManifestBase[] CheckForUpdates()
+        {
+            string mainManifestPath = MgmtFactory.MgmtAppConfiguration.MainManifestServerUri.LocalPath;
+            MgmtMainManifest mainManifest = new MgmtMainManifest(mainManifestPath);
+            ManifestManager manifestManager = new ManifestManager();
+            List<MgmtManifestBase> manifests = new List<MgmtManifestBase>();
+            if (!manifestManager.IsCommitted(mainManifest))
+            {
+                foreach (Xsd.MainManifest.manifest included in mainManifest.IncludedManifests)
+                {
+                    MgmtManifest manifest = new MgmtManifest(Path.Combine(Path.GetDirectoryName(mainManifestPath), included.location));
+                    if (!manifestManager.IsCommitted(manifest))
+                    {
+                        manifests.Add(manifest);
+                    }
+                }
+            }
+            if (manifests.Count == 0)
+            {
+                return new MgmtManifestBase[0];
+            }
+            manifests.Insert(0, mainManifest);
+            return manifests.ToArray();
+        }
+
+        /// <summary>
+        /// Starts a download task for each update manifest marked to apply.
+        /// </summary>
+        public void BeginDownload(MgmtManifestBase[] manifests, string applicationId)
+        {
+            foreach (MgmtManifestBase manifest in manifests)
+            {
+                if (manifest.Apply && manifest is MgmtManifest)
+                {
+                    Download(new UpdaterTask(manifest, applicationId));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Starts again the downloads that a former run left unfinished or refused.
+        /// </summary>
+        public void ReEnterDownloads(StateInfo stateInfo)
+        {
+            foreach (UpdaterTask task in RegistryManager.Current.GetTasks())
+            {
+                if (task.State != UpdaterTaskState.Downloading && task.State != UpdaterTaskState.DownloadError)
+                    continue;
+                foreach (MgmtManifestBase manifest in stateInfo.Manifests ?? new MgmtManifestBase[0])
+                {
+                    if (manifest.Equals(task.Manifest))
+                        manifest.Apply = false;
+                }
+                Download(task);
+            }
+        }
+
+        private void Download(UpdaterTask task)
+        {
+            task.State = UpdaterTaskState.Downloading;
+            RegistryManager.Current.RegisterTask(task);
+            IDownloader downloader = (IDownloader)System.Activator.CreateInstance(Type.GetType(MgmtFactory.MgmtAppConfiguration.DownloaderTypeName, true));
+            downloader.DownloadStarted += delegate (object sender, TaskEventArgs e)
+            {
+                if (DownloadStarted != null) DownloadStarted(this, new DownloadStartedEventArgs(e.Task.Manifest));
+            };
+            downloader.DownloadProgress += delegate (object sender, DownloadTaskProgressEventArgs e)
+            {
+                if (DownloadProgress != null) DownloadProgress(this, new DownloadProgressEventArgs(e.Task.Manifest, e, e.Task.State));
+            };
+            downloader.DownloadError += delegate (object sender, DownloadTaskErrorEventArgs e)
+            {
+                OnDownloadError(e.Task, e.Exception);
+            };
+            downloader.DownloadCompleted += delegate (object sender, TaskEventArgs e)
+            {
+                e.Task.State = UpdaterTaskState.Downloaded;
+                RegistryManager.Current.RegisterTask(e.Task);
+                try
+                {
+                    if (DownloadCompleted != null) DownloadCompleted(this, new ManifestEventArgs(e.Task.Manifest, e.Task.TaskId));
+                }
+                catch (Exception ex)
+                {
+                    // the download was refused, e.g. a file does not match its signature
+                    OnDownloadError(e.Task, ex);
+                }
+            };
+            downloader.BeginDownload(task);
+        }
+
+        private void OnDownloadError(UpdaterTask task, Exception exception)
+        {
+            Logger.LogInformation(exception.Message);
+            task.State = UpdaterTaskState.DownloadError;
+            RegistryManager.Current.RegisterTask(task);
+            if (DownloadError != null) DownloadError(this, new ManifestErrorEventArgs(task.Manifest, exception));
+        }
+
+        /// <summary>
+        /// Activates every downloaded update: its activation tasks install it, and the task is done.
+        /// </summary>
+        public void ResumePendingUpdates()
+        {
+            foreach (UpdaterTask task in RegistryManager.Current.GetTasks())
+            {
+                if (task.State != UpdaterTaskState.Downloaded)
+                    continue;
+                ManifestEventArgs args = new ManifestEventArgs(task.Manifest, task.TaskId);
+                ActivationManager activation = new ActivationManager();
+                try
+                {
+                    task.State = UpdaterTaskState.ActivationInitializing;
+                    if (ActivationInitializing != null) ActivationInitializing(this, args);
+                    activation.Prepare(task);
+                }
+                catch (ActivationPausedException)
+                {
+                    task.State = UpdaterTaskState.ActivationInitializationAborted;
+                    RegistryManager.Current.RegisterTask(task);
+                    if (ActivationInitializationAborted != null) ActivationInitializationAborted(this, args);
+                    continue;
+                }
+                catch (Exception ex)
+                {
+                    OnActivationError(task, ex);
+                    continue;
+                }
+                try
+                {
+                    task.State = UpdaterTaskState.Activating;
+                    if (ActivationStarted != null) ActivationStarted(this, args);
+                    activation.Execute();
+                }
+                catch (Exception ex)
+                {
+                    OnActivationError(task, ex);
+                    continue;
+                }
+                task.State = UpdaterTaskState.Activated;
+                RegistryManager.Current.UnRegisterTask(task);
+                new ManifestManager().CommitUpdate(task.Manifest);
+                if (ActivationCompleted != null) ActivationCompleted(this, new ActivationCompleteEventArgs(task.Manifest, true));
+            }
+        }
+
+        private void OnActivationError(UpdaterTask task, Exception exception)
+        {
+            Logger.LogInformation(exception.Message);
+            task.State = UpdaterTaskState.ActivationError;
+            RegistryManager.Current.RegisterTask(task);
+            if (ActivationError != null) ActivationError(this, new ManifestErrorEventArgs(task.Manifest, exception));
+        }
+    }
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace melmenex.uab
+{
+    /// <summary>
+    /// The updater's state: the manifests found on the server, the updates chosen and where each one
+    /// stands. It is saved under BaseDir and read back by the next Launcher.
+    /// </summary>
+    [Serializable]
+    public class StateInfo
+    {
+        private const string StateFileName = "state.bin";
+        private UpdateState updateState;
+        private MgmtManifestBase[] manifests;
+        private MgmtMainManifest mainManifest;
+        private Dictionary<string, MgmtManifest> updateManifests = new Dictionary<string, MgmtManifest>();
+        private Dictionary<string, long> bytesDownloaded = new Dictionary<string, long>();
+
+        private static string StateFile
+        {
+            get { return Path.Combine(MgmtFactory.MgmtAppConfiguration.BaseDir, StateFileName); }
+        }
+
+        public static StateInfo Create()
+        {
+            if (File.Exists(StateFile))
+            {
+                using (FileStream stream = File.OpenRead(StateFile))
+                {
+                    return (StateInfo)new BinaryFormatter().Deserialize(stream);
+                }
+            }
+            return new StateInfo();
+        }
+
+        public void SaveActualState()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(StateFile));
+            using (FileStream stream = File.Create(StateFile))
+            {
+                new BinaryFormatter().Serialize(stream, this);
+            }
+        }
+
+        public static UpdateState FromTaskState(UpdaterTaskState taskState)
+        {
+            switch (taskState)
+            {
+                case UpdaterTaskState.Downloading: return UpdateState.DownloadProgress;
+                case UpdaterTaskState.Downloaded: return UpdateState.DownloadCompleted;
+                case UpdaterTaskState.DownloadError: return UpdateState.DownloadError;
+                case UpdaterTaskState.ActivationInitializing: return UpdateState.ActivationInitializing;
+                case UpdaterTaskState.ActivationInitializationAborted: return UpdateState.ActivationInitializationAborted;
+                case UpdaterTaskState.Activating: return UpdateState.ActivationStarted;
+                case UpdaterTaskState.ActivationError: return UpdateState.ActivationError;
+                case UpdaterTaskState.Activated: return UpdateState.ActivationCompleted;
+                default: return UpdateState.None;
+            }
+        }
+
+        public UpdateState UpdateState
+        {
+            get { return updateState; }
+        }
+
+        /// <summary>
+        /// Sets the overall state and that of the chosen update with the given id.
+        /// </summary>
+        public void SetUpdateState(UpdateState state, string manifestId, bool success)
+        {
+            updateState = state;
+            if (manifestId != null && ManifestsToApply != null)
+            {
+                ManifestInfo info = ManifestsToApply.Find(m => m.ManifestId == manifestId);
+                if (info != null)
+                {
+                    info.UpdateState = state;
+                }
+            }
+        }
+
+        public void DownloadStarted(string manifestId)
+        {
+            bytesDownloaded[manifestId] = 0;
+        }
+
+        public void DownloadProgress(string manifestId, long bytes, UpdaterTaskState taskState)
+        {
+            bytesDownloaded[manifestId] = bytes;
+        }
+
+        public MgmtMainManifest MainManifest
+        {
+            get { return mainManifest; }
+        }
+
+        public Dictionary<string, MgmtManifest> UpdateManifests
+        {
+            get { return updateManifests; }
+        }
+
+        public bool ExistsManifests
+        {
+            get { return updateManifests.Count > 0; }
+        }
+
+        public List<ManifestInfo> ManifestsToApply { get; set; }
+
+        /// <summary>
+        /// The main manifest and the update manifests, as the server's check gave them.
+        /// </summary>
+        public MgmtManifestBase[] Manifests
+        {
+            get { return manifests; }
+            set
+            {
+                manifests = value;
+                mainManifest = null;
+                updateManifests.Clear();
+                foreach (MgmtManifestBase manifest in value ?? new MgmtManifestBase[0])
+                {
+                    if (manifest is MgmtMainManifest)
+                        mainManifest = (MgmtMainManifest)manifest;
+                    else if (manifest is MgmtManifest)
+                        updateManifests[manifest.ManifestId] = (MgmtManifest)manifest;
+                }
+            }
+        }
+
+        public ManifestInfo GetManifestInfo(MgmtManifestBase manifest)
+        {
+            ManifestInfo info = ManifestsToApply == null ? null : ManifestsToApply.Find(m => m.ManifestId == manifest.ManifestId);
+            return info ?? new ManifestInfo(manifest.ManifestId, string.Empty, string.Empty, string.Empty);
+        }
+
+        /// <summary>
+        /// Forgets the applied updates: the next start checks the server again.
+        /// </summary>
+        public void ResetStates()
+        {
+            updateState = UpdateState.None;
+            Manifests = null;
+            ManifestsToApply = null;
+            bytesDownloaded.Clear();
+        }
+    }
+}
