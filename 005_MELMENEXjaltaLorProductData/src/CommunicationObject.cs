@@ -39,6 +39,7 @@ namespace MELMENEX.jaltaLor.ProductData
         public byte Priority
         {
             get { return priority; }
+            set { priority = value; }
         }
 
         public bool CommunicationEnable { get; set; }

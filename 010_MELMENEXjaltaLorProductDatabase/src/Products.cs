@@ -29,8 +29,8 @@ namespace MELMENEX.jaltaLor.ProductDatabase
                 new DbParameter(4, 1, 0xFF, 0, 0, ParameterType.Integer, new FloatVariable(-100, 100), "{6B732032-1B05-4FBD-BB42-3AF0A75D8AB2}"),
                 new DbParameter(5, 1, 0xFF, 0, 1, ParameterType.Index, new UnsignedVariable(0, 100, 1), "{3059B6F1-1DB8-417A-89C6-A162CF2C0A1E}"),
                 new DbParameter(6, 20, 0, 0, null, ParameterType.String, null, "{2AD0F3CC-9F40-464D-A6F7-F13607FFC545}"),
-                new DbParameter(26, 2, 0, 0, 0x35L, ParameterType.Timer, null, "{CF32A8B9-1B75-485F-9C55-1890067A73AA}"),
-                new DbFreeTimer(28, 0xFF, 8, 30000, ranges, 1, 255, new FreeTimerVariable(100, 15300000, 100, "t"), "{DC480A0E-39B1-47A1-84CF-67338C9DDE5C}")
+                new DbParameter(26, 2, 0, 0, 90L, ParameterType.Timer, null, "{CF32A8B9-1B75-485F-9C55-1890067A73AA}"),
+                new DbFreeTimer(28, 0xFF, 8, 30000, ranges, 1, 255, new FreeTimerVariable(100, 5999000, 100, "m"), "{DC480A0E-39B1-47A1-84CF-67338C9DDE5C}")
             }, new CommunicationObject[] {
                 new CommunicationObject(0, ObjectSize.bit_1, ObjectType.Switch, 3, "{D4E3B371-5A85-4C6D-8874-D87A7EE9E621}") { CommunicationEnable = true, WriteEnable = true },
                 new CommunicationObject(1, ObjectSize.bit_1, ObjectType.Switch, 3, "{9F386033-16D1-4E51-A870-D993D43F6C9C}") { CommunicationEnable = true, WriteEnable = true },
@@ -49,7 +49,7 @@ namespace MELMENEX.jaltaLor.ProductDatabase
                 new SubSystem(1, options, null, "{E12B0282-5A61-4AE4-A219-96C9045D0474}", null, AreaType.Receiver),
                 new SubSystem(2, options, null, "{49154596-BE54-41F6-803F-F6E3EF72BA41}", null, AreaType.Receiver),
                 new SubSystem(3, new Product[] { new EmptyArea(), new ExtensionModule() },
-                    new PartnerInArea[] { new PartnerInArea(new ExtensionModule(), 1, new InputModule(), true) }, "{C93F5E7C-CD07-498B-8F49-5D9B0B144460}", null, AreaType.Actor)
+                    new PartnerInArea[] { new PartnerInArea(new ExtensionModule(), 1, new InputModule(), true) }, "{C93F5E7C-CD07-498B-8F49-5D9B0B144460}", null, AreaType.NoneAreaType)
             };
         }
 

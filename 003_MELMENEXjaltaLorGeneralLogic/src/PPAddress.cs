@@ -1,0 +1,370 @@
+using System;
+using System.Collections.Generic;
+using MELMENEX.jaltaLor.PDBEnums;
+
+namespace MELMENEX.jaltaLor.GeneralLogic
+{
+    /// <summary>
+    /// A push-button address of a PowerProject host: a group address with its data type, filed
+    /// under a room and a function. The root stands for all of them.
+    /// </summary>
+    public class PPAddress : AddressBase
+    {
+        /// <summary>
+        /// The root of the PowerProject address tree.
+        /// </summary>
+        public PPAddress()
+        {
+            IsRoot = true;
+        }
+
+        public PPAddress(ushort number, string name, Room room, PPFunction function, ObjectType objectType)
+        {
+            Number = number;
+            if (name != null)
+                SetName(name);
+            Room = room;
+            Function = function;
+            ObjectType = objectType;
+        }
+
+        public Room Room { get; set; }
+        public PPFunction Function { get; set; }
+        public ObjectType ObjectType { get; set; }
+
+        private static IPowerProject Host
+        {
+            get { return (IPowerProject)Project.HostApplication; }
+        }
+
+        /// <summary>
+        /// The number of push-button addresses the host holds.
+        /// </summary>
+        public static int AddressesCount
+        {
+            get { return Host.GetAllPowerProjectAddresses().Length; }
+        }
+
+        public int AssociationsCount
+        {
+            get { return Project.Associations.Get(Number, false).Length; }
+        }
+
+        public static ushort GetNumber(string text)
+        {
+            return ParseGroupAddress(text);
+        }
+
+        /// <summary>
+        /// A group address other than 0 that no other push-button address holds.
+        /// </summary>
+        public override bool IsValid(ushort number)
+        {
+            if (IsRoot || number == 0)
+                return false;
+            foreach (PPAddress address in Host.GetAllPowerProjectAddresses())
+                if (address != this && address.Number == number)
+                    return false;
+            return true;
+        }
+
+        public override string GetFormatedNumber(ushort number)
+        {
+            return IsRoot ? string.Empty : FormatGroupAddress(number);
+        }
+
+        public override string Name
+        {
+            get { return IsRoot ? Strings.GetString("PPRoot") : base.Name; }
+        }
+
+        public override int ImageIndex
+        {
+            get { return IsRoot ? 5 : 1; }
+        }
+
+        /// <summary>
+        /// The first group address from the one given that no push-button address holds.
+        /// </summary>
+        public static bool GetNextFreeGroupAddress(Project project, int from, ref ushort number)
+        {
+            List<ushort> taken = new List<ushort>();
+            foreach (PPAddress address in Host.GetAllPowerProjectAddresses())
+                taken.Add(address.Number);
+            for (int candidate = Math.Max(1, from); candidate <= ushort.MaxValue; candidate++)
+            {
+                if (!taken.Contains((ushort)candidate))
+                {
+                    number = (ushort)candidate;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A new address, not yet saved, filed under the parent given (a room or a function, which
+        /// may itself lie under the other kind).
+        /// </summary>
+        public static PPAddress CreateTemplateAddress(Project project, Item parent, ushort number)
+        {
+            PPAddress address = new PPAddress(number, null, null, null, default(ObjectType)) { Parent = parent, IsNew = true };
+            address.Project = project;
+            for (Item item = parent; item != null; item = item.Parent)
+            {
+                if (item is Room && address.Room == null)
+                    address.Room = (Room)item;
+                if (item is PPFunction && address.Function == null)
+                    address.Function = (PPFunction)item;
+            }
+            if (address.Room == null && project.Rooms.Length > 0)
+                address.Room = project.Rooms[0];
+            if (address.Function == null && project.Functions.Length > 0)
+                address.Function = project.Functions[0];
+            return address;
+        }
+
+        /// <summary>
+        /// Files the address under another room or function and saves it.
+        /// </summary>
+        public void Move(Item oldParent, Item newParent)
+        {
+            if (Parent == oldParent)
+                Parent = newParent;
+            Host.SavePowerProjectAddresses(new PPAddress[] { this });
+        }
+
+        protected override Address LinkAddress
+        {
+            get { return IsRoot ? null : new Address(this); }
+        }
+
+        protected override Command[] Commands
+        {
+            get
+            {
+                if (IsRoot)
+                    return new Command[] { Command.UpdateAfterSort, Command.SearchEnabled };
+                return new Command[] { Command.Modify, Command.Add, Command.Favourites, Command.SearchEnabled };
+            }
+        }
+
+        protected override AddressBase NewAddress()
+        {
+            ushort number = 0;
+            GetNextFreeGroupAddress(Project, 1, ref number);
+            return CreateTemplateAddress(Project, IsRoot ? null : Parent, number);
+        }
+
+        public override void Execute(Command command)
+        {
+            if (command == Command.Modify && !IsRoot)
+            {
+                Host.SavePowerProjectAddresses(new PPAddress[] { this });
+                Project.GroupAddressChanged(this, Number);
+            }
+        }
+
+        /// <summary>
+        /// Saves count addresses of the type given under the parent, from the number on at free
+        /// numbers; with acceptName they are named defaultName. The other filing (function or
+        /// room) is given.
+        /// </summary>
+        internal static void AddMoreAddresses(Item parent, int count, ushort number, string defaultName, bool acceptName,
+            ObjectType objectType, Room room, PPFunction function)
+        {
+            Project project = parent.Project;
+            List<PPAddress> added = new List<PPAddress>();
+            ushort next = number;
+            for (int i = 0; i < count && GetNextFreeGroupAddress(project, next, ref next); i++)
+            {
+                PPAddress address = new PPAddress(next, acceptName && !string.IsNullOrEmpty(defaultName) ? defaultName : null, room, function, objectType)
+                {
+                    Parent = parent
+                };
+                added.Add(address);
+                Host.SavePowerProjectAddresses(new PPAddress[] { address });
+                next++;
+            }
+            project.GroupAddressChanged(parent, number);
+        }
+    }
+
+    /// <summary>
+    /// A room of the host project: the functions and push-button addresses filed under it.
+    /// </summary>
+    public class Room : Item, ICloneable
+    {
+        private readonly string name;
+        private List<PPFunction> functions;
+
+        public Room(string name)
+        {
+            this.name = name;
+        }
+
+        public override string Name
+        {
+            get { return name; }
+        }
+
+        private static IPowerProject Host
+        {
+            get { return (IPowerProject)Project.HostApplication; }
+        }
+
+        public PPFunction[] Functions
+        {
+            get
+            {
+                if (functions == null)
+                {
+                    functions = new List<PPFunction>(Host.GetFunctions(PPItemParent.Room, ID) ?? new PPFunction[0]);
+                    functions.ForEach(f => f.Parent = this);
+                }
+                return functions.ToArray();
+            }
+        }
+
+        public PPAddress[] Addresses
+        {
+            get
+            {
+                PPAddress[] addresses = Host.GetAddresses(AddressParent.Room, ID, Parent == null ? Guid.Empty : Parent.ID) ?? new PPAddress[0];
+                foreach (PPAddress address in addresses)
+                    address.Parent = this;
+                return addresses;
+            }
+        }
+
+        public override bool HasChildren
+        {
+            get { return true; }
+        }
+
+        public PPFunction GetFunction(string functionName)
+        {
+            return Array.Find(Functions, f => f.Name == functionName);
+        }
+
+        public void AddFunction(PPFunction function)
+        {
+            Functions.GetType();
+            function.Parent = this;
+            functions.Add(function);
+        }
+
+        public object Clone()
+        {
+            return new Room(name);
+        }
+
+        public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, PPFunction function)
+        {
+            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, this, function);
+        }
+
+        protected override Command[] Commands
+        {
+            get { return new Command[] { Command.Add, Command.UpdateAfterSort, Command.SearchEnabled }; }
+        }
+
+        protected override Item CommandItem(Command command)
+        {
+            if (command != Command.Add && command != Command.NewAddress)
+                return this;
+            ushort number = 0;
+            PPAddress.GetNextFreeGroupAddress(Project, 1, ref number);
+            return PPAddress.CreateTemplateAddress(Project, this, number);
+        }
+    }
+
+    /// <summary>
+    /// A function of the host project: the rooms and push-button addresses filed under it.
+    /// </summary>
+    public class PPFunction : Item, ICloneable
+    {
+        private readonly string name;
+        private List<Room> rooms;
+
+        public PPFunction(string name)
+        {
+            this.name = name;
+        }
+
+        public override string Name
+        {
+            get { return name; }
+        }
+
+        private static IPowerProject Host
+        {
+            get { return (IPowerProject)Project.HostApplication; }
+        }
+
+        public Room[] Rooms
+        {
+            get
+            {
+                if (rooms == null)
+                {
+                    rooms = new List<Room>(Host.GetRooms(PPItemParent.Function, ID) ?? new Room[0]);
+                    rooms.ForEach(r => r.Parent = this);
+                }
+                return rooms.ToArray();
+            }
+        }
+
+        public PPAddress[] Addresses
+        {
+            get
+            {
+                PPAddress[] addresses = Host.GetAddresses(AddressParent.Function, ID, Parent == null ? Guid.Empty : Parent.ID) ?? new PPAddress[0];
+                foreach (PPAddress address in addresses)
+                    address.Parent = this;
+                return addresses;
+            }
+        }
+
+        public override bool HasChildren
+        {
+            get { return true; }
+        }
+
+        public Room GetRoom(string roomName)
+        {
+            return Array.Find(Rooms, r => r.Name == roomName);
+        }
+
+        public void AddRoom(Room room)
+        {
+            Rooms.GetType();
+            room.Parent = this;
+            rooms.Add(room);
+        }
+
+        public object Clone()
+        {
+            return new PPFunction(name);
+        }
+
+        public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, Room room)
+        {
+            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, room, this);
+        }
+
+        protected override Command[] Commands
+        {
+            get { return new Command[] { Command.Add, Command.UpdateAfterSort, Command.SearchEnabled }; }
+        }
+
+        protected override Item CommandItem(Command command)
+        {
+            if (command != Command.Add && command != Command.NewAddress)
+                return this;
+            ushort number = 0;
+            PPAddress.GetNextFreeGroupAddress(Project, 1, ref number);
+            return PPAddress.CreateTemplateAddress(Project, this, number);
+        }
+    }
+}
