@@ -72,7 +72,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         public new Project Project
         {
-            get { return project ?? base.Project; }
+            get { return project ?? (Parent is AddressBase ? ((AddressBase)Parent).Project : base.Project); }
             set { project = value; }
         }
 

@@ -139,8 +139,15 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 if (associations.Exists(a => a.Address.Number == address.Number && a.Address.IsInternal == address.IsInternal))
                     return false;
             }
-            return !(IsSingleGroupObject(CommunicationEnable, TransmitEnable, ResponseUpdateEnable, WriteEnable)
-                     && associations.Count + addresses.Length > 1);
+            if (IsSingleGroupObject(CommunicationEnable, TransmitEnable, ResponseUpdateEnable, WriteEnable)
+                && associations.Count + addresses.Length > 1)
+                return false;
+            // the host refuses external addresses that its other devices use with another data type
+            List<AddressItem> external = new List<AddressItem>();
+            foreach (Address address in addresses)
+                if (!address.IsInternal)
+                    external.Add(new AddressItem(address.Number, Type));
+            return external.Count == 0 || Project.HostApplication == null || Project.HostApplication.CheckAddressSizes(external.ToArray(), false);
         }
 
         public override void Drop(object data, DropAction dropAction)

@@ -1,0 +1,126 @@
+using System;
+using JaltaLorApp;
+using MELMENEX.jaltaLor.GeneralLogic;
+using MELMENEX.jaltaLor.PDBEnums;
+using MELMENEX.jaltaLor.ProductDatabase;
+using Xunit;
+
+namespace JaltaLor.Tests.Host
+{
+    /// <summary>
+    /// The model's addresses and host services through 006's wrappers over the host stand-in and
+    /// its HostProject.xml.
+    /// </summary>
+    public class HostTests
+    {
+        HostApplication host;
+        Project project;
+
+        Project Open(bool isETS)
+        {
+            host = new HostApplication(isETS, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostProject.xml"));
+            Project.HostApplication = isETS ? (IHostApplication)new GeneralLogicETSHostApplication(host) : new GeneralLogicPPHostApplication(host);
+            Project.IsETS = isETS;
+            Project.AddressLevel = host.AddressLevel;
+            project = new Project(new InitialTypes()) { OuterDevice = host.OuterDevice };
+            return project;
+        }
+
+        static string[] Names(Item[] items)
+        {
+            return Array.ConvertAll(items, i => i.Name);
+        }
+
+        [Fact]
+        public void EtsAddressesAreReadByLevelAndSaved()
+        {
+            Open(true);
+            ETSAddress root = new ETSAddress { Project = project };
+            ETSAddress[] mains = root.SubAddresses;
+            Assert.Equal(new[] { "Lighting", "Blinds" }, Names(mains));
+            ETSAddress groundFloor = mains[0].SubAddresses[0];
+            Assert.Equal(new[] { "Hall light", "Kitchen light" }, Names(groundFloor.SubAddresses));
+            Assert.Equal(2, Address.GetNumber(groundFloor.SubAddresses[1]));
+            Assert.Equal("0/0/2", groundFloor.SubAddresses[1].FormattedNumber);
+
+            groundFloor.AddMoreAddresses(2, 3, "Spot", true);
+            Assert.Equal(new[] { "Hall light", "Kitchen light", "Spot", "Spot" }, Names(groundFloor.SubAddresses));
+            Assert.Equal(4, groundFloor.SubAddresses[3].Number);
+            Assert.Equal(4, ((IETS)Project.HostApplication).GetETSAddresses(ETSGroupLevel.Sub, 0, 0).Length);
+            Assert.Equal("Blinds", ((IETS)Project.HostApplication).GetChangedAddressName(ETSGroupLevel.Main, 1, 0));
+        }
+
+        [Fact]
+        public void EtsNumbersAreCheckedAtEachLevel()
+        {
+            Open(true);
+            ETSAddress root = new ETSAddress { Project = project };
+            ETSAddress main = root.CreateNewChildAddress(0, "", false);
+            Assert.Equal(2, main.Number);
+            Assert.True(main.IsValid(15));
+            Assert.False(main.IsValid(16));
+            Assert.False(main.IsValid(1));
+
+            ETSAddress middle = root.SubAddresses[0].CreateNewChildAddress(0, "", false);
+            Assert.Equal(2, middle.Number);
+            Assert.True(middle.IsValid(7));
+            Assert.False(middle.IsValid(8));
+
+            ETSAddress sub = root.SubAddresses[0].SubAddresses[0].CreateNewChildAddress(0, "", false);
+            Assert.Equal(3, sub.Number);
+            Assert.True(sub.IsValid(255));
+            Assert.False(sub.IsValid(256));
+            Assert.False(sub.IsValid(2));
+            Assert.False(sub.IsValid(0));
+        }
+
+        [Fact]
+        public void PowerProjectRoomsFunctionsAndAddresses()
+        {
+            Open(false);
+            Assert.Equal(new[] { "Hall", "Kitchen" }, Names(project.Rooms));
+            Room kitchen = project.Rooms[1];
+            Assert.Equal(new[] { "Light", "Blinds" }, Names(kitchen.Functions));
+            Assert.Equal(new[] { "Kitchen light", "Kitchen blind" }, Names(kitchen.Addresses));
+            Assert.Equal(new[] { "Hall", "Kitchen" }, Names(project.Functions[0].Rooms));
+            Assert.Equal(new[] { "Kitchen light" }, Names(kitchen.Functions[0].Addresses));
+            Assert.Equal(0x0801, PPAddress.GetNumber("1/0/1"));
+
+            kitchen.AddMoreAddresses(2, PPAddress.GetNumber("0/0/3"), "Spot", true, ObjectType.Switch, project.Functions[0]);
+            Assert.Equal(5, PPAddress.AddressesCount);
+            Assert.Equal(new[] { "Kitchen light", "Kitchen blind", "Spot", "Spot" }, Names(kitchen.Addresses));
+            PPAddress spot = kitchen.Addresses[2];
+            Assert.False(spot.IsValid(PPAddress.GetNumber("0/0/1")));
+            Assert.True(spot.IsValid(PPAddress.GetNumber("0/0/9")));
+            Assert.False(spot.IsValid(0));
+        }
+
+        [Fact]
+        public void OuterDeviceAddressTakenByAnotherDeviceIsRefused()
+        {
+            Open(true);
+            Assert.True(Project.HostApplication.SaveOuterDeviceSettings(false));
+            project.OuterDevice.PhysicalAddress = 0x1102;
+            Assert.False(Project.HostApplication.SaveOuterDeviceSettings(false));
+        }
+
+        [Fact]
+        public void AssociationsAreHandedToTheHostAndAddressSizesChecked()
+        {
+            Open(true);
+            CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[0];
+            ETSAddress hall = new ETSAddress { Project = project }.SubAddresses[0].SubAddresses[0].SubAddresses[0];
+            Assert.True(hall.CanDrop(input, DropAction.Copy));
+            hall.Drop(input, DropAction.Copy);
+            Assert.Equal(1, host.Associations[0].GroupAddress);
+            Assert.Equal(0u, host.Associations[0].ObjectNumber);
+
+            // 1/0/1 is a blinds address in the host: a switch object may not use it
+            Address blind = new Address(new ETSAddress { Project = project }.SubAddresses[1].SubAddresses[0].SubAddresses[0]);
+            Assert.False(input.CanDrop(blind, DropAction.Copy));
+
+            Project.HostApplication.Exit();
+            Assert.True(host.Exited);
+        }
+    }
+}
