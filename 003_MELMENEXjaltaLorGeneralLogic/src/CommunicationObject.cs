@@ -51,6 +51,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             get { return pdObject.Position; }
         }
 
+        internal PD.CommunicationObject PDObject
+        {
+            get { return pdObject; }
+        }
+
         public ObjectType Type
         {
             get { return pdObject.Type; }

@@ -278,5 +278,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             get { return pdApplication.AppType; }
         }
+
+        internal PD.Application PDApplication
+        {
+            get { return pdApplication; }
+        }
     }
 }

@@ -25,8 +25,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         public static bool IsETS { get; set; }
         public static Address.Level AddressLevel { get; set; }
 
+        private readonly IInitialTypes productDatabase;
+
         public Project(IInitialTypes productDatabase)
         {
+            this.productDatabase = productDatabase;
             productDatabase.InitializeProductDB();
             devices = new Device[] {
                 new Device(this, productDatabase.InitDeviceConfiguration()),
@@ -166,17 +169,21 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             List<CommunicationObject> objects = new List<CommunicationObject>();
             foreach (Device device in devices)
-                AddObjects(device, objects);
+                foreach (Channel channel in Channels(device))
+                    objects.AddRange(channel.Application.CommunicationObjects);
             return objects;
         }
 
-        private static void AddObjects(Device device, List<CommunicationObject> objects)
+        /// <summary>
+        /// The channels of a device and then those of the modules in its areas.
+        /// </summary>
+        private static List<Channel> Channels(Device device)
         {
-            foreach (Channel channel in device.Channels)
-                objects.AddRange(channel.Application.CommunicationObjects);
+            List<Channel> channels = new List<Channel>(device.Channels);
             foreach (SubSystem subSystem in device.SubSystems)
                 if (subSystem.IsActive)
-                    AddObjects(subSystem.AttachedDevice, objects);
+                    channels.AddRange(Channels(subSystem.AttachedDevice));
+            return channels;
         }
 
         /// <summary>
@@ -187,10 +194,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             if (HostApplication == null)
                 return;
             List<AssociationItem> items = new List<AssociationItem>();
+            Dictionary<CommunicationObject, uint> numbers = ObjectNumbers();
             foreach (Association association in AllAssociations())
             {
                 if (!association.Address.IsInternal)
-                    items.Add(new AssociationItem(association.Address.Number, association.CommunicationObject.Position, association.CommunicationObject.TransmitEnable));
+                    items.Add(new AssociationItem(association.Address.Number, numbers[association.CommunicationObject], association.CommunicationObject.TransmitEnable));
             }
             HostApplication.SaveAssociations(items.ToArray());
         }

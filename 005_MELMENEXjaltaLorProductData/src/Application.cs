@@ -56,6 +56,11 @@ namespace MELMENEX.jaltaLor.ProductData
         public AppType AppType { get; set; }
 
         /// <summary>
+        /// The code function of the code database that runs the application.
+        /// </summary>
+        public ushort FunctionCode { get; set; }
+
+        /// <summary>
         /// The channel that holds this application; set when the channel is made.
         /// </summary>
         public Channel Channel

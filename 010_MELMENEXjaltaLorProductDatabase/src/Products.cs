@@ -38,11 +38,13 @@ namespace MELMENEX.jaltaLor.ProductDatabase
             });
             Application scenes = new Application("{D6CF955E-34A2-4D89-BE10-DB8C47D2EBE3}", new Parameter[] {
                 new DbParameter(0, 0, 0, 0, null, ParameterType.Matrix, null, "{D6CF955E-34A2-4D89-BE10-DB8C47D2EBE3}",
-                    SceneColumn(0, 0, "{8222A5E3-6FCA-4399-A603-B589C79BC540}"), SceneColumn(32, 1, "{99B46B6A-15B4-432B-9B15-F5CA3B626A47}"), SceneColumn(34, 2, "{2E04B224-3395-4C9A-9730-B52F9F9B9461}"), SceneColumn(36, 3, "{7BA3D398-E807-46C5-97B4-9B72F0DAA9D3}"))
+                    SceneColumn(0, 0, "{8222A5E3-6FCA-4399-A603-B589C79BC540}"), SceneColumn(0, 1, "{99B46B6A-15B4-432B-9B15-F5CA3B626A47}"), SceneColumn(2, 2, "{2E04B224-3395-4C9A-9730-B52F9F9B9461}"), SceneColumn(4, 3, "{7BA3D398-E807-46C5-97B4-9B72F0DAA9D3}"))
             }, new CommunicationObject[] {
-                new CommunicationObject(3, ObjectSize.byte_1, ObjectType.Scene, 3, "{C4E5E383-977A-4110-B9D6-C93D4B4A22C3}") { CommunicationEnable = true, WriteEnable = true }
+                new CommunicationObject(0, ObjectSize.byte_1, ObjectType.Scene, 3, "{C4E5E383-977A-4110-B9D6-C93D4B4A22C3}") { CommunicationEnable = true, WriteEnable = true }
             });
+            gate.FunctionCode = 1;
             scenes.AppType = AppType.SceneMatrix;
+            scenes.FunctionCode = 2;
             channels = new Channel[] { new Channel(this, gate, "{1F1B7ADD-C14C-43BD-B354-DEC5F327D85E}"), new Channel(this, scenes, "{D6CF955E-34A2-4D89-BE10-DB8C47D2EBE3}") };
             Product[] options = { new EmptyArea(), new InputModule(), new BusCoupler() };
             subSystems = new SubSystem[] {
@@ -95,6 +97,7 @@ namespace MELMENEX.jaltaLor.ProductDatabase
             }, new CommunicationObject[] {
                 new CommunicationObject(0, ObjectSize.bit_1, ObjectType.Switch, 3, "{88302929-C002-48BF-8DAA-FF037759A26C}") { CommunicationEnable = true, TransmitEnable = true, ReadEnable = true }
             });
+            input.FunctionCode = 3;
             channels = new Channel[] { new Channel(this, input, "{A19F97B3-E081-48E5-AA96-6A51DCDBDD00}") };
         }
     }

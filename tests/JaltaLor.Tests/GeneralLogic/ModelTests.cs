@@ -12,11 +12,13 @@ namespace JaltaLor.Tests.GeneralLogic
     /// </summary>
     public class ModelTests
     {
-        readonly Project project = new Project(new InitialTypes());
+        readonly Project project;
         readonly List<ChangeEventArgs> changes = new List<ChangeEventArgs>();
 
         public ModelTests()
         {
+            Project.HostApplication = null;
+            project = new Project(new InitialTypes());
             project.OnDeviceChanged += (device, e) => changes.Add(e);
         }
 

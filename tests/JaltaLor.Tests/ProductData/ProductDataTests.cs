@@ -145,7 +145,7 @@ namespace JaltaLor.Tests.ProductData
             Assert.Equal(3u, context.CreateStdCommunicationObjects(logicModule.Channels[1].Application.CommunicationObjects, ChangeHint.Complete()));
             Assert.Equal(0x17, context.CommObjTable[0].Flags);
             Assert.Equal(0x4F, context.CommObjTable[2].Flags);
-            Assert.Equal((byte)ObjectSize.byte_1, context.CommObjTable[6].Type);
+            Assert.Equal((byte)ObjectSize.byte_1, context.CommObjTable[3].Type);
         }
 
         [Fact]
