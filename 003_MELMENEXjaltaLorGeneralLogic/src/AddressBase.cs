@@ -111,7 +111,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         protected override Item CommandItem(Command command)
         {
-            if (command == Command.Add || command == Command.NewAddress)
+            if (command == Command.Add)
                 return NewAddress();
             return this;
         }

@@ -271,7 +271,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         protected override Item CommandItem(Command command)
         {
-            if (command != Command.Add && command != Command.NewAddress)
+            if (command != Command.Add)
                 return this;
             ushort number = 0;
             PPAddress.GetNextFreeGroupAddress(Project, 1, ref number);
@@ -360,7 +360,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         protected override Item CommandItem(Command command)
         {
-            if (command != Command.Add && command != Command.NewAddress)
+            if (command != Command.Add)
                 return this;
             ushort number = 0;
             PPAddress.GetNextFreeGroupAddress(Project, 1, ref number);

@@ -190,7 +190,7 @@ namespace MELMENEX.jaltaLor.UIControls
 
             // This is only a hint for the user; the actual check is address.IsValid in
             // NumberValidating.
-            if (Project.AddressLevel == Address.Level.LevelDevice)
+            if (Project.AddressLevel == GeneralLogic.Address.Level.LevelDevice)
             {
                 intervalLabel.Text = "[0/1-15/2047]";
             }
@@ -223,9 +223,9 @@ namespace MELMENEX.jaltaLor.UIControls
             // files the function under the room, and the second files the room under the function.
             switch (Project.OuterDevice.AddressViewType)
             {
-                case Address.ViewType.ObjectFirst:
-                case Address.ViewType.RoomFirst:
-                case Address.ViewType.FunctionFirst:
+                case GeneralLogic.Address.ViewType.ObjectFirst:
+                case GeneralLogic.Address.ViewType.RoomFirst:
+                case GeneralLogic.Address.ViewType.FunctionFirst:
 
                     address.Room = room;
                     // Looked up by name so an existing per-room copy is reused; otherwise a clone
@@ -240,8 +240,8 @@ namespace MELMENEX.jaltaLor.UIControls
                     address.Function = f;
                     break;
 
-                case Address.ViewType.ProductType:
-                case Address.ViewType.Telegram:
+                case GeneralLogic.Address.ViewType.ProductType:
+                case GeneralLogic.Address.ViewType.Telegram:
                     address.Function = function;
                     // Same rule with the roles swapped: a per-function copy of the room is reused
                     // or cloned.

@@ -15,6 +15,7 @@ using SourceGrid2.VisualModels;
 using SourceGrid2.DataModels;
 using SourceGrid2.Editors;
 using Cell = SourceGrid2.Cells.Virtual.CellBackColorBorder;
+using SubSystem = MELMENEX.jaltaLor.GeneralLogic.SubSystem;
 
 namespace MELMENEX.jaltaLor.UIControls
 {

@@ -136,7 +136,7 @@ namespace MELMENEX.jaltaLor.UIControls
                         // A new handler is attached to each menu item every time the menu is
                         // built. The menu object comes from the item, so handlers are not shared
                         // between menus.
-                        item.OnUICommand += new UICommandEventHandler(UICommandHandler);
+                        item.OnUICommand += new UICommand(UICommandHandler);
 
                         if (item.Command == Command.Sort)
                         {

@@ -9,7 +9,6 @@ using MELMENEX.jaltaLor.GeneralLogic;
 using SourceGrid2.DataModels;
 using SourceGrid2.Cells.Virtual;
 using SourceGrid2.VisualModels;
-using MELMENEX.jaltaLor.BaseControls;
 using SourceGrid2.BehaviorModels;
 
 namespace MELMENEX.jaltaLor.UIControls

@@ -14,6 +14,7 @@ using MELMENEX.jaltaLor.PDBEnums;
 using MELMENEX.jaltaLor.ProductData;
 using Common = SourceGrid2.VisualModels.Common;
 using Cursor = System.Windows.Forms.Cursor;
+using Parameter = MELMENEX.jaltaLor.GeneralLogic.Parameter;
 
 namespace MELMENEX.jaltaLor.UIControls
 {
