@@ -804,6 +804,7 @@ namespace MELMENEX.jaltaLor.UIControls
 	    {
 	        switch (parameter.ParameterType)
 	        {
+	            case PDBEnums.ParameterType.Option:
 	            case PDBEnums.ParameterType.TextEdit:
 	            case PDBEnums.ParameterType.Password:
 	            case PDBEnums.ParameterType.Color:

@@ -135,8 +135,23 @@ namespace SourceGrid2.DataModels
         void EndCellEdit(bool cancel)
         {
             Cells.Real.Cell cell = EditCell as Cells.Real.Cell;
-            if (cell != null) cell.EndEdit(cancel);
-            else if (IsEditing) InternalEndEdit(cancel);
+            if (cell != null && cell.Grid != null) cell.EndEdit(cancel);
+        }
+
+        /// <summary>
+        /// Drops the edit of a cell that left the grid: the editor is hidden, nothing is applied.
+        /// </summary>
+        internal void AbortEdit()
+        {
+            if (!IsEditing || EditCell.Grid == null) return;
+            GridVirtual grid = EditCell.Grid;
+            Control control = GetEditorControl(grid.PanelAtPosition(EditPosition));
+            SetEditCell(null, Position.Empty);
+            if (control != null)
+            {
+                grid.LinkedControls.Remove(control);
+                control.Hide();
+            }
         }
 
         /// <summary>Places the editor over the cell and loads the value into it.</summary>

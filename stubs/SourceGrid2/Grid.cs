@@ -668,7 +668,13 @@ namespace SourceGrid2
 
         protected internal override void OnRowsRemoved(int index, int count)
         {
-            for (int r = index; r < index + count; r++) foreach (Cell c in cells[r]) if (c != null) c.Detach();
+            for (int r = index; r < index + count; r++)
+                foreach (Cell c in cells[r])
+                    if (c != null)
+                    {
+                        if (c.IsEditing() && c.DataModel is DataModels.EditorControlBase) ((DataModels.EditorControlBase)c.DataModel).AbortEdit();
+                        c.Detach();
+                    }
             cells.RemoveRange(index, count);
             Selection.Clear();
             Renumber(index);

@@ -1,0 +1,330 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using MELMENEX.jaltaLor.GeneralLogic;
+using MELMENEX.jaltaLor.PDBEnums;
+using MELMENEX.jaltaLor.ProductDatabase;
+using MELMENEX.jaltaLor.UIControls;
+using SourceGrid2;
+using Xunit;
+
+namespace JaltaLor.Tests.UIControls
+{
+    /// <summary>
+    /// The views and dialogs driven on a project made from the product database, in a window.
+    /// </summary>
+    public class ControlTests : IDisposable
+    {
+        readonly Project project;
+        readonly Form form = new Form();
+
+        public ControlTests()
+        {
+            Project.HostApplication = null;
+            Project.IsETS = true;
+            StringResources.AssemblyName = typeof(StringResources).Assembly.Location;
+            StringResources.RootName = "MELMENEX.jaltaLor.UIControls";
+            project = new Project(new InitialTypes());
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+        }
+
+        T Show<T>(T control) where T : Control
+        {
+            control.Dock = DockStyle.Fill;
+            form.Controls.Add(control);
+            form.Show();
+            System.Windows.Forms.Application.DoEvents();
+            return control;
+        }
+
+        Parameter[] Gate { get { return project.Devices[0].Channels[0].Application.Parameters; } }
+
+        [Fact]
+        public void ParameterTreeEditChangesTheParameter()
+        {
+            ParameterTree tree = Show(new ParameterTree());
+            tree.Project = project;
+            tree.Attach();
+            tree.FunctionViewName = "Logic";
+            tree.Parameters = Gate;
+            Assert.Equal("Logic->Logic gate 1", tree[0, 0].Value);
+            int row = FindRow(tree, "Count") + 1;
+            int column = 2;
+            SourceGrid2.Cells.Real.Cell cell = tree[row, column];
+            Assert.IsType<NumericCell>(cell);
+            cell.StartEdit(new Position(row, column));
+            NumericUpDown upDown = (NumericUpDown)((NumericEditor)cell.DataModel).GetEditorControl(tree.ScrollablePanel);
+            Assert.True(upDown.Visible);
+            upDown.Value = 42;
+            Assert.Equal(42, Gate[4].Value);
+            Assert.Throws<ArgumentOutOfRangeException>(() => upDown.Value = 101);
+        }
+
+        /// <summary>
+        /// Runs an action that shows a modal dialog of type T; the dialog, once shown, is handed
+        /// to answer (which clicks one of its buttons).
+        /// </summary>
+        static void WithDialog<T>(Action show, Action<T> answer, string typeName = null) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in System.Windows.Forms.Application.OpenForms)
+                    if (open is T && open.Visible && (typeName == null || open.GetType().Name == typeName))
+                    {
+                        timer.Stop();
+                        answer((T)open);
+                        return;
+                    }
+            };
+            timer.Start();
+            show();
+            timer.Stop();
+        }
+
+        static TControl Find<TControl>(Control parent, Func<TControl, bool> match) where TControl : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is TControl && match((TControl)child))
+                    return (TControl)child;
+                TControl found = Find(child, match);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        static Button Button(Form form, string text)
+        {
+            return Find<Button>(form, b => b.Text == text);
+        }
+
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(target, args);
+        }
+
+        [Fact]
+        public void ParameterMatrixColumnIsCopiedAndInserted()
+        {
+            ParameterMatrix matrix = Show(new ParameterMatrix());
+            matrix.Project = project;
+            matrix.FunctionViewName = "Scenes";
+            Parameter[] scenes = project.Devices[0].Channels[1].Application.Parameters;
+            matrix.Parameters = scenes;
+            Parameter scene1 = scenes[0].Parameters[1], scene3 = scenes[0].Parameters[3];
+            scene1.Parameters[0].Value = 1;
+            scene1.Parameters[1].Value = 25;
+
+            int headerRow = FindRow(matrix, "Scene 1");
+            MenuCollection copy = PopUp(matrix, headerRow, FindColumn(matrix, headerRow, "Scene 1"));
+            copy[0].PerformClick();
+            int column3 = FindColumn(matrix, headerRow, "Scene 3");
+            MenuCollection insert = PopUp(matrix, headerRow, column3);
+            Assert.True(insert[1].Enabled);
+            insert[1].PerformClick();
+            Assert.Equal(1, scene3.Parameters[0].Value);
+            Assert.Equal(25, scene3.Parameters[1].Value);
+            Assert.Equal("On", matrix[headerRow + 1, column3].Value);
+        }
+
+        /// <summary>
+        /// The context menu a right click on a column header of the matrix pops up.
+        /// </summary>
+        static MenuCollection PopUp(Grid grid, int row, int column)
+        {
+            MenuCollection menu = new MenuCollection();
+            foreach (SourceGrid2.BehaviorModels.IBehaviorModel behavior in grid[row, column].Behaviors)
+            {
+                SourceGrid2.BehaviorModels.CustomEvents events = behavior as SourceGrid2.BehaviorModels.CustomEvents;
+                if (events == null)
+                    continue;
+                Delegate popUp = (Delegate)typeof(SourceGrid2.BehaviorModels.CustomEvents).GetField("ContextMenuPopUp",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(events);
+                if (popUp != null)
+                    popUp.DynamicInvoke(grid, new PositionContextMenuEventArgs(new Position(row, column), grid[row, column], menu));
+            }
+            return menu;
+        }
+
+        static int FindColumn(Grid grid, int row, string value)
+        {
+            for (int c = 0; c < grid.ColumnsCount; c++)
+                if (grid[row, c] != null && value.Equals(grid[row, c].Value))
+                    return c;
+            return -1;
+        }
+
+        [Fact]
+        public void ObjectSettingsWritesTheFlagsAndRefusesASingleGroupObjectWithTwoAddresses()
+        {
+            CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[0];
+            ObjectSettings dialog = new ObjectSettings { CommunicationObject = input };
+            dialog.Show();
+            DefaultGrid grid = Find<DefaultGrid>(dialog, g => true);
+            int read = FindRow(grid, "Read"), transmit = FindRow(grid, "Transmit"), write = FindRow(grid, "Write");
+            grid[read, 1].Value = "On";
+            Button(dialog, "OK").PerformClick();
+            Assert.True(input.ReadEnable);
+
+            Address root = new Address(true) { Parent = project };
+            input.Drop(new Address[] { root.CreateNewChildAddress("", false, 1), root.CreateNewChildAddress("", false, 2) }, DropAction.Copy);
+            dialog = new ObjectSettings { CommunicationObject = input };
+            dialog.Show();
+            grid = Find<DefaultGrid>(dialog, g => true);
+            grid[FindRow(grid, "Transmit"), 1].Value = "On";
+            grid[FindRow(grid, "Write"), 1].Value = "Off";
+            grid[FindRow(grid, "Update"), 1].Value = "Off";
+            WithDialog<Form>(() => Button(dialog, "OK").PerformClick(), box => box.Close(), "MessageBoxForm");
+            Assert.Equal(DialogResult.None, dialog.DialogResult);
+            Assert.False(input.TransmitEnable);
+            Assert.True(input.WriteEnable);
+        }
+
+        [Fact]
+        public void AddChangeGroupAddressDlgRefusesAnOutOfRangeNumber()
+        {
+            Address address = new Address(true) { Parent = project }.CreateNewChildAddress("", false, 5);
+            AddChangeGroupAddressDlg dialog = new AddChangeGroupAddressDlg(address, DlgAction.AddNew, true);
+            dialog.Show();
+            TextBox number = Find<TextBox>(dialog, t => t.Text == "5");
+            number.Text = "16384";
+            dialog.ValidateChildren();
+            Assert.False(Button(dialog, "OK").Enabled);
+            number.Text = "16383";
+            dialog.ValidateChildren();
+            Assert.True(Button(dialog, "OK").Enabled);
+        }
+
+        [Fact]
+        public void InternalAddressesAddsAnAddress()
+        {
+            InternalAddresses tree = Show(new InternalAddresses());
+            tree.Project = project;
+            tree.Initialize();
+            ContextMenu menu = (ContextMenu)Call(tree, "GetContextMenuForNode", tree.Nodes[0]);
+            MenuItem add = menu.MenuItems[0];
+            WithDialog<AddChangeGroupAddressDlg>(add.PerformClick, dialog =>
+            {
+                Find<TextBox>(dialog, t => t.Text == "").Text = "Stairs";
+                Button(dialog, "OK").PerformClick();
+            });
+            Assert.Equal("Stairs", project.InternalAddresses[0].Name);
+            Assert.Equal("0 Stairs", tree.Nodes[0].Nodes[0].Text);
+        }
+
+        [Fact]
+        public void ChooseAddressReturnsTheChosenAddresses()
+        {
+            Address root = new Address(true) { Parent = project };
+            root.AddMoreAddresses(2, "Flag", true, 10);
+            InternalAddresses tree = Show(new InternalAddresses());
+            tree.Project = project;
+            tree.Initialize();
+            CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[0];
+            ChooseAddress dialog = new ChooseAddress(tree, input);
+            WithDialog<ChooseAddress>(() => dialog.ShowDialog(), shown =>
+            {
+                TreeView choice = Find<TreeView>(shown, t => true);
+                choice.SelectedNode = choice.Nodes[0].Nodes[1];
+                Button(shown, "OK").PerformClick();
+            });
+            Assert.Equal(new ushort[] { 11 }, Array.ConvertAll(dialog.ToConnectedAddresses, a => a.Number));
+        }
+
+        [Fact]
+        public void FunctionTreesShowTheDevicesAndFollowTheirChanges()
+        {
+            FunctionTree tree = Show(new FunctionTree());
+            tree.Project = project;
+            tree.Devices = project.Devices;
+            Assert.Equal(new[] { "Logic module", "Area 1", "Area 2", "Area 3" }, new[] { Name(tree, 0), Name(tree, 1), Name(tree, 2), Name(tree, 3) });
+            tree.ExpandAll();
+            Assert.True(FindRow(tree, "Output") > 0);
+            CommunicationObject output = project.Devices[0].Channels[0].Application.CommunicationObjects[2];
+            output.Drop(new Address(true) { Parent = project }.CreateNewChildAddress("", false, 3), DropAction.Copy);
+            tree.ExpandAll();
+            Assert.True(FindRow(tree, "3 Address 3") > FindRow(tree, "Output"));
+
+            GeneralFunctionTree general = Show(new GeneralFunctionTree());
+            general.Project = project;
+            general.Devices = project.Devices;
+            Assert.Equal("Central", Name(general, 0));
+        }
+
+        HostApplication OpenHost(bool isETS)
+        {
+            HostApplication host = new HostApplication(isETS, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostProject.xml"));
+            Project.HostApplication = isETS ? (IHostApplication)new JaltaLorApp.GeneralLogicETSHostApplication(host) : new JaltaLorApp.GeneralLogicPPHostApplication(host);
+            Project.IsETS = isETS;
+            project.OuterDevice = host.OuterDevice;
+            return host;
+        }
+
+        [Fact]
+        public void ExternalAddressesLoadTheHostsGroupsWhenExpanded()
+        {
+            OpenHost(true);
+            ExternalAddresses tree = Show(new ExternalAddresses());
+            tree.Project = project;
+            tree.Initialize();
+            TreeNode root = tree.Nodes[0];
+            Assert.Equal(new[] { "0 Lighting", "1 Blinds" }, new[] { root.Nodes[0].Text, root.Nodes[1].Text });
+            root.Nodes[0].Expand();
+            root.Nodes[0].Nodes[0].Expand();
+            Assert.Equal("0/0/2 Kitchen light", root.Nodes[0].Nodes[0].Nodes[1].Text);
+        }
+
+        [Fact]
+        public void FavouritAddressesTakeDroppedAddresses()
+        {
+            FavouritAddresses tree = Show(new FavouritAddresses());
+            tree.Project = project;
+            tree.Initialize();
+            Address root = new Address(true) { Parent = project };
+            root.AddMoreAddresses(1, "Night", true, 4);
+            Rectangle bounds = tree.Nodes[0].Bounds;
+            Point screen = tree.PointToScreen(new Point(bounds.X + 2, bounds.Y + 2));
+            DataObject data = new DataObject(typeof(AddressBase[]).FullName, new AddressBase[] { project.InternalAddresses[4] });
+            Call(tree, "GroupAddresses_DragDrop", tree, new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Link, DragDropEffects.Link));
+            Assert.True(project.InternalAddresses[4].IsFavourite);
+            Assert.Same(project.InternalAddresses[4], project.InternalFavourites[4]);
+        }
+
+        [Fact]
+        public void AddChangeActionDlgNamesAndFilesAnAction()
+        {
+            OpenHost(false);
+            PPAddress address = PPAddress.CreateTemplateAddress(project, project.Rooms[0], 0x0005);
+            AddChangeActionDlg dialog = new AddChangeActionDlg(address, DlgAction.Change, project.OuterDevice.AddressViewType);
+            dialog.Show();
+            Find<TextBox>(dialog, t => t.Text == "").Text = "Spot";
+            Button(dialog, "OK").PerformClick();
+            Assert.Equal("Spot", address.Name);
+            Assert.Equal("Hall", address.Room.Name);
+            Assert.Equal(0x0005, address.Number);
+        }
+
+        static string Name(TreeGrid tree, int row)
+        {
+            for (int c = 0; c < tree.ColumnsCount; c++)
+                if (tree[row, c] != null && tree[row, c].Value is string && ((string)tree[row, c].Value).Length > 0)
+                    return (string)tree[row, c].Value;
+            return null;
+        }
+
+        static int FindRow(Grid grid, string name)
+        {
+            for (int r = 0; r < grid.RowsCount; r++)
+                for (int c = 0; c < grid.ColumnsCount; c++)
+                    if (grid[r, c] != null && name.Equals(grid[r, c].Value))
+                        return r;
+            return -1;
+        }
+    }
+}
