@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using MELMENEX.jaltaLor.GeneralLogic;
 using MELMENEX.jaltaLor.PDBEnums;
@@ -29,6 +30,8 @@ namespace JaltaLor.Tests.UIControls
 
         public void Dispose()
         {
+            foreach (Form open in new System.Collections.Generic.List<Form>(System.Windows.Forms.Application.OpenForms.Cast<Form>()))
+                open.Dispose();
             form.Dispose();
         }
 
@@ -73,13 +76,17 @@ namespace JaltaLor.Tests.UIControls
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += delegate
             {
-                foreach (Form open in System.Windows.Forms.Application.OpenForms)
+                FormCollection forms = System.Windows.Forms.Application.OpenForms;
+                for (int i = forms.Count - 1; i >= 0; i--)
+                {
+                    Form open = forms[i];
                     if (open is T && open.Visible && (typeName == null || open.GetType().Name == typeName))
                     {
                         timer.Stop();
                         answer((T)open);
                         return;
                     }
+                }
             };
             timer.Start();
             show();
