@@ -112,6 +112,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             return isInternal ? number.ToString() : FormatGroupAddress(number);
         }
 
+        public override string Name
+        {
+            get { return IsRoot ? Strings.GetString(isInternal ? "InternalRoot" : "FavouritesRoot") : base.Name; }
+        }
+
         public override int ImageIndex
         {
             get { return isInternal ? 2 : 1; }

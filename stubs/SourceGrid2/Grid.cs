@@ -118,7 +118,17 @@ namespace SourceGrid2
 
         internal void OnLayoutChanged()
         {
-            if (!redraw) return;
+            // column widths set while laying out (stretching) are taken by the layout running
+            if (!redraw || layingOut) return;
+            layingOut = true;
+            try { Layout(); }
+            finally { layingOut = false; }
+        }
+
+        private bool layingOut;
+
+        private void Layout()
+        {
             Rectangle client = ClientRectangle;
             int contentWidth = columns.Right, contentHeight = rows.Bottom;
             bool needV = contentHeight > client.Height;

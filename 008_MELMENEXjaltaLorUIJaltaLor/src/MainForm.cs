@@ -1,0 +1,225 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using MELMENEX.jaltaLor.GeneralLogic;
+using MELMENEX.jaltaLor.PluginInterface;
+using MELMENEX.jaltaLor.UIControls;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace MELMENEX.jaltaLor.UIJaltaLor
+{
+    /// <summary>
+    /// The main window: the function trees, the parameter view of the selected channel and the
+    /// address trees docked around it, the plug-ins' views, a Views menu and a tool strip.
+    /// </summary>
+    public class MainForm : Form, IMainForm
+    {
+        private readonly Project project;
+        private readonly DockPanel dockPanel = new DockPanel();
+        private readonly MenuStrip menuStrip = new MenuStrip();
+        private readonly ToolStrip toolStrip = new ToolStrip();
+        private readonly List<DockContent> views = new List<DockContent>();
+        private readonly FunctionTree functionTree = new FunctionTree();
+        private readonly ParameterTree parameterTree = new ParameterTree();
+        private readonly ParameterMatrix parameterMatrix = new ParameterMatrix();
+        private readonly FavouritAddresses favourites = new FavouritAddresses();
+        private readonly DockContent parameterView;
+        private readonly GroupAddressesBase[] addressTrees;
+
+        /// <summary>
+        /// The texts of this assembly and of the views, before any view is made.
+        /// </summary>
+        static MainForm()
+        {
+            StringResources.AssemblyName = typeof(MainForm).Assembly.Location;
+            StringResources.RootName = Path.GetFileNameWithoutExtension(StringResources.AssemblyName);
+            UIControls.StringResources.AssemblyName = typeof(UIControls.StringResources).Assembly.Location;
+            UIControls.StringResources.RootName = Path.GetFileNameWithoutExtension(UIControls.StringResources.AssemblyName);
+        }
+
+        public MainForm(Project project, object[] plugins)
+        {
+            this.project = project;
+            Text = StringResources.LoadString("Title");
+            Size = new Size(1000, 700);
+
+            dockPanel.Dock = DockStyle.Fill;
+            dockPanel.DocumentStyle = DocumentStyle.DockingWindow;
+            dockPanel.Theme = new DockPanelTheme.PlainTheme();
+            dockPanel.Theme.Extender.FloatWindowFactory = new FloatWindowFactory();
+            Controls.Add(dockPanel);
+            Controls.Add(toolStrip);
+            Controls.Add(menuStrip);
+
+            functionTree.Project = project;
+            functionTree.Devices = project.Devices;
+            functionTree.OnUICommand += OnUICommand;
+            GeneralFunctionTree generalFunctionTree = new GeneralFunctionTree();
+            generalFunctionTree.Project = project;
+            generalFunctionTree.Devices = project.Devices;
+            generalFunctionTree.OnUICommand += OnUICommand;
+            parameterTree.Project = project;
+            parameterTree.Attach();
+            parameterMatrix.Project = project;
+            parameterMatrix.Attach();
+            addressTrees = new GroupAddressesBase[] { new ExternalAddresses(), new InternalAddresses(), favourites };
+            foreach (GroupAddressesBase tree in addressTrees)
+            {
+                tree.Project = project;
+                tree.OnUICommand += OnUICommand;
+                tree.AfterSelect += AddressTree_AfterSelect;
+            }
+            project.SelectionChanged += Project_SelectionChanged;
+
+            ToolStripMenuItem viewsMenu = new ToolStripMenuItem(StringResources.LoadString("Views"));
+            AddView(viewsMenu, functionTree, "FunctionTree", DockState.DockLeft);
+            AddView(viewsMenu, generalFunctionTree, "GeneralFunctionTree", DockState.DockLeft);
+            parameterView = AddView(viewsMenu, parameterTree, "Parameters", DockState.Document);
+            parameterView.Controls.Add(parameterMatrix);
+            parameterMatrix.Dock = DockStyle.Fill;
+            parameterMatrix.Visible = false;
+            foreach (GroupAddressesBase tree in addressTrees)
+                AddView(viewsMenu, tree, tree.GetType().Name, DockState.DockRight);
+
+            // the plug-ins' views first: they set their texts up for their menus and buttons
+            foreach (object plugin in plugins)
+            {
+                IPluginDialog dialog = plugin as IPluginDialog;
+                if (dialog == null)
+                    continue;
+                dialog.Project = project;
+                dialog.Device = project.Devices[0];
+                views.Add(dialog.MainDialog);
+            }
+            foreach (object plugin in plugins)
+            {
+                if (plugin is IPluginMenu)
+                    foreach (ToolStripMenuItem item in ((IPluginMenu)plugin).MenuItems(ForMenu.Views) ?? new ToolStripMenuItem[0])
+                    {
+                        item.Click += PluginMenuItem_Click;
+                        viewsMenu.DropDownItems.Add(item);
+                    }
+                if (plugin is IPluginMenu)
+                    foreach (ToolStripMenuItem item in ((IPluginMenu)plugin).Menus() ?? new ToolStripMenuItem[0])
+                        menuStrip.Items.Add(item);
+                if (plugin is IPluginToolbar)
+                    toolStrip.Items.AddRange(((IPluginToolbar)plugin).ToolBarButtons);
+            }
+            ToolStripMenuItem deviceMenu = new ToolStripMenuItem(StringResources.LoadString("Device"));
+            deviceMenu.DropDownItems.Add(StringResources.LoadString("OuterDeviceSettings"), null, delegate { EditOuterDevice(); });
+            menuStrip.Items.Add(viewsMenu);
+            menuStrip.Items.Add(deviceMenu);
+            MainMenuStrip = menuStrip;
+        }
+
+        private DockContent AddView(ToolStripMenuItem viewsMenu, Control control, string name, DockState state)
+        {
+            DockContent view = new DockContent { Text = StringResources.LoadString(name), HideOnClose = true, ShowHint = state };
+            view.TabText = view.Text;
+            control.Dock = DockStyle.Fill;
+            view.Controls.Add(control);
+            views.Add(view);
+            viewsMenu.DropDownItems.Add(view.Text, null, delegate { ActivateView(view); });
+            return view;
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            foreach (DockContent view in views)
+                if (!(view is IPluginDialog))
+                    view.Show(dockPanel);
+            foreach (GroupAddressesBase tree in addressTrees)
+                tree.Initialize();
+            functionTree.ExpandAll();
+            views[0].Activate();
+        }
+
+        public IEnumerable Views
+        {
+            get { return views; }
+        }
+
+        public void ActivateView(DockContent view)
+        {
+            view.Show(dockPanel);
+            view.Activate();
+        }
+
+        private void PluginMenuItem_Click(object sender, EventArgs e)
+        {
+            object id = ((ToolStripItem)sender).Tag;
+            foreach (DockContent view in views)
+                if (view is IPluginDialog && ((IPluginDialog)view).ID.Equals(id))
+                    ActivateView(view);
+        }
+
+        /// <summary>
+        /// A channel selected in a function tree shows its parameters: a matrix in the parameter
+        /// matrix, the others in the parameter tree.
+        /// </summary>
+        private void Project_SelectionChanged(object item, SelectionChangedEventArgs e)
+        {
+            Channel channel = item as Channel;
+            if (channel == null || !parameterTree.CanChangeSelection || !parameterMatrix.CanChangeSelection)
+                return;
+            Parameter[] parameters = channel.Application.Parameters;
+            bool matrix = Array.Exists(parameters, p => p.ParameterType == PDBEnums.ParameterType.Matrix);
+            parameterTree.FunctionViewName = parameterMatrix.FunctionViewName = StringResources.LoadString("FunctionTree");
+            parameterTree.Parameters = matrix ? null : parameters;
+            parameterMatrix.Parameters = matrix ? parameters : null;
+            parameterTree.Visible = !matrix;
+            parameterMatrix.Visible = matrix;
+        }
+
+        /// <summary>
+        /// In search mode an address selected in an address tree marks the objects linked to it.
+        /// </summary>
+        private void AddressTree_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            if (GroupAddressesBase.IsSearchMode && e.Node.Tag is AddressBase && !((AddressBase)e.Node.Tag).IsRoot)
+                functionTree.SearchedAddress(project, (Item)e.Node.Tag);
+        }
+
+        /// <summary>
+        /// Commands the views pass on: the search switched off, an address added to the favourites.
+        /// </summary>
+        private void OnUICommand(Item item, UICommandEventArgs e)
+        {
+            switch (e.Command)
+            {
+                case Command.Find:
+                    if (!e.Checked)
+                        functionTree.SearchedAddress(project, null);
+                    break;
+                case Command.Favourites:
+                    AddressBase address = item as AddressBase;
+                    if (address == null || address.IsRoot)
+                        break;
+                    if (address.IsInternal)
+                        project.InternalFavourites[address.Number] = address;
+                    else
+                        project.ExternalFavourites[address is ETSAddress ? Address.GetNumber((ETSAddress)address) : address.Number] = address;
+                    project.FavouritAdded(address);
+                    favourites.Initialize();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The device's physical address and installation place, checked by the host and saved there.
+        /// </summary>
+        private void EditOuterDevice()
+        {
+            OuterDeviceSettings dialog = new OuterDeviceSettings(project.OuterDevice);
+            if (dialog.ShowDialog(this) != DialogResult.OK)
+                return;
+            project.OuterDevice.PhysicalAddress = dialog.Address;
+            project.OuterDevice.InstallationPlace = dialog.InstallationPlace;
+            Project.HostApplication.SaveOuterDeviceSettings(true);
+        }
+    }
+}
