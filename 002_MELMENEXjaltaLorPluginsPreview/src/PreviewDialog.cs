@@ -92,7 +92,9 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
             {
                 Logging.WriteLine("{65F43AC6-F0C6-4ba5-9A62-FA9B9692717B}Drawing preview. Cause: paint event in preview dialog.");
                 // channelNumber starts at 0 and is -1 when the selection names no channel.
-                this.Preview.Draw(e.Graphics.GetHdc(), Project.GetImage(), Project.ImageVersion, channelNumber);
+                IntPtr hdc = e.Graphics.GetHdc();
+                this.Preview.Draw(hdc, Project.GetImage(), Project.ImageVersion, channelNumber);
+                e.Graphics.ReleaseHdc(hdc);
                 
             }
             else

@@ -90,9 +90,12 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         private readonly int index;
         private Device attachedDevice;
 
+        /// <summary>
+        /// An area is listed beside its device, so it is a child of the device's parent.
+        /// </summary>
         public SubSystem(Device owner, PD.SubSystem pdSubSystem, int index)
         {
-            Parent = owner;
+            Parent = owner.Parent;
             this.owner = owner;
             this.pdSubSystem = pdSubSystem;
             this.index = index;

@@ -51,7 +51,20 @@ namespace Balloon.NET
             close.Location = new Point(Width - 20, 4);
             Location = new Point(AnchorPoint.X - 12, AnchorPoint.Y);
             Application.AddMessageFilter(this);
+            owner = Form.ActiveForm;
             base.OnLoad(e);
+        }
+
+        private Form owner;
+
+        /// <summary>
+        /// The window that was active keeps the keyboard.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (owner != null && owner != this)
+                owner.Activate();
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -76,6 +76,7 @@ namespace DockPanelTheme
             public Caption(DockPane pane) : base(pane) { }
 
             protected override int MeasureHeight() { return Font.Height + 6; }
+            protected override void OnRefreshChanges() { Invalidate(); }
 
             protected override void OnPaint(PaintEventArgs e)
             {

@@ -161,9 +161,17 @@ namespace SourceLibrary.Windows.Forms
             Point below = ParentControl.PointToScreen(new Point(0, ParentControl.Height));
             Location = below;
             Deactivate += delegate { Hide(); };
-            innerControl.LostFocus += delegate { if (!ContainsFocus) Hide(); };
-            ShowDialog(ParentControl.FindForm());
+            innerControl.LostFocus += delegate { Hide(); };
+            Show(ParentControl.FindForm());
+            innerControl.Focus();
+            while (Visible)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
         }
+
+        protected override bool ShowWithoutActivation { get { return false; } }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
