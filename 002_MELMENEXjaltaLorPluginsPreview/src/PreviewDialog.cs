@@ -378,7 +378,7 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
             }
             if (item is Device)
             {
-                return ((Device)item).ID.Equals(this.Device);
+                return ((Device)item).Equals(this.Device);
             }
             if (item is Channel)
             {

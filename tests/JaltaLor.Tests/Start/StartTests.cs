@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using JaltaLorApp;
+using MELMENEX.jaltaLor.GeneralLogic;
+using MELMENEX.jaltaLor.PluginInterface;
+using MELMENEX.jaltaLor.UIJaltaLor;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+namespace JaltaLor.Tests.Start
+{
+    /// <summary>
+    /// The main window as the start makes it, with the host stand-in and the plug-ins of UIPlugins.
+    /// </summary>
+    public class StartTests
+    {
+        static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        [Fact]
+        public void MainWindowListsTheViewsAndThePluginAndSavesTheImageOnClosing()
+        {
+            MainForm form = Program.Start(true);
+            form.Show();
+            System.Windows.Forms.Application.DoEvents();
+            DockContent[] views = form.Views.Cast<DockContent>().ToArray();
+            Assert.Equal(7, views.Length);
+            IPluginDialog preview = views.OfType<IPluginDialog>().Single();
+            ToolStripMenuItem viewsMenu = (ToolStripMenuItem)form.MainMenuStrip.Items[0];
+            Assert.Contains(viewsMenu.DropDownItems.Cast<ToolStripItem>(), i => preview.ID.Equals(i.Tag));
+
+            ToolStrip toolStrip = form.Controls.OfType<ToolStrip>().Single(t => !(t is MenuStrip));
+            Assert.Same(form, toolStrip.Parent);
+            toolStrip.Items[0].PerformClick();
+            Assert.Equal(DockState.DockLeft, preview.MainDialog.DockState);
+
+            Project project = Field<Project>(form, "project");
+            HostApplication host = Field<HostApplication>(Project.HostApplication, "hostApplication");
+            form.Close();
+            Assert.Equal(project.GetImage(), host.Blob);
+            Assert.True(host.Exited);
+        }
+    }
+}
