@@ -191,14 +191,15 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     }
 
     /// <summary>
-    /// A room of the host project: the functions and push-button addresses filed under it.
+    /// A room or function of the host project, with the other kind and the push-button addresses
+    /// filed under it; the other kind's items are read from the host when first asked for.
     /// </summary>
-    public class Room : Item, ICloneable
+    public abstract class PPItem<TOther> : Item, ICloneable where TOther : Item
     {
         private readonly string name;
-        private List<PPFunction> functions;
+        private List<TOther> others;
 
-        public Room(string name)
+        protected PPItem(string name)
         {
             this.name = name;
         }
@@ -208,29 +209,39 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             get { return name; }
         }
 
-        private static IPowerProject Host
+        protected static IPowerProject Host
         {
             get { return (IPowerProject)Project.HostApplication; }
         }
 
-        public PPFunction[] Functions
+        protected abstract TOther[] ReadOthers();
+        protected abstract AddressParent Filing { get; }
+
+        protected TOther[] Others
         {
             get
             {
-                if (functions == null)
+                if (others == null)
                 {
-                    functions = new List<PPFunction>(Host.GetFunctions(PPItemParent.Room, ID) ?? new PPFunction[0]);
-                    functions.ForEach(f => f.Parent = this);
+                    others = new List<TOther>(ReadOthers() ?? new TOther[0]);
+                    others.ForEach(o => o.Parent = this);
                 }
-                return functions.ToArray();
+                return others.ToArray();
             }
+        }
+
+        protected void AddOther(TOther other)
+        {
+            Others.GetType();
+            other.Parent = this;
+            others.Add(other);
         }
 
         public PPAddress[] Addresses
         {
             get
             {
-                PPAddress[] addresses = Host.GetAddresses(AddressParent.Room, ID, Parent == null ? Guid.Empty : Parent.ID) ?? new PPAddress[0];
+                PPAddress[] addresses = Host.GetAddresses(Filing, ID, Parent == null ? Guid.Empty : Parent.ID) ?? new PPAddress[0];
                 foreach (PPAddress address in addresses)
                     address.Parent = this;
                 return addresses;
@@ -242,27 +253,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             get { return true; }
         }
 
-        public PPFunction GetFunction(string functionName)
-        {
-            return Array.Find(Functions, f => f.Name == functionName);
-        }
-
-        public void AddFunction(PPFunction function)
-        {
-            Functions.GetType();
-            function.Parent = this;
-            functions.Add(function);
-        }
-
-        public object Clone()
-        {
-            return new Room(name);
-        }
-
-        public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, PPFunction function)
-        {
-            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, this, function);
-        }
+        public abstract object Clone();
 
         protected override Command[] Commands
         {
@@ -280,55 +271,72 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     }
 
     /// <summary>
+    /// A room of the host project: the functions and push-button addresses filed under it.
+    /// </summary>
+    public class Room : PPItem<PPFunction>
+    {
+        public Room(string name) : base(name)
+        {
+        }
+
+        protected override PPFunction[] ReadOthers()
+        {
+            return Host.GetFunctions(PPItemParent.Room, ID);
+        }
+
+        protected override AddressParent Filing
+        {
+            get { return AddressParent.Room; }
+        }
+
+        public PPFunction[] Functions
+        {
+            get { return Others; }
+        }
+
+        public PPFunction GetFunction(string functionName)
+        {
+            return Array.Find(Functions, f => f.Name == functionName);
+        }
+
+        public void AddFunction(PPFunction function)
+        {
+            AddOther(function);
+        }
+
+        public override object Clone()
+        {
+            return new Room(Name);
+        }
+
+        public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, PPFunction function)
+        {
+            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, this, function);
+        }
+    }
+
+    /// <summary>
     /// A function of the host project: the rooms and push-button addresses filed under it.
     /// </summary>
-    public class PPFunction : Item, ICloneable
+    public class PPFunction : PPItem<Room>
     {
-        private readonly string name;
-        private List<Room> rooms;
-
-        public PPFunction(string name)
+        public PPFunction(string name) : base(name)
         {
-            this.name = name;
         }
 
-        public override string Name
+        protected override Room[] ReadOthers()
         {
-            get { return name; }
+            return Host.GetRooms(PPItemParent.Function, ID);
         }
 
-        private static IPowerProject Host
+        protected override AddressParent Filing
         {
-            get { return (IPowerProject)Project.HostApplication; }
+            get { return AddressParent.Function; }
         }
 
         public Room[] Rooms
         {
-            get
-            {
-                if (rooms == null)
-                {
-                    rooms = new List<Room>(Host.GetRooms(PPItemParent.Function, ID) ?? new Room[0]);
-                    rooms.ForEach(r => r.Parent = this);
-                }
-                return rooms.ToArray();
-            }
-        }
-
-        public PPAddress[] Addresses
-        {
-            get
-            {
-                PPAddress[] addresses = Host.GetAddresses(AddressParent.Function, ID, Parent == null ? Guid.Empty : Parent.ID) ?? new PPAddress[0];
-                foreach (PPAddress address in addresses)
-                    address.Parent = this;
-                return addresses;
-            }
-        }
-
-        public override bool HasChildren
-        {
-            get { return true; }
+            get { return Others; }
         }
 
         public Room GetRoom(string roomName)
@@ -338,33 +346,17 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public void AddRoom(Room room)
         {
-            Rooms.GetType();
-            room.Parent = this;
-            rooms.Add(room);
+            AddOther(room);
         }
 
-        public object Clone()
+        public override object Clone()
         {
-            return new PPFunction(name);
+            return new PPFunction(Name);
         }
 
         public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, Room room)
         {
             PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, room, this);
-        }
-
-        protected override Command[] Commands
-        {
-            get { return new Command[] { Command.Add, Command.UpdateAfterSort, Command.SearchEnabled }; }
-        }
-
-        protected override Item CommandItem(Command command)
-        {
-            if (command != Command.Add)
-                return this;
-            ushort number = 0;
-            PPAddress.GetNextFreeGroupAddress(Project, 1, ref number);
-            return PPAddress.CreateTemplateAddress(Project, this, number);
         }
     }
 }

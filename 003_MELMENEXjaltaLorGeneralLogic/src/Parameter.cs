@@ -301,24 +301,17 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     }
 
     /// <summary>
-    /// A signed integer within its variable's range.
+    /// An integer within its variable's range.
     /// </summary>
-    public class SignedParameter : Parameter
+    public abstract class NumberParameter : Parameter
     {
-        internal SignedParameter(PD.Parameter pdParameter, Item parent, Application application)
+        internal NumberParameter(PD.Parameter pdParameter, Item parent, Application application)
             : base(pdParameter, parent, application)
         {
         }
 
-        public long Min
-        {
-            get { return (long)((PD.VariableFloat)pdParameter.Variable).Min; }
-        }
-
-        public long Max
-        {
-            get { return (long)((PD.VariableFloat)pdParameter.Variable).Max; }
-        }
+        public abstract long Min { get; }
+        public abstract long Max { get; }
 
         public override long Value
         {
@@ -338,39 +331,44 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     }
 
     /// <summary>
-    /// An unsigned integer within its variable's range.
+    /// A signed integer; its range is a float variable's.
     /// </summary>
-    public class UnSignedParameter : Parameter
+    public class SignedParameter : NumberParameter
+    {
+        internal SignedParameter(PD.Parameter pdParameter, Item parent, Application application)
+            : base(pdParameter, parent, application)
+        {
+        }
+
+        public override long Min
+        {
+            get { return (long)((PD.VariableFloat)pdParameter.Variable).Min; }
+        }
+
+        public override long Max
+        {
+            get { return (long)((PD.VariableFloat)pdParameter.Variable).Max; }
+        }
+    }
+
+    /// <summary>
+    /// An unsigned integer.
+    /// </summary>
+    public class UnSignedParameter : NumberParameter
     {
         internal UnSignedParameter(PD.Parameter pdParameter, Item parent, Application application)
             : base(pdParameter, parent, application)
         {
         }
 
-        public long Min
+        public override long Min
         {
             get { return (long)((PD.VariableUnSigned)pdParameter.Variable).Min; }
         }
 
-        public long Max
+        public override long Max
         {
             get { return (long)((PD.VariableUnSigned)pdParameter.Variable).Max; }
-        }
-
-        public override long Value
-        {
-            get { return base.Value; }
-            set
-            {
-                if (value < Min || value > Max)
-                    throw OutOfRange(value, FormatString);
-                base.Value = value;
-            }
-        }
-
-        public override string FormatString
-        {
-            get { return string.Format("[{0} ... {1}]", Min, Max); }
         }
     }
 
