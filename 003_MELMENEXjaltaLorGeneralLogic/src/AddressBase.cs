@@ -130,25 +130,5 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 return string.Format("{0}/{1}", number >> 11, number & 0x7FF);
             return string.Format("{0}/{1}/{2}", number >> 11, (number >> 8) & 0x7, number & 0xFF);
         }
-
-        /// <summary>
-        /// Reads a formatted group address; a malformed one gives 0.
-        /// </summary>
-        public static ushort ParseGroupAddress(string text)
-        {
-            string[] parts = (text ?? "").Split('/');
-            int main, middle, sub;
-            if (Project.AddressLevel == Address.Level.TwoLevel)
-            {
-                if (parts.Length != 2 || !int.TryParse(parts[0], out main) || !int.TryParse(parts[1], out sub)
-                    || main < 0 || main > 15 || sub < 0 || sub > 2047)
-                    return 0;
-                return (ushort)(main << 11 | sub);
-            }
-            if (parts.Length != 3 || !int.TryParse(parts[0], out main) || !int.TryParse(parts[1], out middle) || !int.TryParse(parts[2], out sub)
-                || main < 0 || main > 15 || middle < 0 || middle > 7 || sub < 0 || sub > 255)
-                return 0;
-            return (ushort)(main << 11 | middle << 8 | sub);
-        }
     }
 }

@@ -57,21 +57,4 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         Collection,
         Deletion
     }
-
-    /// <summary>
-    /// Tells of a changed selection; a handler may cancel the change.
-    /// </summary>
-    public class SelectionChangedEventArgs : System.EventArgs
-    {
-        public SelectionChangedEventArgs(object sender)
-        {
-            Sender = sender;
-        }
-
-        public object Sender { get; private set; }
-        public bool Cancel { get; set; }
-        public ChangeEventSpecifier Specifier { get; set; }
-    }
-
-    public delegate void SelectionChangedEventHandler(object item, SelectionChangedEventArgs e);
 }

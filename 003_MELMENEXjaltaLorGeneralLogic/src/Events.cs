@@ -38,6 +38,23 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     public delegate void GroupAddressEventHandler(object sender, GroupAddressEventArgs e);
 
     /// <summary>
+    /// Tells of a changed selection; a handler may cancel the change.
+    /// </summary>
+    public class SelectionChangedEventArgs : EventArgs
+    {
+        public SelectionChangedEventArgs(object sender)
+        {
+            Sender = sender;
+        }
+
+        public object Sender { get; private set; }
+        public bool Cancel { get; set; }
+        public ChangeEventSpecifier Specifier { get; set; }
+    }
+
+    public delegate void SelectionChangedEventHandler(object item, SelectionChangedEventArgs e);
+
+    /// <summary>
     /// A command chosen from an item's context menu; a handler may cancel it.
     /// </summary>
     public class UICommandEventArgs : EventArgs

@@ -24,11 +24,11 @@ namespace MELMENEX.jaltaLor.UIControls
         {
             AllowDrop = true;
             HideSelection = false;
-            DragOver += delegate (object sender, DragEventArgs e) { GroupAddresses_DragOver(sender, e); };
-            DragDrop += delegate (object sender, DragEventArgs e) { GroupAddresses_DragDrop(sender, e); };
-            DragEnter += delegate (object sender, DragEventArgs e) { GroupAddresses_DragEnter(sender, e); };
-            KeyDown += delegate (object sender, KeyEventArgs e) { GroupAddresses_KeyDown(sender, e); };
-            BeforeExpand += delegate (object sender, TreeViewCancelEventArgs e) { OnBeforeExpand(sender, e); };
+            DragOver += GroupAddresses_DragOver;
+            DragDrop += GroupAddresses_DragDrop;
+            DragEnter += GroupAddresses_DragEnter;
+            KeyDown += GroupAddresses_KeyDown;
+            BeforeExpand += OnBeforeExpand;
         }
 
         /// <summary>

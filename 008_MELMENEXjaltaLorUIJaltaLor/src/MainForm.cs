@@ -96,15 +96,17 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             }
             foreach (object plugin in plugins)
             {
-                if (plugin is IPluginMenu)
-                    foreach (ToolStripMenuItem item in ((IPluginMenu)plugin).MenuItems(ForMenu.Views) ?? new ToolStripMenuItem[0])
+                IPluginMenu menu = plugin as IPluginMenu;
+                if (menu != null)
+                {
+                    foreach (ToolStripMenuItem item in menu.MenuItems(ForMenu.Views) ?? new ToolStripMenuItem[0])
                     {
                         item.Click += PluginMenuItem_Click;
                         viewsMenu.DropDownItems.Add(item);
                     }
-                if (plugin is IPluginMenu)
-                    foreach (ToolStripMenuItem item in ((IPluginMenu)plugin).Menus() ?? new ToolStripMenuItem[0])
+                    foreach (ToolStripMenuItem item in menu.Menus() ?? new ToolStripMenuItem[0])
                         menuStrip.Items.Add(item);
+                }
                 if (plugin is IPluginToolbar)
                     toolStrip.Items.AddRange(((IPluginToolbar)plugin).ToolBarButtons);
             }

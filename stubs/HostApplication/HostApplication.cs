@@ -18,6 +18,8 @@ public class HostApplication
     private readonly List<ushort> otherDevices = new List<ushort>();
     private readonly List<AssociationFlags> associationFlags = new List<AssociationFlags>();
     private readonly Dictionary<ushort, ObjectType> addressTypes = new Dictionary<ushort, ObjectType>();
+    private readonly Dictionary<string, string[]> roomFunctions = new Dictionary<string, string[]>();
+    private readonly Dictionary<string, string[]> functionRooms = new Dictionary<string, string[]>();
 
     /// <summary>
     /// Loads the host project from the data file, in ETS (true) or PowerProject mode.
@@ -47,33 +49,26 @@ public class HostApplication
                 AddETS(ETSGroupLevel.Sub, sub, mainGroup);
         }
         foreach (XmlElement room in root.SelectNodes("room"))
-        {
             rooms.Add(new Room(room.GetAttribute("name")));
-        }
         foreach (XmlElement function in root.SelectNodes("function"))
             functions.Add(new PPFunction(function.GetAttribute("name")));
-        roomFunctions = new Dictionary<string, string[]>();
-        functionRooms = new Dictionary<string, string[]>();
         foreach (XmlElement room in root.SelectNodes("room"))
             roomFunctions[room.GetAttribute("name")] = Names(room.SelectNodes("function"));
         foreach (XmlElement function in root.SelectNodes("function"))
             functionRooms[function.GetAttribute("name")] = Names(function.SelectNodes("room"));
         foreach (XmlElement address in root.SelectNodes("pushButtonAddress"))
         {
-            ppAddresses.Add(new PPAddress(AddressBase.ParseGroupAddress(address.GetAttribute("number")), address.GetAttribute("name"),
+            ppAddresses.Add(new PPAddress(PPAddress.GetNumber(address.GetAttribute("number")), address.GetAttribute("name"),
                 rooms.Find(r => r.Name == address.GetAttribute("room")), functions.Find(f => f.Name == address.GetAttribute("function")),
                 (ObjectType)Enum.Parse(typeof(ObjectType), address.GetAttribute("type"))));
         }
         foreach (XmlElement association in root.SelectNodes("association"))
         {
-            ushort number = AddressBase.ParseGroupAddress(association.GetAttribute("groupAddress"));
+            ushort number = PPAddress.GetNumber(association.GetAttribute("groupAddress"));
             associationFlags.Add(new AssociationFlags(number, association.GetAttribute("send") == "true", association.GetAttribute("groupSpeaker") == "true"));
             addressTypes[number] = (ObjectType)Enum.Parse(typeof(ObjectType), association.GetAttribute("type"));
         }
     }
-
-    private readonly Dictionary<string, string[]> roomFunctions;
-    private readonly Dictionary<string, string[]> functionRooms;
 
     private static string[] Names(XmlNodeList nodes)
     {
@@ -115,18 +110,13 @@ public class HostApplication
     public bool Exited { get; private set; }
 
     #region ETS
-    private ushort MainOf(ETSAddress address)
+    /// <summary>
+    /// The number of the group of that level the address lies in (the address itself included), or 0.
+    /// </summary>
+    private static ushort GroupOf(ETSAddress address, ETSGroupLevel groupLevel)
     {
         for (ETSAddress level = address; level != null; level = level.Parent as ETSAddress)
-            if (!level.IsRoot && level.GroupLevel == ETSGroupLevel.Main)
-                return level.Number;
-        return 0;
-    }
-
-    private ushort MiddleOf(ETSAddress address)
-    {
-        for (ETSAddress level = address; level != null; level = level.Parent as ETSAddress)
-            if (!level.IsRoot && level.GroupLevel == ETSGroupLevel.Middle)
+            if (!level.IsRoot && level.GroupLevel == groupLevel)
                 return level.Number;
         return 0;
     }
@@ -138,8 +128,8 @@ public class HostApplication
     public ETSAddress[] GetETSAddresses(ETSGroupLevel groupLevel, ushort main, ushort middle)
     {
         return etsAddresses.FindAll(a => a.GroupLevel == groupLevel
-            && (groupLevel == ETSGroupLevel.Main || MainOf(a) == main)
-            && (groupLevel != ETSGroupLevel.Sub || AddressLevel == Address.Level.TwoLevel || MiddleOf(a) == middle)).ToArray();
+            && (groupLevel == ETSGroupLevel.Main || GroupOf(a, ETSGroupLevel.Main) == main)
+            && (groupLevel != ETSGroupLevel.Sub || AddressLevel == Address.Level.TwoLevel || GroupOf(a, ETSGroupLevel.Middle) == middle)).ToArray();
     }
 
     /// <summary>
@@ -153,7 +143,7 @@ public class HostApplication
             if (!etsAddresses.Contains(address))
             {
                 ETSGroupLevel level = address.GroupLevel;
-                ushort main = MainOf(address), middle = MiddleOf(address);
+                ushort main = GroupOf(address, ETSGroupLevel.Main), middle = GroupOf(address, ETSGroupLevel.Middle);
                 if (Array.Exists(GetETSAddresses(level, main, middle), a => a.Number == address.Number))
                     continue;
                 etsAddresses.Add(address);
@@ -169,7 +159,7 @@ public class HostApplication
     public string GetChangedAddressName(ETSGroupLevel groupLevel, ushort main, ushort middle)
     {
         ETSAddress address = etsAddresses.Find(a => a.GroupLevel == groupLevel && a.Number == (groupLevel == ETSGroupLevel.Main ? main : middle)
-            && (groupLevel == ETSGroupLevel.Main || MainOf(a) == main));
+            && (groupLevel == ETSGroupLevel.Main || GroupOf(a, ETSGroupLevel.Main) == main));
         return address == null ? null : address.Name;
     }
     #endregion
