@@ -122,7 +122,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             get { return isInternal ? 2 : 1; }
         }
 
-        protected override Address LinkAddress
+        protected internal override Address LinkAddress
         {
             get { return IsRoot ? null : this; }
         }
@@ -234,7 +234,31 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             }
             else if (command == Command.Modify && !IsRoot)
             {
-                project.GroupAddressChanged(this, Number);
+                // an internal address is filed under its number: the entry follows a new one
+                int oldNumber = Number;
+                foreach (KeyValuePair<ushort, Address> entry in project.InternalAddresses)
+                {
+                    if (entry.Value == this)
+                        oldNumber = entry.Key;
+                }
+                if (isInternal && project.InternalAddresses.Remove((ushort)oldNumber))
+                    project.InternalAddresses.Add(Number, this);
+                project.GroupAddressChanged(this, oldNumber);
+            }
+        }
+
+        /// <summary>
+        /// A group address of an ETS host renamed through a link: the host's sub group takes the name.
+        /// </summary>
+        internal override void Save()
+        {
+            if (isInternal || !Project.IsETS)
+                return;
+            ETSAddress subGroup = new ETSAddress { Project = Project }.Find(Number);
+            if (subGroup != null)
+            {
+                subGroup.SetName(HasDefaultName ? null : Name);
+                subGroup.Save();
             }
         }
 

@@ -91,7 +91,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// <summary>
         /// The address by which communication objects link to this one, or null for a group of addresses.
         /// </summary>
-        protected abstract Address LinkAddress { get; }
+        protected internal abstract Address LinkAddress { get; }
+
+        /// <summary>
+        /// Hands the address to the host that keeps it; addresses of the device are kept by the project.
+        /// </summary>
+        internal virtual void Save()
+        {
+        }
 
         public override bool CanDrop(object data, DropAction dropAction)
         {

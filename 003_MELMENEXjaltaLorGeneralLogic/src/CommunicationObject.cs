@@ -20,7 +20,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             this.application = application;
             this.pdObject = pdObject;
-            Parent = application.Channel;
+            Parent = application;
         }
 
         public override string Name

@@ -240,9 +240,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     }
 
     /// <summary>
-    /// The application of a channel: its parameters and communication objects.
+    /// The application of a channel: its parameters and communication objects, whose parent it is.
     /// </summary>
-    public class Application
+    public class Application : Item
     {
         private readonly PD.Application pdApplication;
         private readonly Channel channel;
@@ -251,13 +251,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public Application(Channel channel, PD.Application pdApplication)
         {
+            Parent = channel;
             this.channel = channel;
             this.pdApplication = pdApplication;
             parameters = Array.ConvertAll(pdApplication.Parameters, p => Parameter.Create(p, channel, this));
             communicationObjects = Array.ConvertAll(pdApplication.CommunicationObjects, o => new CommunicationObject(this, o));
         }
 
-        public string Name
+        public override string Name
         {
             get { return pdApplication.Name; }
         }

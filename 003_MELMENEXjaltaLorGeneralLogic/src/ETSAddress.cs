@@ -154,7 +154,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             get { return IsRoot ? 5 : groupLevel == ETSGroupLevel.Main ? 2 : groupLevel == ETSGroupLevel.Middle ? 3 : 4; }
         }
 
-        protected override Address LinkAddress
+        protected internal override Address LinkAddress
         {
             get { return !IsRoot && groupLevel == ETSGroupLevel.Sub ? new Address(this) : null; }
         }
@@ -165,9 +165,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 if (IsRoot)
                     return new Command[] { Command.Add, Command.UpdateAfterSort, Command.SearchEnabled };
-                if (groupLevel == ETSGroupLevel.Sub)
-                    return new Command[] { Command.Modify, Command.Add, Command.Favourites, Command.SearchEnabled };
-                return new Command[] { Command.Add, Command.Modify, Command.UpdateAfterSort, Command.SearchEnabled };
+                return new Command[] { Command.Add, Command.Modify, Command.Delete, Command.UpdateAfterSort, Command.Favourites, Command.SearchEnabled };
             }
         }
 
@@ -215,7 +213,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             int next = number;
             for (int i = 0; i < count; i++)
             {
-                ETSAddress address = CreateNewChildAddress(next, defaultName, acceptName);
+                ETSAddress address = CreateNewChildAddress(next, defaultName, acceptName || i == 0);
                 if (children.Exists(c => c.Number == address.Number))
                     break;
                 children.Add(address);
@@ -225,16 +223,44 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             }
             Host.SaveETSAddresses(added.ToArray());
             subAddresses = null;
-            Project.GroupAddressChanged(this, number);
+            Project.GroupAddressChanged(this, Number);
         }
 
+        /// <summary>
+        /// The sub group of that group address among this address's groups, or null.
+        /// </summary>
+        internal ETSAddress Find(ushort number)
+        {
+            foreach (ETSAddress child in SubAddresses)
+            {
+                ETSAddress found = child.groupLevel == ETSGroupLevel.Sub ? (Address.GetNumber(child) == number ? child : null) : child.Find(number);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        internal override void Save()
+        {
+            Host.SaveETSAddresses(new ETSAddress[] { this });
+        }
+
+        /// <summary>
+        /// Modify: the changed address is saved. Delete: an address added in this session is
+        /// removed from the host.
+        /// </summary>
         public override void Execute(Command command)
         {
             if (command == Command.Modify && !IsRoot)
             {
-                Host.SaveETSAddresses(new ETSAddress[] { this });
                 ((ETSAddress)Parent).subAddresses = null;
-                Project.GroupAddressChanged(this, Number);
+                Project.GroupAddressChanged(this, Address.GetNumber(this));
+            }
+            else if (command == Command.Delete && IsNew)
+            {
+                Host.DeleteETSAddresses(new ETSAddress[] { this });
+                ((ETSAddress)Parent).subAddresses = null;
+                Project.GroupAddressDeleted(this);
             }
         }
     }

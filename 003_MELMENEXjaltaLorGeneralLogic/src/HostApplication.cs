@@ -23,6 +23,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     {
         ETSAddress[] SaveETSAddresses(ETSAddress[] addresses);
         ETSAddress[] GetETSAddresses(ETSGroupLevel groupLevel, ushort main, ushort middle);
+        void DeleteETSAddresses(ETSAddress[] addresses);
         string GetChangedAddressName(ETSGroupLevel groupLevel, ushort main, ushort middle);
     }
 
@@ -33,6 +34,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     {
         PPAddress[] GetAllPowerProjectAddresses();
         PPAddress[] SavePowerProjectAddresses(PPAddress[] addresses);
+        void DeletePowerProjectAddresses(PPAddress[] addresses);
         PPAddress[] GetAddresses(AddressParent addressParent, Guid parent, Guid parentParent);
         Room[] GetRooms(PPItemParent itemParent, Guid parent);
         PPFunction[] GetFunctions(PPItemParent itemParent, Guid parent);

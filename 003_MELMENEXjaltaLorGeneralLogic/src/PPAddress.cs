@@ -149,7 +149,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             Host.SavePowerProjectAddresses(new PPAddress[] { this });
         }
 
-        protected override Address LinkAddress
+        protected internal override Address LinkAddress
         {
             get { return IsRoot ? null : new Address(this); }
         }
@@ -160,7 +160,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 if (IsRoot)
                     return new Command[] { Command.UpdateAfterSort, Command.SearchEnabled };
-                return new Command[] { Command.Modify, Command.Add, Command.Favourites, Command.SearchEnabled };
+                return new Command[] { Command.Add, Command.Modify, Command.Delete, Command.UpdateAfterSort, Command.Favourites, Command.SearchEnabled };
             }
         }
 
@@ -171,12 +171,25 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             return CreateTemplateAddress(Project, IsRoot ? null : Parent, number);
         }
 
+        internal override void Save()
+        {
+            Host.SavePowerProjectAddresses(new PPAddress[] { this });
+        }
+
+        /// <summary>
+        /// Modify: the changed address is saved. Delete: an address added in this session is
+        /// removed from the host.
+        /// </summary>
         public override void Execute(Command command)
         {
             if (command == Command.Modify && !IsRoot)
             {
-                Host.SavePowerProjectAddresses(new PPAddress[] { this });
                 Project.GroupAddressChanged(this, Number);
+            }
+            else if (command == Command.Delete && IsNew)
+            {
+                Host.DeletePowerProjectAddresses(new PPAddress[] { this });
+                Project.GroupAddressDeleted(this);
             }
         }
 
@@ -193,9 +206,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             ushort next = number;
             for (int i = 0; i < count && GetNextFreeGroupAddress(project, next, ref next); i++)
             {
-                PPAddress address = new PPAddress(next, acceptName && !string.IsNullOrEmpty(defaultName) ? defaultName : null, room, function, objectType)
+                PPAddress address = new PPAddress(next, (acceptName || i == 0) && !string.IsNullOrEmpty(defaultName) ? defaultName : null, room, function, objectType)
                 {
-                    Parent = parent
+                    Parent = parent,
+                    IsNew = true
                 };
                 added.Add(address);
                 Host.SavePowerProjectAddresses(new PPAddress[] { address });
@@ -324,9 +338,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             return new Room(Name);
         }
 
+        /// <summary>
+        /// Adds the addresses filed under the function given and under the room that function is
+        /// filed under: the room chosen in the dialog, or else this one.
+        /// </summary>
         public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, PPFunction function)
         {
-            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, this, function);
+            Room room = function != null && function.Parent is Room ? (Room)function.Parent : this;
+            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, room, function);
         }
     }
 
@@ -369,9 +388,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             return new PPFunction(Name);
         }
 
+        /// <summary>
+        /// Adds the addresses filed under the room given and under the function that room is
+        /// filed under: the function chosen in the dialog, or else this one.
+        /// </summary>
         public void AddMoreAddresses(int count, ushort number, string defaultName, bool acceptName, ObjectType objectType, Room room)
         {
-            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, room, this);
+            PPFunction function = room != null && room.Parent is PPFunction ? (PPFunction)room.Parent : this;
+            PPAddress.AddMoreAddresses(this, count, number, defaultName, acceptName, objectType, room, function);
         }
     }
 }

@@ -168,9 +168,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         internal List<CommunicationObject> AllCommunicationObjects()
         {
             List<CommunicationObject> objects = new List<CommunicationObject>();
-            foreach (Device device in devices)
-                foreach (Channel channel in Channels(device))
-                    objects.AddRange(channel.Application.CommunicationObjects);
+            foreach (Channel channel in ImageChannels())
+            {
+                objects.AddRange(channel.Application.CommunicationObjects);
+            }
             return objects;
         }
 
@@ -237,17 +238,25 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         }
 
         /// <summary>
-        /// An address was added, renamed or renumbered: the associations to it follow its new
-        /// number, and the views are told.
+        /// An address was added, renamed or renumbered: the host keeps it, the associations to it
+        /// follow its new number and name, and the views are told.
         /// </summary>
         public void GroupAddressChanged(Item address, int oldNumber)
         {
             AddressBase changed = address as AddressBase;
-            if (changed != null && changed.Number != oldNumber)
+            if (changed != null && !changed.IsRoot)
             {
-                foreach (Association association in Associations.Get(oldNumber, changed.IsInternal))
-                    association.Address.Number = changed.Number;
-                SaveAssociations();
+                changed.Save();
+                Address link = changed.LinkAddress;
+                if (link != null)
+                {
+                    foreach (Association association in Associations.Get(oldNumber, link.IsInternal))
+                    {
+                        association.Address.Number = link.Number;
+                        association.Address.SetName(link.HasDefaultName ? null : link.Name);
+                    }
+                    SaveAssociations();
+                }
             }
             if (OnGroupAddressChanged != null)
                 OnGroupAddressChanged(address, new GroupAddressEventArgs());
@@ -265,8 +274,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         internal void GroupAddressDeleted(AddressBase address)
         {
-            foreach (Association association in Associations.Get(address.Number, address.IsInternal))
-                association.CommunicationObject.Remove(association);
+            Address link = address.LinkAddress;
+            if (link != null)
+            {
+                foreach (Association association in Associations.Get(link.Number, link.IsInternal))
+                {
+                    association.CommunicationObject.Remove(association);
+                }
+            }
             if (OnGroupAddressDeleted != null)
                 OnGroupAddressDeleted(address, new GroupAddressEventArgs());
         }

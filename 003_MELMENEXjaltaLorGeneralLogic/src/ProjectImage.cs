@@ -22,11 +22,17 @@ namespace MELMENEX.jaltaLor.GeneralLogic
     public partial class Project
     {
         /// <summary>
-        /// The channels of the logic module and of its modules, in image order.
+        /// The channels of the logic module and of its modules, then those of the general
+        /// functions, in image order.
         /// </summary>
         private List<Channel> ImageChannels()
         {
-            return Channels(devices[0]);
+            List<Channel> channels = new List<Channel>();
+            foreach (Device device in devices)
+            {
+                channels.AddRange(Channels(device));
+            }
+            return channels;
         }
 
         /// <summary>

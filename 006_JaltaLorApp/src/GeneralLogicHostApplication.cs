@@ -36,6 +36,11 @@ namespace JaltaLorApp
             return hostApplication.SavePowerProjectAddresses(addresses);
         }
 
+        void IPowerProject.DeletePowerProjectAddresses(PPAddress[] addresses)
+        {
+            hostApplication.DeletePowerProjectAddresses(addresses);
+        }
+
         PPAddress[] IPowerProject.GetAddresses(AddressParent addressParent, Guid parent, Guid parentParent)
         {
             return hostApplication.GetAddresses(addressParent, parent, parentParent);
@@ -127,6 +132,11 @@ namespace JaltaLorApp
         ETSAddress[] IETS.GetETSAddresses(ETSGroupLevel groupLevel, ushort main, ushort middle)
         {
             return hostApplication.GetETSAddresses(groupLevel, main, middle);
+        }
+
+        void IETS.DeleteETSAddresses(ETSAddress[] addresses)
+        {
+            hostApplication.DeleteETSAddresses(addresses);
         }
 
         string IETS.GetChangedAddressName(ETSGroupLevel groupLevel, ushort main, ushort middle)

@@ -23,6 +23,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
         private readonly ToolStrip toolStrip = new ToolStrip();
         private readonly List<DockContent> views = new List<DockContent>();
         private readonly FunctionTree functionTree = new FunctionTree();
+        private readonly GeneralFunctionTree generalFunctionTree = new GeneralFunctionTree();
         private readonly ParameterTree parameterTree = new ParameterTree();
         private readonly ParameterMatrix parameterMatrix = new ParameterMatrix();
         private readonly FavouritAddresses favourites = new FavouritAddresses();
@@ -57,7 +58,6 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             functionTree.Project = project;
             functionTree.Devices = project.Devices;
             functionTree.OnUICommand += OnUICommand;
-            GeneralFunctionTree generalFunctionTree = new GeneralFunctionTree();
             generalFunctionTree.Project = project;
             generalFunctionTree.Devices = project.Devices;
             generalFunctionTree.OnUICommand += OnUICommand;
@@ -160,8 +160,8 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
         }
 
         /// <summary>
-        /// A channel selected in a function tree shows its parameters: a matrix in the parameter
-        /// matrix, the others in the parameter tree.
+        /// A channel selected in a function tree shows its parameters, headed with the name of
+        /// that tree's view: a matrix in the parameter matrix, the others in the parameter tree.
         /// </summary>
         private void Project_SelectionChanged(object item, SelectionChangedEventArgs e)
         {
@@ -170,7 +170,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
                 return;
             Parameter[] parameters = channel.Application.Parameters;
             bool matrix = Array.Exists(parameters, p => p.ParameterType == PDBEnums.ParameterType.Matrix);
-            parameterTree.FunctionViewName = parameterMatrix.FunctionViewName = StringResources.LoadString("FunctionTree");
+            parameterTree.FunctionViewName = parameterMatrix.FunctionViewName = ((Control)e.Sender).Parent.Text;
             parameterTree.Parameters = matrix ? null : parameters;
             parameterMatrix.Parameters = matrix ? parameters : null;
             parameterTree.Visible = !matrix;
@@ -178,12 +178,16 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
         }
 
         /// <summary>
-        /// In search mode an address selected in an address tree marks the objects linked to it.
+        /// In search mode an address selected in an address tree marks the objects linked to it
+        /// in both function trees.
         /// </summary>
         private void AddressTree_AfterSelect(object sender, TreeViewEventArgs e)
         {
             if (GroupAddressesBase.IsSearchMode && e.Node.Tag is AddressBase && !((AddressBase)e.Node.Tag).IsRoot)
+            {
                 functionTree.SearchedAddress(project, (Item)e.Node.Tag);
+                generalFunctionTree.SearchedAddress(project, (Item)e.Node.Tag);
+            }
         }
 
         /// <summary>
@@ -195,7 +199,10 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             {
                 case Command.Find:
                     if (!e.Checked)
+                    {
                         functionTree.SearchedAddress(project, null);
+                        generalFunctionTree.SearchedAddress(project, null);
+                    }
                     break;
                 case Command.Favourites:
                     AddressBase address = item as AddressBase;

@@ -1,6 +1,7 @@
 // Stand-in for the hosting engineering program behind HostApplication (not to be had here): it
 // keeps the host project in memory, loaded from a data file (HostProject.xml beside it), answers
-// from that data and from what was saved, in ETS or PowerProject mode.
+// from that data and from what was saved, in ETS or PowerProject mode. It keeps its own copies of
+// the addresses: it hands out copies and takes over only what the program saves.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +15,7 @@ public class HostApplication
     private readonly List<Room> rooms = new List<Room>();
     private readonly List<PPFunction> functions = new List<PPFunction>();
     private readonly Dictionary<Guid, Item> filing = new Dictionary<Guid, Item>();
+    private readonly Dictionary<Guid, Item> handedOut = new Dictionary<Guid, Item>();
     private readonly List<PPAddress> ppAddresses = new List<PPAddress>();
     private readonly List<ushort> otherDevices = new List<ushort>();
     private readonly List<AssociationFlags> associationFlags = new List<AssociationFlags>();
@@ -127,9 +129,21 @@ public class HostApplication
     /// </summary>
     public ETSAddress[] GetETSAddresses(ETSGroupLevel groupLevel, ushort main, ushort middle)
     {
+        return Array.ConvertAll(FindETS(groupLevel, main, middle).ToArray(), new Converter<ETSAddress, ETSAddress>(Copy));
+    }
+
+    private List<ETSAddress> FindETS(ETSGroupLevel groupLevel, ushort main, ushort middle)
+    {
         return etsAddresses.FindAll(a => a.GroupLevel == groupLevel
             && (groupLevel == ETSGroupLevel.Main || GroupOf(a, ETSGroupLevel.Main) == main)
-            && (groupLevel != ETSGroupLevel.Sub || AddressLevel == Address.Level.TwoLevel || GroupOf(a, ETSGroupLevel.Middle) == middle)).ToArray();
+            && (groupLevel != ETSGroupLevel.Sub || AddressLevel == Address.Level.TwoLevel || GroupOf(a, ETSGroupLevel.Middle) == middle));
+    }
+
+    private ETSAddress Copy(ETSAddress address)
+    {
+        ETSAddress copy = new ETSAddress(address.GroupLevel, address.Number, address.HasDefaultName ? null : address.Name) { IsNew = address.IsNew };
+        handedOut[copy.ID] = address;
+        return copy;
     }
 
     /// <summary>
@@ -140,17 +154,45 @@ public class HostApplication
         List<ETSAddress> saved = new List<ETSAddress>();
         foreach (ETSAddress address in addresses)
         {
-            if (!etsAddresses.Contains(address))
+            Item kept;
+            ETSAddress record;
+            if (handedOut.TryGetValue(address.ID, out kept))
+            {
+                record = (ETSAddress)kept;
+                record.Number = address.Number;
+            }
+            else
             {
                 ETSGroupLevel level = address.GroupLevel;
                 ushort main = GroupOf(address, ETSGroupLevel.Main), middle = GroupOf(address, ETSGroupLevel.Middle);
-                if (Array.Exists(GetETSAddresses(level, main, middle), a => a.Number == address.Number))
+                if (FindETS(level, main, middle).Exists(a => a.Number == address.Number))
                     continue;
-                etsAddresses.Add(address);
+                ETSGroupLevel parentLevel = level == ETSGroupLevel.Sub && AddressLevel == Address.Level.ThreeLevel ? ETSGroupLevel.Middle : ETSGroupLevel.Main;
+                record = new ETSAddress(level, address.Number, null)
+                {
+                    Parent = level == ETSGroupLevel.Main ? null : FindETS(parentLevel, main, 0).Find(a => a.Number == (parentLevel == ETSGroupLevel.Main ? main : middle))
+                };
+                etsAddresses.Add(record);
+                handedOut[address.ID] = record;
             }
+            record.SetName(address.HasDefaultName ? null : address.Name);
+            record.IsNew = address.IsNew;
             saved.Add(address);
         }
         return saved.ToArray();
+    }
+
+    /// <summary>
+    /// Removes the addresses and the groups and addresses under them.
+    /// </summary>
+    public void DeleteETSAddresses(ETSAddress[] addresses)
+    {
+        foreach (ETSAddress address in addresses)
+        {
+            Item record;
+            if (handedOut.TryGetValue(address.ID, out record))
+                etsAddresses.RemoveAll(a => a == record || a.Parent == record || (a.Parent != null && a.Parent.Parent == record));
+        }
     }
 
     /// <summary>
@@ -167,7 +209,14 @@ public class HostApplication
     #region PowerProject
     public PPAddress[] GetAllPowerProjectAddresses()
     {
-        return ppAddresses.ToArray();
+        return Array.ConvertAll(ppAddresses.ToArray(), new Converter<PPAddress, PPAddress>(Copy));
+    }
+
+    private PPAddress Copy(PPAddress address)
+    {
+        PPAddress copy = new PPAddress(address.Number, address.HasDefaultName ? null : address.Name, address.Room, address.Function, address.ObjectType) { IsNew = address.IsNew };
+        handedOut[copy.ID] = address;
+        return copy;
     }
 
     /// <summary>
@@ -178,15 +227,39 @@ public class HostApplication
         List<PPAddress> saved = new List<PPAddress>();
         foreach (PPAddress address in addresses)
         {
-            if (!ppAddresses.Contains(address))
+            Item kept;
+            PPAddress record;
+            if (handedOut.TryGetValue(address.ID, out kept))
+            {
+                record = (PPAddress)kept;
+            }
+            else
             {
                 if (ppAddresses.Exists(a => a.Number == address.Number))
                     continue;
-                ppAddresses.Add(address);
+                record = new PPAddress(address.Number, null, null, null, address.ObjectType);
+                ppAddresses.Add(record);
+                handedOut[address.ID] = record;
             }
+            record.Number = address.Number;
+            record.SetName(address.HasDefaultName ? null : address.Name);
+            record.Room = address.Room;
+            record.Function = address.Function;
+            record.ObjectType = address.ObjectType;
+            record.IsNew = address.IsNew;
             saved.Add(address);
         }
         return saved.ToArray();
+    }
+
+    public void DeletePowerProjectAddresses(PPAddress[] addresses)
+    {
+        foreach (PPAddress address in addresses)
+        {
+            Item record;
+            if (handedOut.TryGetValue(address.ID, out record))
+                ppAddresses.Remove((PPAddress)record);
+        }
     }
 
     /// <summary>
@@ -239,13 +312,13 @@ public class HostApplication
         if (owner == null)
             return new PPAddress[0];
         Item outer = FindItem(parentParent);
-        return ppAddresses.FindAll(a =>
+        return Array.ConvertAll(ppAddresses.FindAll(a =>
         {
             Item room = a.Room, function = a.Function;
             if (addressParent == AddressParent.Room)
                 return room != null && room.Name == owner.Name && (outer == null || (function != null && function.Name == outer.Name));
             return function != null && function.Name == owner.Name && (outer == null || (room != null && room.Name == outer.Name));
-        }).ToArray();
+        }).ToArray(), new Converter<PPAddress, PPAddress>(Copy));
     }
     #endregion
 

@@ -122,5 +122,81 @@ namespace JaltaLor.Tests.Host
             Project.HostApplication.Exit();
             Assert.True(host.Exited);
         }
+
+        static CommunicationObject Object(Device device, int channel, int index)
+        {
+            return device.Channels[channel].Application.CommunicationObjects[index];
+        }
+
+        [Fact]
+        public void GeneralFunctionsLinkAndNewAddressesKeepTheirNameAndLeaveLinksAlone()
+        {
+            Open(true);
+            ETSAddress root = new ETSAddress { Project = project };
+            root.SubAddresses[0].SubAddresses[0].SubAddresses[1].Drop(Object(project.Devices[1], 0, 0), DropAction.Copy);
+            Assert.Equal(4u, host.Associations[0].ObjectNumber);
+            Assert.Equal(1, project.GetImage()[0]);
+            root.SubAddresses[0].SubAddresses[0].SubAddresses[0].Drop(Object(project.Devices[0], 0, 0), DropAction.Copy);
+            Assert.Equal(2, host.Associations.Length);
+
+            root.AddMoreAddresses(2, 2, "Heating", false);
+            Assert.Equal(new[] { "Lighting", "Blinds", "Heating", "Address 3" }, Names(root.SubAddresses));
+            Assert.Equal(2, Object(project.Devices[1], 0, 0).Associations[0].Address.Number);
+
+            // added in this session: new, and so deletable
+            ETSAddress heating = root.SubAddresses[2];
+            Assert.True(heating.IsNew);
+            heating.Execute(Command.Delete);
+            root.SubAddresses[0].Execute(Command.Delete);
+            Assert.Equal(new[] { "Lighting", "Blinds", "Address 3" }, Names(root.SubAddresses));
+        }
+
+        [Fact]
+        public void ARenamedLinkRenamesEveryLinkOfItsAddressInTheHost()
+        {
+            Open(true);
+            ETSAddress hall = new ETSAddress { Project = project }.SubAddresses[0].SubAddresses[0].SubAddresses[0];
+            hall.Drop(Object(project.Devices[0], 0, 0), DropAction.Copy);
+            hall.Drop(Object(project.Devices[0], 0, 2), DropAction.Copy);
+            Address link = Object(project.Devices[0], 0, 2).Associations[0].Address;
+            link.SetName("Hall spots");
+            project.GroupAddressChanged(link, link.Number);
+            Assert.Equal("0/0/1 Hall spots", Object(project.Devices[0], 0, 0).Associations[0].Name);
+            Assert.Equal("Hall spots", new ETSAddress { Project = project }.SubAddresses[0].SubAddresses[0].SubAddresses[0].Name);
+        }
+
+        [Fact]
+        public void ActionsAreFiledUnderTheChosenRoomRenamedInTheHostAndDeletedWhileNew()
+        {
+            Open(false);
+            Room hall = project.Rooms[0], kitchen = project.Rooms[1];
+            hall.AddMoreAddresses(2, PPAddress.GetNumber("0/0/3"), "Porch light", false, ObjectType.Switch, kitchen.Functions[0]);
+            Assert.Equal(new[] { "Kitchen light", "Kitchen blind", "Porch light", "Address 0/0/4" }, Names(kitchen.Addresses));
+
+            PPAddress porch = project.PPAddresses()[3];
+            porch.SetName("Porch lamp");
+            project.GroupAddressChanged(porch, porch.Number);
+            Assert.Equal("Porch lamp", kitchen.Addresses[2].Name);
+
+            kitchen.Addresses[2].Execute(Command.Delete);
+            hall.Addresses[0].Execute(Command.Delete);
+            Assert.Equal(4, PPAddress.AddressesCount);
+        }
+
+        [Fact]
+        public void ARenumberedInternalAddressIsFiledUnderItsNewNumber()
+        {
+            Open(true);
+            new Address(true) { Parent = project }.AddMoreAddresses(2, "Gate link", true, 10);
+            Address gate = project.InternalAddresses[10];
+            gate.Drop(Object(project.Devices[0], 0, 2), DropAction.Copy);
+            gate.Number = 15;
+            gate.Execute(Command.Modify);
+            Assert.Same(gate, project.InternalAddresses[15]);
+            Assert.False(project.InternalAddresses[11].IsValid(15));
+            gate.Execute(Command.Delete);
+            Assert.Equal(new ushort[] { 11 }, new System.Collections.Generic.List<ushort>(project.InternalAddresses.Keys).ToArray());
+            Assert.Empty(Object(project.Devices[0], 0, 2).Associations);
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using JaltaLorApp;
 using MELMENEX.jaltaLor.GeneralLogic;
 using MELMENEX.jaltaLor.PluginInterface;
+using MELMENEX.jaltaLor.UIControls;
 using MELMENEX.jaltaLor.UIJaltaLor;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
@@ -43,6 +44,25 @@ namespace JaltaLor.Tests.Start
             form.Close();
             Assert.Equal(project.GetImage(), host.Blob);
             Assert.True(host.Exited);
+        }
+
+        [Fact]
+        public void SelectionsAndSearchesReachTheViewsTheyComeFromAndBothFunctionTrees()
+        {
+            MainForm form = Program.Start(true);
+            form.Show();
+            System.Windows.Forms.Application.DoEvents();
+            Project project = Field<Project>(form, "project");
+            GeneralFunctionTree general = Field<GeneralFunctionTree>(form, "generalFunctionTree");
+            project.OnSelectionChanged(project.Devices[1].Channels[0], new SelectionChangedEventArgs(general));
+            Assert.Equal("General functions->Central", Field<ParameterTree>(form, "parameterTree")[0, 0].Value);
+
+            GroupAddressesBase addresses = Field<GroupAddressesBase[]>(form, "addressTrees")[0];
+            GroupAddressesBase.IsSearchMode = true;
+            addresses.SelectedNode = addresses.Nodes[0].Nodes[1];
+            GroupAddressesBase.IsSearchMode = false;
+            Assert.Same(addresses.Nodes[0].Nodes[1].Tag, general.SearchedGroupAddress);
+            form.Close();
         }
     }
 }

@@ -264,6 +264,31 @@ namespace JaltaLor.Tests.UIControls
             Assert.Equal("Central", Name(general, 0));
         }
 
+        [Fact]
+        public void SearchMarksTheObjectsOfAModuleLinkedToTheAddressAndClearsTheMarks()
+        {
+            FunctionTree tree = Show(new FunctionTree());
+            tree.Project = project;
+            tree.Devices = project.Devices;
+            project.Devices[0].SubSystems[0].AttachOption(1);
+            Address address = new Address(true) { Parent = project }.CreateNewChildAddress("", false, 3);
+            address.Drop(project.Devices[0].SubSystems[0].AttachedDevice.Channels[0].Application.CommunicationObjects[0], DropAction.Copy);
+            tree.ExpandAll();
+            tree.SearchedAddress(project, address);
+            Assert.Equal(Color.LightGreen, NameCell(tree, "Switching").BackColor);
+            tree.SearchedAddress(project, null);
+            Assert.NotEqual(Color.LightGreen, NameCell(tree, "3 Address 3").BackColor);
+        }
+
+        static SourceGrid2.Cells.Real.Cell NameCell(Grid grid, string name)
+        {
+            int row = FindRow(grid, name);
+            for (int c = 0; c < grid.ColumnsCount; c++)
+                if (grid[row, c] != null && name.Equals(grid[row, c].Value))
+                    return grid[row, c];
+            return null;
+        }
+
         HostApplication OpenHost(bool isETS)
         {
             HostApplication host = new HostApplication(isETS, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostProject.xml"));
