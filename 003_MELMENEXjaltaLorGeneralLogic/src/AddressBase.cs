@@ -129,6 +129,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         protected abstract AddressBase NewAddress();
 
         /// <summary>
+        /// The number before the name, as the address trees show it.
+        /// </summary>
+        public override string ToString()
+        {
+            return IsRoot ? Name : FormattedNumber + " " + Name;
+        }
+
+        /// <summary>
         /// Formats a group address number by the project's address level: main/middle/sub or main/sub.
         /// </summary>
         public static string FormatGroupAddress(ushort number)

@@ -185,7 +185,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         protected override Command[] Commands
         {
-            get { return new Command[] { Command.ObjectSettings }; }
+            get { return new Command[] { Command.ObjectSettings, Project.IsETS ? Command.DivertObject : Command.DivertAction }; }
         }
     }
 

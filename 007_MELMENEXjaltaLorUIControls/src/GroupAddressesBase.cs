@@ -107,8 +107,7 @@ namespace MELMENEX.jaltaLor.UIControls
         /// </summary>
         protected TreeNode CreateNode(Item item)
         {
-            AddressBase address = item as AddressBase;
-            string text = address != null && !address.IsRoot ? address.FormattedNumber + " " + item.Name : item.Name;
+            string text = item.ToString();
             TreeNode node = new TreeNode(text) { Tag = item, ToolTipText = text };
             int image = item.ImageIndex;
             if (item is Room)
@@ -182,12 +181,53 @@ namespace MELMENEX.jaltaLor.UIControls
                 Reload();
         }
 
+        /// <summary>
+        /// Builds the tree again from the project; the nodes that were shown take the place of the
+        /// new ones of the same text, with their items and children, and what was loaded or open
+        /// is so again, so that a dialog mirroring the tree keeps its nodes.
+        /// </summary>
         private void Reload()
         {
+            TreeNode[] shown = new TreeNode[Nodes.Count];
+            Nodes.CopyTo(shown, 0);
             Nodes.Clear();
             ClearSelNodes();
             rootNode = null;
             LoadAddresses(RootNode);
+            Adopt(Nodes, shown);
+        }
+
+        private void Adopt(TreeNodeCollection nodes, TreeNode[] shown)
+        {
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                TreeNode node = nodes[i];
+                foreach (TreeNode old in shown)
+                {
+                    if (old.Text != node.Text)
+                        continue;
+                    bool expanded = old.IsExpanded;
+                    if (old.Nodes.Count != 1 || old.Nodes[0].Tag != null)
+                        LoadAddressesFromParent(node);
+                    TreeNode[] children = new TreeNode[node.Nodes.Count], oldChildren = new TreeNode[old.Nodes.Count];
+                    node.Nodes.CopyTo(children, 0);
+                    old.Nodes.CopyTo(oldChildren, 0);
+                    node.Nodes.Clear();
+                    old.Nodes.Clear();
+                    old.Tag = node.Tag;
+                    old.ImageIndex = node.ImageIndex;
+                    old.SelectedImageIndex = node.SelectedImageIndex;
+                    nodes.RemoveAt(i);
+                    nodes.Insert(i, old);
+                    if (rootNode == node)
+                        rootNode = old;
+                    old.Nodes.AddRange(children);
+                    if (expanded)
+                        old.Expand();
+                    Adopt(old.Nodes, oldChildren);
+                    break;
+                }
+            }
         }
 
         protected virtual ContextMenu GetContextMenuForNode(TreeNode node)

@@ -191,12 +191,19 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
         }
 
         /// <summary>
-        /// Commands the views pass on: the search switched off, an address added to the favourites.
+        /// Commands the views pass on: an object linked to addresses chosen from the address tree,
+        /// the search switched off, an address added to the favourites.
         /// </summary>
         private void OnUICommand(Item item, UICommandEventArgs e)
         {
             switch (e.Command)
             {
+                case Command.DivertObject:
+                case Command.DivertAction:
+                    ChooseAddress dialog = new ChooseAddress(addressTrees[0], (CommunicationObject)item);
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                        item.Drop(dialog.ToConnectedAddresses, PDBEnums.DropAction.Copy);
+                    break;
                 case Command.Find:
                     if (!e.Checked)
                     {

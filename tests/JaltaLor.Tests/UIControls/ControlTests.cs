@@ -226,22 +226,25 @@ namespace JaltaLor.Tests.UIControls
         }
 
         [Fact]
-        public void ChooseAddressReturnsTheChosenAddresses()
+        public void LinkingAnObjectByCommandLinksTheAddressesChosenInTheDialog()
         {
-            Address root = new Address(true) { Parent = project };
-            root.AddMoreAddresses(2, "Flag", true, 10);
-            InternalAddresses tree = Show(new InternalAddresses());
-            tree.Project = project;
-            tree.Initialize();
-            CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[0];
-            ChooseAddress dialog = new ChooseAddress(tree, input);
-            WithDialog<ChooseAddress>(() => dialog.ShowDialog(), shown =>
+            MELMENEX.jaltaLor.UIJaltaLor.MainForm main = JaltaLorApp.Program.Start(true);
+            main.Show();
+            System.Windows.Forms.Application.DoEvents();
+            Project started = (Project)typeof(MELMENEX.jaltaLor.UIJaltaLor.MainForm).GetField("project", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
+            CommunicationObject input = started.Devices[0].Channels[0].Application.CommunicationObjects[1];
+            WithDialog<ChooseAddress>(() => Call(main, "OnUICommand", input, new UICommandEventArgs(Command.DivertObject)), dialog =>
             {
-                TreeView choice = Find<TreeView>(shown, t => true);
-                choice.SelectedNode = choice.Nodes[0].Nodes[1];
-                Button(shown, "OK").PerformClick();
+                MWTreeView choice = Find<MWTreeView>(dialog, t => true);
+                choice.Nodes[0].Nodes[0].Expand();
+                TreeNode groundFloor = choice.Nodes[0].Nodes[0].Nodes[0];
+                groundFloor.Expand();
+                choice.SelectedNode = groundFloor.Nodes[0];
+                choice.SelectNode(groundFloor.Nodes[1], false);
+                Button(dialog, "OK").PerformClick();
             });
-            Assert.Equal(new ushort[] { 11 }, Array.ConvertAll(dialog.ToConnectedAddresses, a => a.Number));
+            Assert.Equal(new[] { "0/0/1 Hall light", "0/0/2 Kitchen light" }, Array.ConvertAll(input.Associations, a => a.Name));
+            main.Close();
         }
 
         [Fact]
