@@ -134,7 +134,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 if (!isInternal)
                     return IsRoot ? new Command[] { Command.Sort, Command.Find } : new Command[] { Command.Properties, Command.Delete, Command.Sort, Command.Find };
                 return IsRoot ? new Command[] { Command.AddGA, Command.Sort, Command.Find }
-                    : new Command[] { Command.Change, Command.AddGA, Command.Delete, Command.Favourite, Command.Sort, Command.Find };
+                    : new Command[] { Command.AddGA, Command.Change, Command.Delete, Command.Sort, Command.Favourite, Command.Find };
             }
         }
 

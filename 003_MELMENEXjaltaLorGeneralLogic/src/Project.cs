@@ -210,6 +210,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         public event GroupAddressEventHandler OnGroupAddressChanged;
         public event GroupAddressEventHandler OnGroupAddressDeleted;
         public event GroupAddressEventHandler OnGroupAddressMoved;
+        public event GroupAddressEventHandler OnFavouritesChanged;
 
         /// <summary>
         /// While true, selection changes are not passed on.
@@ -286,14 +287,21 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 OnGroupAddressDeleted(address, new GroupAddressEventArgs());
         }
 
+        /// <summary>
+        /// An address was added to the favourites or removed from them: the views are told.
+        /// </summary>
         public void FavouritAdded(AddressBase address)
         {
             address.IsFavourite = true;
+            if (OnFavouritesChanged != null)
+                OnFavouritesChanged(address, new GroupAddressEventArgs());
         }
 
         public void FavouritDeleted(AddressBase address)
         {
             address.IsFavourite = false;
+            if (OnFavouritesChanged != null)
+                OnFavouritesChanged(address, new GroupAddressEventArgs());
         }
         #endregion
     }

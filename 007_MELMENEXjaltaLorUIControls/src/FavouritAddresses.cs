@@ -107,6 +107,7 @@ namespace MELMENEX.jaltaLor.UIControls
                     childNode.Text = string.Format("{0} [{1}]", baseAddress.Name, baseAddress.FormattedNumber);
                 }
             }
+            RootNode.Expand();
         }
 
         /// <summary>

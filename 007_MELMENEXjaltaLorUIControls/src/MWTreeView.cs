@@ -54,17 +54,26 @@ namespace MELMENEX.jaltaLor.UIControls
             ClearSelNodes(null);
         }
 
+        /// <summary>
+        /// Unselects the nodes but one; the selection starts a new table, so that a walk through
+        /// the old one goes on.
+        /// </summary>
         public void ClearSelNodes(TreeNode except)
         {
-            foreach (TreeNode node in new ArrayList(selNodes.Keys))
+            Hashtable kept = new Hashtable();
+            foreach (TreeNode node in selNodes.Keys)
             {
                 if (node != except)
                 {
                     node.BackColor = Color.Empty;
                     node.ForeColor = Color.Empty;
-                    selNodes.Remove(node);
+                }
+                else
+                {
+                    kept.Add(node, selNodes[node]);
                 }
             }
+            selNodes = kept;
         }
 
         public void SelectNode(TreeNode node, bool changeSelNode)

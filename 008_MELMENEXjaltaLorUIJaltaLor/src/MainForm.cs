@@ -73,6 +73,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
                 tree.AfterSelect += AddressTree_AfterSelect;
             }
             project.SelectionChanged += Project_SelectionChanged;
+            project.OnFavouritesChanged += new GroupAddressEventHandler(this.Project_FavouritesChanged);
 
             ToolStripMenuItem viewsMenu = new ToolStripMenuItem(StringResources.LoadString("Views"));
             AddView(viewsMenu, functionTree, "FunctionTree", DockState.DockLeft);
@@ -220,9 +221,16 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
                     else
                         project.ExternalFavourites[address is ETSAddress ? Address.GetNumber((ETSAddress)address) : address.Number] = address;
                     project.FavouritAdded(address);
-                    favourites.Initialize();
                     break;
             }
+        }
+
+        /// <summary>
+        /// The favourites view follows every addition and removal.
+        /// </summary>
+        private void Project_FavouritesChanged(object sender, GroupAddressEventArgs e)
+        {
+            favourites.Initialize();
         }
 
         /// <summary>

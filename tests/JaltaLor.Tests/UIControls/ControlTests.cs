@@ -315,20 +315,37 @@ namespace JaltaLor.Tests.UIControls
             Assert.Equal("0/0/2 Kitchen light", root.Nodes[0].Nodes[0].Nodes[1].Text);
         }
 
-        [Fact]
-        public void FavouritAddressesTakeDroppedAddresses()
+        static void DropOn(TreeView tree, TreeNode node, params AddressBase[] addresses)
         {
-            FavouritAddresses tree = Show(new FavouritAddresses());
-            tree.Project = project;
-            tree.Initialize();
-            Address root = new Address(true) { Parent = project };
-            root.AddMoreAddresses(1, "Night", true, 4);
-            Rectangle bounds = tree.Nodes[0].Bounds;
-            Point screen = tree.PointToScreen(new Point(bounds.X + 2, bounds.Y + 2));
-            DataObject data = new DataObject(typeof(AddressBase[]).FullName, new AddressBase[] { project.InternalAddresses[4] });
+            Point screen = tree.PointToScreen(new Point(node.Bounds.X + 2, node.Bounds.Y + 2));
+            DataObject data = new DataObject(typeof(AddressBase[]).FullName, addresses);
             Call(tree, "GroupAddresses_DragDrop", tree, new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Link, DragDropEffects.Link));
-            Assert.True(project.InternalAddresses[4].IsFavourite);
-            Assert.Same(project.InternalAddresses[4], project.InternalFavourites[4]);
+        }
+
+        [Fact]
+        public void FavouritesShowEachAdditionAndRemovalWithTheEntriesOfTheirView()
+        {
+            MELMENEX.jaltaLor.UIJaltaLor.MainForm main = JaltaLorApp.Program.Start(true);
+            main.Show();
+            System.Windows.Forms.Application.DoEvents();
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            Project started = (Project)typeof(MELMENEX.jaltaLor.UIJaltaLor.MainForm).GetField("project", flags).GetValue(main);
+            FavouritAddresses favourites = (FavouritAddresses)typeof(MELMENEX.jaltaLor.UIJaltaLor.MainForm).GetField("favourites", flags).GetValue(main);
+            new Address(true) { Parent = started }.AddMoreAddresses(1, "Gate link", true, 10);
+            DropOn(favourites, favourites.Nodes[0], started.InternalAddresses[10]);
+            Assert.True(favourites.Nodes[0].IsExpanded);
+            DropOn(favourites, favourites.Nodes[0], new ETSAddress { Project = started }.SubAddresses[0].SubAddresses[0].SubAddresses[0]);
+            Assert.Equal(new[] { "Hall light [0/0/1]", "Gate link [10]" }, new[] { favourites.Nodes[0].Nodes[0].Text, favourites.Nodes[0].Nodes[1].Text });
+            foreach (TreeNode node in favourites.Nodes[0].Nodes)
+            {
+                ContextMenu menu = (ContextMenu)Call(favourites, "GetContextMenuForNode", node);
+                Assert.Equal(new[] { Command.Modify, Command.Delete, Command.Sort, Command.Find }, menu.MenuItems.Cast<MenuItemCommand>().Select(m => m.Command).ToArray());
+            }
+
+            favourites.SelectNode(favourites.Nodes[0].Nodes[0], false);
+            Call(favourites, "GroupAddresses_KeyDown", favourites, new KeyEventArgs(Keys.Delete));
+            Assert.Equal("Gate link [10]", favourites.Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
+            main.Close();
         }
 
         [Fact]
