@@ -85,10 +85,10 @@ namespace MELMENEX.jaltaLor.UIControls
       // 
       // btOK
       // 
-      this.btOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+      this.btOK.DialogResult = System.Windows.Forms.DialogResult.None;
       this.btOK.Location = new System.Drawing.Point(213, 215);
       this.btOK.Name = "btOK";
-      this.btOK.Size = new System.Drawing.Size(63, 20);
+      this.btOK.Size = new System.Drawing.Size(63, 23);
       this.btOK.TabIndex = 3;
       this.btOK.Text = "&OK";
       this.btOK.Click += new System.EventHandler(this.btOK_Click);
@@ -98,7 +98,7 @@ namespace MELMENEX.jaltaLor.UIControls
       this.btCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
       this.btCancel.Location = new System.Drawing.Point(133, 215);
       this.btCancel.Name = "btCancel";
-      this.btCancel.Size = new System.Drawing.Size(67, 20);
+      this.btCancel.Size = new System.Drawing.Size(67, 23);
       this.btCancel.TabIndex = 2;
       this.btCancel.Text = "Abbrechen";
       // 
@@ -170,7 +170,7 @@ namespace MELMENEX.jaltaLor.UIControls
       if (IsSingleGroup &&  CommunicationObject.Associations.Length > 1)
       {
         System.Windows.Forms.MessageBox.Show(StringResources.LoadString("{FAC80518-2026-4adb-90FB-929929C9C66A}"), "", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
-        // Clearing DialogResult keeps the dialog open even though btOK has DialogResult.OK set.
+        // The dialog stays open for a correction: btOK sets DialogResult only once the values are kept.
         this.DialogResult = DialogResult.None;
         return;
       }
@@ -213,6 +213,7 @@ namespace MELMENEX.jaltaLor.UIControls
         CommunicationObject.Priority = 0x01;
       else if (state.Equals(priority[3]))
         CommunicationObject.Priority = 0x03;
+      this.DialogResult = DialogResult.OK;
     }
     protected override void OnLoad(EventArgs e)
     {

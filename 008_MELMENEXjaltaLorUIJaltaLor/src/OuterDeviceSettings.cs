@@ -152,7 +152,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnOK.Location = new System.Drawing.Point(174, 143);
             this.btnOK.Name = "btnOK";
-            this.btnOK.Size = new System.Drawing.Size(79, 21);
+            this.btnOK.Size = new System.Drawing.Size(79, 23);
             this.btnOK.TabIndex = 1;
             this.btnOK.Text = "OK";
             this.btnOK.UseVisualStyleBackColor = true;
@@ -163,7 +163,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(273, 143);
             this.btnCancel.Name = "btnCancel";
-            this.btnCancel.Size = new System.Drawing.Size(79, 21);
+            this.btnCancel.Size = new System.Drawing.Size(79, 23);
             this.btnCancel.TabIndex = 2;
             this.btnCancel.Text = "Abbrechen";
             this.btnCancel.UseVisualStyleBackColor = true;

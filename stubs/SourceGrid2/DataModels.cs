@@ -261,19 +261,21 @@ namespace SourceGrid2.DataModels
 
     public class EditorComboBox : EditorControlBase
     {
-        readonly ICollection standardValues;
-
         public EditorComboBox(Type valueType, ICollection standardValues, bool standardValuesExclusive) : base(valueType)
         {
-            this.standardValues = standardValues;
             StandardValues = standardValues;
         }
 
         public override Control CreateEditorControl()
         {
-            SourceLibrary.Windows.Forms.ComboBoxTyped box = new SourceLibrary.Windows.Forms.ComboBoxTyped();
-            box.Validator.StandardValues = StandardValues ?? standardValues;
-            return box;
+            return new SourceLibrary.Windows.Forms.ComboBoxTyped();
+        }
+
+        /// <summary>The editor hands its values to the combo box it edits with, whichever made it.</summary>
+        protected override void OnEditorAttached(ControlEventArgs e)
+        {
+            base.OnEditorAttached(e);
+            ((SourceLibrary.Windows.Forms.ComboBoxTyped)e.Control).Validator.StandardValues = StandardValues;
         }
 
         public SourceLibrary.Windows.Forms.ComboBoxTyped GetEditorComboBox(GridSubPanel panel)

@@ -167,17 +167,32 @@ namespace JaltaLor.Tests.UIControls
             return -1;
         }
 
+        /// <summary>
+        /// Edits a cell as a click on it does: its list drops down and the value is chosen.
+        /// </summary>
+        static void Choose(Grid grid, string name, string value)
+        {
+            int row = FindRow(grid, name);
+            WithDialog<SourceLibrary.Windows.Forms.DropDownCustom>(() => grid[row, 1].StartEdit(new Position(row, 1), null), dropDown =>
+            {
+                ListBox list = (ListBox)dropDown.InnerControl;
+                list.SelectedIndex = list.Items.IndexOf(value);
+                dropDown.Hide();
+            });
+        }
+
         [Fact]
-        public void ObjectSettingsWritesTheFlagsAndRefusesASingleGroupObjectWithTwoAddresses()
+        public void ObjectSettingsCellsSetTheFlagsAndASingleGroupObjectWithTwoAddressesIsRefused()
         {
             CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[0];
             ObjectSettings dialog = new ObjectSettings { CommunicationObject = input };
             dialog.Show();
             DefaultGrid grid = Find<DefaultGrid>(dialog, g => true);
-            int read = FindRow(grid, "Read"), transmit = FindRow(grid, "Transmit"), write = FindRow(grid, "Write");
-            grid[read, 1].Value = "On";
+            Choose(grid, "Read", "On");
+            Choose(grid, "Priority", "High");
             Button(dialog, "OK").PerformClick();
             Assert.True(input.ReadEnable);
+            Assert.Equal(0x01, input.Priority);
 
             Address root = new Address(true) { Parent = project };
             input.Drop(new Address[] { root.CreateNewChildAddress("", false, 1), root.CreateNewChildAddress("", false, 2) }, DropAction.Copy);
