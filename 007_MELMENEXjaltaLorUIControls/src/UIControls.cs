@@ -560,8 +560,8 @@ namespace MELMENEX.jaltaLor.UIControls
 	  int currentRow = this.Row;
 	  int currentColumn = this.Column;
 	  // The option is only attached when the selection actually changed, so reselecting the
-	  // current option writes and logs nothing.
-	  if (item.OptionIndex != selIndex)
+	  // current option or cancelling writes and logs nothing.
+	  if (!p_bCancel && item.OptionIndex != selIndex)
 	  {
 	    MELMENEX.jaltaLor.GeneralLogic.Logging.WriteLineStartTime(String.Format("{0}Attaching option {1} of item {2}.", "{8F99872B-EA51-46e3-AD08-1706D2506BFB}", selValue, item.Name));
 	    //Item disable -> no AttachOption

@@ -51,20 +51,40 @@ namespace Balloon.NET
             close.Location = new Point(Width - 20, 4);
             Location = new Point(AnchorPoint.X - 12, AnchorPoint.Y);
             Application.AddMessageFilter(this);
-            owner = Form.ActiveForm;
+            foreach (Form form in Application.OpenForms)
+                if (form != this && focused == null) focused = Focused(form);
             base.OnLoad(e);
         }
 
-        private Form owner;
+        private Control focused;
+
+        private static Control Focused(Control parent)
+        {
+            if (parent.Focused) return parent;
+            foreach (Control child in parent.Controls)
+            {
+                Control found = Focused(child);
+                if (found != null) return found;
+            }
+            return null;
+        }
 
         /// <summary>
-        /// The window that was active keeps the keyboard.
+        /// The window and control that had the keyboard keep it, once the balloon is shown.
         /// </summary>
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            if (owner != null && owner != this)
-                owner.Activate();
+            BeginInvoke((MethodInvoker)GiveBackFocus);
+        }
+
+        void GiveBackFocus()
+        {
+            if (focused != null)
+            {
+                focused.FindForm().Activate();
+                focused.Focus();
+            }
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -121,21 +121,30 @@ namespace SourceGrid2.DataModels
             controls.Remove(panel);
         }
 
-        /// <summary>Enter and leaving end the edit; Escape cancels it.</summary>
+        /// <summary>
+        /// Enter in the editor or in a control of it ends the edit, Escape cancels it; leaving ends
+        /// it, and cancels it when the value is refused.
+        /// </summary>
         protected virtual void OnEditorAttached(ControlEventArgs e)
         {
-            e.Control.KeyDown += delegate (object sender, KeyEventArgs k)
+            HandleKeys(e.Control);
+            e.Control.Leave += delegate { if (!EndCellEdit(false)) EndCellEdit(true); };
+        }
+
+        void HandleKeys(Control control)
+        {
+            control.KeyDown += delegate (object sender, KeyEventArgs k)
             {
                 if (k.KeyCode == Keys.Enter) { EndCellEdit(false); k.Handled = true; }
                 else if (k.KeyCode == Keys.Escape) { EndCellEdit(true); k.Handled = true; }
             };
-            e.Control.Leave += delegate { EndCellEdit(false); };
+            foreach (Control child in control.Controls) HandleKeys(child);
         }
 
-        void EndCellEdit(bool cancel)
+        bool EndCellEdit(bool cancel)
         {
             Cells.Real.Cell cell = EditCell as Cells.Real.Cell;
-            if (cell != null && cell.Grid != null) cell.EndEdit(cancel);
+            return cell == null || cell.Grid == null || cell.EndEdit(cancel);
         }
 
         /// <summary>

@@ -530,6 +530,9 @@ namespace SourceGrid2
             OnMouseUp(e);
         }
 
+        /// <summary>
+        /// The cells' own menus; the grid's ContextMenu is shown by WinForms, as for any control.
+        /// </summary>
         void ShowContextMenu(Position p, CellVirtual cell, Point location)
         {
             if ((ContextMenuStyle & ContextMenuStyle.CellContextMenu) != 0)
@@ -541,10 +544,6 @@ namespace SourceGrid2
                 ContextMenu popup = new ContextMenu();
                 foreach (MenuItem item in menu) popup.MenuItems.Add(item);
                 popup.Show(panel, location);
-            }
-            else if (ContextMenu != null && ContextMenu.MenuItems.Count > 0)
-            {
-                ContextMenu.Show(panel, location);
             }
         }
 

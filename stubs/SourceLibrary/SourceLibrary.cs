@@ -67,7 +67,7 @@ namespace SourceLibrary.Windows.Forms
             button.Text = "v";
             button.Width = 18;
             button.Dock = DockStyle.Right;
-            button.Click += delegate { OnDropDownOpen(EventArgs.Empty); };
+            button.Click += delegate { ShowList(); };
             textBox.Dock = DockStyle.Fill;
             Controls.Add(textBox);
             Controls.Add(button);
@@ -111,6 +111,25 @@ namespace SourceLibrary.Windows.Forms
         }
 
         public void SelectAllTextBox() { textBox.SelectAll(); }
+
+        /// <summary>The button drops down the list of the standard values; a click or Enter chooses one.</summary>
+        void ShowList()
+        {
+            OnDropDownOpen(EventArgs.Empty);
+            ListBox list = new ListBox { BorderStyle = BorderStyle.None, IntegralHeight = false, Width = Width };
+            if (validator.StandardValues != null)
+                foreach (object v in validator.StandardValues) list.Items.Add(validator.ValueToDisplayString(v));
+            list.Height = list.ItemHeight * Math.Max(1, list.Items.Count) + 2;
+            if (selectedIndex < list.Items.Count) list.SelectedIndex = selectedIndex;
+            using (DropDownCustom dropDown = new DropDownCustom(this, list))
+            {
+                list.Click += delegate { SelectedIndex = list.SelectedIndex; dropDown.Hide(); };
+                list.KeyDown += delegate (object s, KeyEventArgs k) { if (k.KeyCode == Keys.Enter) { SelectedIndex = list.SelectedIndex; dropDown.Hide(); } };
+                dropDown.ShowDropDown();
+            }
+            textBox.Focus();
+            OnDropDownClosed(EventArgs.Empty);
+        }
 
         public event EventHandler DropDownOpen;
         public event EventHandler DropDownClosed;

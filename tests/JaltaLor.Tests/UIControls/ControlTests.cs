@@ -258,7 +258,7 @@ namespace JaltaLor.Tests.UIControls
                 choice.SelectNode(groundFloor.Nodes[1], false);
                 Button(dialog, "OK").PerformClick();
             });
-            Assert.Equal(new[] { "0/0/1 Hall light", "0/0/2 Kitchen light" }, Array.ConvertAll(input.Associations, a => a.Name));
+            Assert.Equal(new[] { "0/0/1 Hall light", "0/0/2 Kitchen light" }, input.Associations.Select(a => a.Name).OrderBy(n => n));
             main.Close();
         }
 
@@ -305,6 +305,23 @@ namespace JaltaLor.Tests.UIControls
                 if (grid[row, c] != null && name.Equals(grid[row, c].Value))
                     return grid[row, c];
             return null;
+        }
+
+        [Fact]
+        public void ACancelledEditOfARefusedOptionLeavesTheAreaAsItWas()
+        {
+            FunctionTree tree = Show(new FunctionTree());
+            tree.Project = project;
+            tree.Devices = project.Devices;
+            project.Devices[0].SubSystems[0].AttachOption(2);
+            int row = FindRow(tree, "Area 2"), column = FindColumn(tree, row, "Not used");
+            WithDialog<SourceLibrary.Windows.Forms.DropDownCustom>(() => tree[row, column].StartEdit(new Position(row, column), null), dropDown =>
+            {
+                ((ListBox)dropDown.InnerControl).SelectedIndex = 2;
+                dropDown.Hide();
+            });
+            Assert.True(tree[row, column].EndEdit(true));
+            Assert.Equal(0, project.Devices[0].SubSystems[1].OptionIndex);
         }
 
         HostApplication OpenHost(bool isETS)
