@@ -19,7 +19,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             this.product = product;
             channels = new Channel[product.Channels.Length];
             for (int i = 0; i < channels.Length; i++)
-                channels[i] = new Channel(this, product.Channels[i], i + 1);
+                channels[i] = new Channel(this, product.Channels[i], i);
             subSystems = new SubSystem[product.SubSystems.Length];
             for (int i = 0; i < subSystems.Length; i++)
                 subSystems[i] = new SubSystem(this, product.SubSystems[i], i);
@@ -201,7 +201,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         }
 
         /// <summary>
-        /// The channel's number in its device, from 1.
+        /// The channel's number in its device, from 0.
         /// </summary>
         public int Number
         {

@@ -105,22 +105,25 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         }
 
         /// <summary>
-        /// True when the text is a time in the variable's range that a range and factor can give.
+        /// True when the text is a time in the variable's range that a range and factor can give;
+        /// with showMessage a refused time is told with the accepted range.
         /// </summary>
         public bool CheckValue(object value, bool showMessage)
         {
             ulong time, factor, range;
-            if (!TryParse(Convert.ToString(value), out time) || time < Variable.Min || time > Variable.Max)
-                return false;
+            bool valid = TryParse(Convert.ToString(value), out time) && time >= Variable.Min && time <= Variable.Max;
             try
             {
-                Timer.CalculateTime(ref time, Timer.Range.Options, Timer.Factor.Min, Timer.Factor.Max, out factor, out range);
-                return true;
+                if (valid)
+                    Timer.CalculateTime(ref time, Timer.Range.Options, Timer.Factor.Min, Timer.Factor.Max, out factor, out range);
             }
             catch (InvalidOperationException)
             {
-                return false;
+                valid = false;
             }
+            if (!valid && showMessage)
+                System.Windows.Forms.MessageBox.Show(FormatString);
+            return valid;
         }
 
         /// <summary>
@@ -171,9 +174,17 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             }
         }
 
+        /// <summary>
+        /// The format and the range, its lower end the first time the format shows that is accepted.
+        /// </summary>
         public override string FormatString
         {
-            get { return string.Format("{0} [{1} ... {2}]", FormatType == 'h' ? "hh:mm" : FormatType == 'm' ? "mm:ss" : FormatType == 'u' ? "mm:ss.fff" : FormatType == 's' ? "ss.fff" : "ms", Format(Variable.Min), Format(Variable.Max)); }
+            get
+            {
+                ulong step = FormatType == 'h' ? 60000UL : FormatType == 'm' ? 1000UL : 1UL;
+                return string.Format("{0} [{1} ... {2}]", FormatType == 'h' ? "hh:mm" : FormatType == 'm' ? "mm:ss" : FormatType == 'u' ? "mm:ss.fff" : FormatType == 's' ? "ss.fff" : "ms",
+                    Format((Variable.Min + step - 1) / step * step), Format(Variable.Max));
+            }
         }
     }
 }

@@ -38,7 +38,7 @@ namespace MELMENEX.jaltaLor.ProductDatabase
             });
             Application scenes = new Application("{D6CF955E-34A2-4D89-BE10-DB8C47D2EBE3}", new Parameter[] {
                 new DbParameter(0, 0, 0, 0, null, ParameterType.Matrix, null, "{D6CF955E-34A2-4D89-BE10-DB8C47D2EBE3}",
-                    SceneColumn(0, 0, "{8222A5E3-6FCA-4399-A603-B589C79BC540}"), SceneColumn(0, 1, "{99B46B6A-15B4-432B-9B15-F5CA3B626A47}"), SceneColumn(2, 2, "{2E04B224-3395-4C9A-9730-B52F9F9B9461}"), SceneColumn(4, 3, "{7BA3D398-E807-46C5-97B4-9B72F0DAA9D3}"))
+                    SceneColumn(0, "{8222A5E3-6FCA-4399-A603-B589C79BC540}"), SceneColumn(2, "{99B46B6A-15B4-432B-9B15-F5CA3B626A47}"), SceneColumn(4, "{2E04B224-3395-4C9A-9730-B52F9F9B9461}"), SceneColumn(6, "{7BA3D398-E807-46C5-97B4-9B72F0DAA9D3}"))
             }, new CommunicationObject[] {
                 new CommunicationObject(0, ObjectSize.byte_1, ObjectType.Scene, 3, "{C4E5E383-977A-4110-B9D6-C93D4B4A22C3}") { CommunicationEnable = true, WriteEnable = true }
             });
@@ -56,17 +56,18 @@ namespace MELMENEX.jaltaLor.ProductDatabase
         }
 
         /// <summary>
-        /// A scene column: the output's state and brightness in one scene (its names in column 0).
+        /// A column of the scene matrix: the output's state (off, on or left unchanged) and
+        /// brightness, outside the scenes in column 0 (beside the names), else in one scene.
         /// </summary>
-        static Parameter SceneColumn(uint address, int scene, string nameResourceID)
+        static Parameter SceneColumn(uint address, string nameResourceID)
         {
-            uint size = scene == 0 ? 0u : 1u;
-            Options onOff = new Options();
-            onOff["{0A04911E-CB8D-4A45-A027-5144CC62303A}"] = 0;
-            onOff["{A238933F-F49F-4F7E-89C1-B858AA4DE482}"] = 1;
+            Options states = new Options();
+            states["{0A04911E-CB8D-4A45-A027-5144CC62303A}"] = 0;
+            states["{A238933F-F49F-4F7E-89C1-B858AA4DE482}"] = 1;
+            states["{6D3C8E1F-2B47-4A95-9E0C-7F1A5B2D8C43}"] = 2;
             return new DbParameter(0, 0, 0, 0, null, ParameterType.HeaderLine, null, nameResourceID,
-                new DbParameter(address, size, 0x01, 0, 0, ParameterType.Option, new EnumVariable(onOff), "{421828E6-4365-4EF8-985B-2EC8C1A24E64}"),
-                new DbParameter(address + 1, size, 0xFF, 0, 100, ParameterType.Index, new UnsignedVariable(0, 100, 1), "{496EA5DF-07F9-40E7-9C38-9CDF2F7DAE09}"));
+                new DbParameter(address, 1, 0x03, 0, 0, ParameterType.Option, new EnumVariable(states), "{421828E6-4365-4EF8-985B-2EC8C1A24E64}"),
+                new DbParameter(address + 1, 1, 0xFF, 0, 100, ParameterType.Index, new UnsignedVariable(0, 100, 1), "{496EA5DF-07F9-40E7-9C38-9CDF2F7DAE09}"));
         }
     }
 

@@ -113,6 +113,8 @@ namespace JaltaLor.Tests.GeneralLogic
             Assert.Equal("10:00", duration.StringValue);
             Assert.True(duration.CheckCalculatedValue("10:05"));
             Assert.False(duration.CheckValue("99:59:00", false));
+            string[] ends = duration.FormatString.Split('[', ']')[1].Split(new[] { " ... " }, StringSplitOptions.None);
+            Assert.True(duration.CheckValue(ends[0], false) && duration.CheckValue(ends[1], false));
             Assert.Equal(7, changes.Count);
         }
 

@@ -64,7 +64,7 @@ namespace JaltaLor.Tests.Plugins
 
                 project.OnSelectionChanged(project.Devices[0].Channels[1], new SelectionChangedEventArgs(this));
                 Paint(dialog);
-                Assert.Equal(2, renderer.Drawn[renderer.Drawn.Count - 1].Item3);
+                Assert.Equal(1, renderer.Drawn[renderer.Drawn.Count - 1].Item3);
 
                 project.OnSelectionChanged(project.Devices[0], new SelectionChangedEventArgs(this));
                 Paint(dialog);

@@ -117,7 +117,7 @@ namespace JaltaLor.Tests.UIControls
         }
 
         [Fact]
-        public void ParameterMatrixColumnIsCopiedAndInserted()
+        public void ParameterMatrixColumnIsCopiedInsertedAndInverted()
         {
             ParameterMatrix matrix = Show(new ParameterMatrix());
             matrix.Project = project;
@@ -138,6 +138,10 @@ namespace JaltaLor.Tests.UIControls
             Assert.Equal(1, scene3.Parameters[0].Value);
             Assert.Equal(25, scene3.Parameters[1].Value);
             Assert.Equal("On", matrix[headerRow + 1, column3].Value);
+
+            PopUp(matrix, headerRow, column3)[2].PerformClick();
+            Assert.Equal(0, scene3.Parameters[0].Value);
+            Assert.Equal("Off", matrix[headerRow + 1, column3].Value);
         }
 
         /// <summary>
