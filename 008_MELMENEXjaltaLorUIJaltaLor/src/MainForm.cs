@@ -141,6 +141,19 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             views[0].Activate();
         }
 
+        /// <summary>
+        /// Closing, the main window closes the plug-ins' views, so that their own closing code runs.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            foreach (DockContent view in views)
+            {
+                if (view is IPluginDialog)
+                    view.Close();
+            }
+        }
+
         public IEnumerable Views
         {
             get { return views; }

@@ -70,7 +70,23 @@ namespace DockPanelTheme
             public DockPanel.IPanelIndicator CreatePanelIndicator(DockStyle style, ThemeBase theme) { return new PanelIndicator(style); }
         }
 
-        /// <summary>A pane's caption: its text on the caption colour.</summary>
+        /// <summary>A close box at the right of a caption or tab.</summary>
+        private static Rectangle CloseBox(Rectangle bounds)
+        {
+            int size = bounds.Height - 6;
+            return new Rectangle(bounds.Right - size - 3, bounds.Top + 3, size, size);
+        }
+
+        private static void DrawCloseBox(Graphics graphics, Rectangle box, Color color)
+        {
+            using (Pen pen = new Pen(color, 2))
+            {
+                graphics.DrawLine(pen, box.Left + 2, box.Top + 2, box.Right - 2, box.Bottom - 2);
+                graphics.DrawLine(pen, box.Left + 2, box.Bottom - 2, box.Right - 2, box.Top + 2);
+            }
+        }
+
+        /// <summary>A pane's caption: its text on the caption colour, and a close box that closes (hides) the view.</summary>
         private class Caption : DockPaneCaptionBase
         {
             public Caption(DockPane pane) : base(pane) { }
@@ -82,25 +98,62 @@ namespace DockPanelTheme
             {
                 base.OnPaint(e);
                 bool active = DockPane.IsActivated;
+                Color text = active ? SystemColors.ActiveCaptionText : SystemColors.InactiveCaptionText;
+                Rectangle box = CloseBox(ClientRectangle);
                 e.Graphics.FillRectangle(active ? SystemBrushes.ActiveCaption : SystemBrushes.InactiveCaption, ClientRectangle);
-                TextRenderer.DrawText(e.Graphics, DockPane.CaptionText, Font, ClientRectangle,
-                    active ? SystemColors.ActiveCaptionText : SystemColors.InactiveCaptionText, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+                TextRenderer.DrawText(e.Graphics, DockPane.CaptionText, Font, new Rectangle(0, 0, box.Left, Height), text, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+                DrawCloseBox(e.Graphics, box, text);
+            }
+
+            protected override void OnMouseDown(MouseEventArgs e)
+            {
+                if (!CloseBox(ClientRectangle).Contains(e.Location))
+                    base.OnMouseDown(e);
+            }
+
+            protected override void OnMouseUp(MouseEventArgs e)
+            {
+                if (e.Button == MouseButtons.Left && CloseBox(ClientRectangle).Contains(e.Location))
+                    DockPane.CloseActiveContent();
+                else
+                    base.OnMouseUp(e);
             }
         }
 
-        /// <summary>A pane's tabs, side by side, the active one raised; none for a single tool window.</summary>
+        /// <summary>
+        /// A pane's tabs, side by side and narrowed to fit it, so that every tab shows; the active
+        /// one white and underlined, with a close box on a document's; none for a single tool window.
+        /// </summary>
         private class Strip : DockPaneStripBase
         {
             public Strip(DockPane pane) : base(pane) { SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true); }
 
             private bool Shown { get { return Tabs.Count > 1 || DockPane.DockState == DockState.Document; } }
+            private bool IsDocument { get { return DockPane.DockState == DockState.Document; } }
 
             protected override int MeasureHeight() { return Shown ? Font.Height + 8 : 0; }
-            protected override void EnsureTabVisible(IDockContent content) { }
+            protected override void EnsureTabVisible(IDockContent content) { Invalidate(); }
+
+            private int NaturalWidth(int index)
+            {
+                return TextRenderer.MeasureText(Tabs[index].Content.DockHandler.TabText ?? "", Font).Width + (IsDocument ? 16 + Height : 16);
+            }
 
             private int TabWidth(int index)
             {
-                return TextRenderer.MeasureText(Tabs[index].Content.DockHandler.TabText ?? "", Font).Width + 16;
+                int total = 0;
+                for (int i = 0; i < Tabs.Count; i++) total += NaturalWidth(i);
+                return total <= ClientSize.Width ? NaturalWidth(index) : NaturalWidth(index) * ClientSize.Width / total;
+            }
+
+            protected override void OnMouseUp(MouseEventArgs e)
+            {
+                int index = HitTest(e.Location);
+                if (e.Button == MouseButtons.Left && IsDocument && index >= 0 && Tabs[index].Content == DockPane.ActiveContent
+                    && CloseBox(GetTabBounds(Tabs[index])).Contains(e.Location))
+                    DockPane.CloseActiveContent();
+                else
+                    base.OnMouseUp(e);
             }
 
             protected override Rectangle GetTabBounds(Tab tab)
@@ -139,8 +192,16 @@ namespace DockPanelTheme
                     bool active = Tabs[i].Content == DockPane.ActiveContent;
                     e.Graphics.FillRectangle(active ? SystemBrushes.Window : SystemBrushes.Control, bounds);
                     e.Graphics.DrawRectangle(SystemPens.ControlDark, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
-                    TextRenderer.DrawText(e.Graphics, Tabs[i].Content.DockHandler.TabText, Font, bounds, SystemColors.ControlText,
-                        TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+                    if (active)
+                        e.Graphics.FillRectangle(SystemBrushes.Highlight, bounds.X, bounds.Bottom - 3, bounds.Width, 3);
+                    Rectangle text = bounds;
+                    if (active && IsDocument)
+                    {
+                        text.Width = CloseBox(bounds).Left - bounds.Left;
+                        DrawCloseBox(e.Graphics, CloseBox(bounds), SystemColors.ControlText);
+                    }
+                    TextRenderer.DrawText(e.Graphics, Tabs[i].Content.DockHandler.TabText, Font, text, SystemColors.ControlText,
+                        TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
                 }
             }
         }

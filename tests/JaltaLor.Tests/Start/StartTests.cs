@@ -23,7 +23,7 @@ namespace JaltaLor.Tests.Start
         }
 
         [Fact]
-        public void MainWindowListsTheViewsAndThePluginAndSavesTheImageOnClosing()
+        public void MainWindowListsTheViewsAndThePluginAndEndsTheRendererAndSavesTheImageOnClosing()
         {
             MainForm form = Program.Start(true);
             form.Show();
@@ -41,7 +41,10 @@ namespace JaltaLor.Tests.Start
 
             Project project = Field<Project>(form, "project");
             HostApplication host = Field<HostApplication>(Project.HostApplication, "hostApplication");
+            PropertyInfo initialized = preview.GetType().GetProperty("Initialized", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)initialized.GetValue(preview));
             form.Close();
+            Assert.False((bool)initialized.GetValue(preview));
             Assert.Equal(project.GetImage(), host.Blob);
             Assert.True(host.Exited);
         }
