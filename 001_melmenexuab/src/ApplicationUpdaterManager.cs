@@ -13,6 +13,12 @@ namespace melmenex.uab
     {
         private static readonly ApplicationUpdaterManager updater = new ApplicationUpdaterManager();
 
+        /// <summary>
+        /// Held while a finished download is checked and while downloaded updates are activated,
+        /// so that only a download that passed its check is activated.
+        /// </summary>
+        private readonly object checking = new object();
+
         public event DownloadStartedEventHandler DownloadStarted;
         public event DownloadProgressEventHandler DownloadProgress;
         public event DownloadErrorEventHandler DownloadError;
@@ -94,34 +100,53 @@ namespace melmenex.uab
             task.State = UpdaterTaskState.Downloading;
             RegistryManager.Current.RegisterTask(task);
             IDownloader downloader = (IDownloader)System.Activator.CreateInstance(Type.GetType(MgmtFactory.MgmtAppConfiguration.DownloaderTypeName, true));
-            downloader.DownloadStarted += delegate (object sender, TaskEventArgs e)
-            {
-                if (DownloadStarted != null) DownloadStarted(this, new DownloadStartedEventArgs(e.Task.Manifest));
-            };
-            downloader.DownloadProgress += delegate (object sender, DownloadTaskProgressEventArgs e)
-            {
-                if (DownloadProgress != null) DownloadProgress(this, new DownloadProgressEventArgs(e.Task.Manifest, e, e.Task.State));
-            };
-            downloader.DownloadError += delegate (object sender, DownloadTaskErrorEventArgs e)
-            {
-                OnDownloadError(e.Task, e.Exception);
-            };
-            downloader.DownloadCompleted += delegate (object sender, TaskEventArgs e)
+            downloader.DownloadStarted += new DownloadTaskStartedEventHandler(this.Downloader_DownloadStarted);
+            downloader.DownloadProgress += new DownloadTaskProgressEventHandler(this.Downloader_DownloadProgress);
+            downloader.DownloadError += new DownloadTaskErrorEventHandler(this.Downloader_DownloadError);
+            downloader.DownloadCompleted += new DownloadTaskCompletedEventHandler(this.Downloader_DownloadCompleted);
+            downloader.BeginDownload(task);
+        }
+
+        #region downloader events
+        private void Downloader_DownloadStarted(object sender, TaskEventArgs e)
+        {
+            if (DownloadStarted != null)
+                DownloadStarted(this, new DownloadStartedEventArgs(e.Task.Manifest));
+        }
+
+        private void Downloader_DownloadProgress(object sender, DownloadTaskProgressEventArgs e)
+        {
+            if (DownloadProgress != null)
+                DownloadProgress(this, new DownloadProgressEventArgs(e.Task.Manifest, e, e.Task.State));
+        }
+
+        private void Downloader_DownloadError(object sender, DownloadTaskErrorEventArgs e)
+        {
+            OnDownloadError(e.Task, e.Exception);
+        }
+
+        /// <summary>
+        /// The listeners check the finished download; one that refuses it (a file does not match
+        /// its signature) makes it a download error. No activation runs meanwhile.
+        /// </summary>
+        private void Downloader_DownloadCompleted(object sender, TaskEventArgs e)
+        {
+            lock (checking)
             {
                 e.Task.State = UpdaterTaskState.Downloaded;
                 RegistryManager.Current.RegisterTask(e.Task);
                 try
                 {
-                    if (DownloadCompleted != null) DownloadCompleted(this, new ManifestEventArgs(e.Task.Manifest, e.Task.TaskId));
+                    if (DownloadCompleted != null)
+                        DownloadCompleted(this, new ManifestEventArgs(e.Task.Manifest, e.Task.TaskId));
                 }
                 catch (Exception ex)
                 {
-                    // the download was refused, e.g. a file does not match its signature
                     OnDownloadError(e.Task, ex);
                 }
-            };
-            downloader.BeginDownload(task);
+            }
         }
+        #endregion
 
         private void OnDownloadError(UpdaterTask task, Exception exception)
         {
@@ -135,6 +160,14 @@ namespace melmenex.uab
         /// Activates every downloaded update: its activation tasks install it, and the task is done.
         /// </summary>
         public void ResumePendingUpdates()
+        {
+            lock (checking)
+            {
+                ResumeDownloadedUpdates();
+            }
+        }
+
+        private void ResumeDownloadedUpdates()
         {
             foreach (UpdaterTask task in RegistryManager.Current.GetTasks())
             {

@@ -38,10 +38,13 @@ namespace melmenex.uab
 
         public void SaveActualState()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(StateFile));
-            using (FileStream stream = File.Create(StateFile))
+            lock (this)
             {
-                new BinaryFormatter().Serialize(stream, this);
+                Directory.CreateDirectory(Path.GetDirectoryName(StateFile));
+                using (FileStream stream = File.Create(StateFile))
+                {
+                    new BinaryFormatter().Serialize(stream, this);
+                }
             }
         }
 
@@ -67,29 +70,40 @@ namespace melmenex.uab
         }
 
         /// <summary>
-        /// Sets the overall state and that of the chosen update with the given id.
+        /// Sets the overall state and that of the chosen update with the given id, and keeps the
+        /// state with the manifests it stands for, so that a later start resumes from it.
         /// </summary>
         public void SetUpdateState(UpdateState state, string manifestId, bool success)
         {
-            updateState = state;
-            if (manifestId != null && ManifestsToApply != null)
+            lock (this)
             {
-                ManifestInfo info = ManifestsToApply.Find(m => m.ManifestId == manifestId);
-                if (info != null)
+                updateState = state;
+                if (manifestId != null && ManifestsToApply != null)
                 {
-                    info.UpdateState = state;
+                    foreach (ManifestInfo info in ManifestsToApply)
+                    {
+                        if (info.ManifestId == manifestId)
+                            info.UpdateState = state;
+                    }
                 }
+                SaveActualState();
             }
         }
 
         public void DownloadStarted(string manifestId)
         {
-            bytesDownloaded[manifestId] = 0;
+            lock (this)
+            {
+                bytesDownloaded[manifestId] = 0;
+            }
         }
 
         public void DownloadProgress(string manifestId, long bytes, UpdaterTaskState taskState)
         {
-            bytesDownloaded[manifestId] = bytes;
+            lock (this)
+            {
+                bytesDownloaded[manifestId] = bytes;
+            }
         }
 
         public MgmtMainManifest MainManifest

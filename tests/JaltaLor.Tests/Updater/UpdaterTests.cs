@@ -121,5 +121,52 @@ namespace JaltaLor.Tests.Updater
             Assert.Equal(UpdateState.ActivationCompleted, next.UpdateState);
             Assert.Equal(UpdateState.ActivationCompleted, next.ActualStateInfo.ManifestsToApply[0].UpdateState);
         }
+
+        [Fact]
+        public void ADownloadIsNotInstalledWhileItIsCheckedNorWhenRefused()
+        {
+            File.AppendAllText(Server + "/updates/db/Data.txt", " changed");
+            Launcher launcher = null;
+            Thread apply = null;
+            // an apply asked for while the finished download is being checked
+            DownloadCompletedEventHandler applyMeanwhile = (sender, e) =>
+            {
+                apply = new Thread(() => launcher.ApplyUpdates(Launcher.ProcessMethod.Synchron));
+                apply.Start();
+                apply.Join(500);
+            };
+            ApplicationUpdaterManager.GetUpdater().DownloadCompleted += applyMeanwhile;
+            try
+            {
+                launcher = Start();
+                launcher.DownloadUpdates(new[] { launcher.GetManifestInfoFromUpdateType("ProductDatabase") });
+                WaitFor(launcher, UpdateState.DownloadError);
+                apply.Join();
+            }
+            finally
+            {
+                ApplicationUpdaterManager.GetUpdater().DownloadCompleted -= applyMeanwhile;
+            }
+            Assert.False(File.Exists(Path.Combine(Installed, "Data.txt")));
+            launcher.End(true);
+        }
+
+        [Fact]
+        public void ARefusedDownloadIsFetchedAgainByTheNextStartAndInstalledOnceGood()
+        {
+            string data = File.ReadAllText(Server + "/updates/db/Data.txt");
+            File.AppendAllText(Server + "/updates/db/Data.txt", " changed");
+            // this start is left without an end, as a program stopped there
+            Launcher first = Download();
+            File.WriteAllText(Server + "/updates/db/Data.txt", data);
+            Launcher next = new Launcher();
+            next.UpdateStateChanged += (sender, e) => changed.Set();
+            next.Start();
+            WaitFor(next, UpdateState.DownloadCompleted);
+            next.ApplyUpdates(Launcher.ProcessMethod.Synchron);
+            Assert.Equal("product data 2", File.ReadAllText(Path.Combine(Installed, "Data.txt")));
+            first.End(true);
+            next.End(true);
+        }
     }
 }
