@@ -86,7 +86,7 @@ namespace melmenex.uab
             {
                 if (task.State != UpdaterTaskState.Downloading && task.State != UpdaterTaskState.DownloadError)
                     continue;
-                foreach (MgmtManifestBase manifest in stateInfo.Manifests ?? new MgmtManifestBase[0])
+                foreach (MgmtManifestBase manifest in stateInfo.Manifests)
                 {
                     if (manifest.Equals(task.Manifest))
                         manifest.Apply = false;

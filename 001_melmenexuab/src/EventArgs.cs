@@ -4,28 +4,43 @@ namespace melmenex.uab
 {
     public class ManifestEventArgs : EventArgs
     {
-        public ManifestEventArgs(MgmtManifestBase manifest, Guid taskId) { Manifest = manifest; TaskId = taskId; }
+        public ManifestEventArgs(MgmtManifestBase manifest, Guid taskId)
+        {
+            Manifest = manifest;
+            TaskId = taskId;
+        }
         public MgmtManifestBase Manifest { get; private set; }
         public Guid TaskId { get; private set; }
     }
 
     public class ManifestErrorEventArgs : EventArgs
     {
-        public ManifestErrorEventArgs(MgmtManifestBase manifest, Exception exception) { Manifest = manifest; Exception = exception; }
+        public ManifestErrorEventArgs(MgmtManifestBase manifest, Exception exception)
+        {
+            Manifest = manifest;
+            Exception = exception;
+        }
         public MgmtManifestBase Manifest { get; private set; }
         public Exception Exception { get; private set; }
     }
 
     public class ActivationCompleteEventArgs : EventArgs
     {
-        public ActivationCompleteEventArgs(MgmtManifestBase manifest, bool success) { Manifest = manifest; Success = success; }
+        public ActivationCompleteEventArgs(MgmtManifestBase manifest, bool success)
+        {
+            Manifest = manifest;
+            Success = success;
+        }
         public MgmtManifestBase Manifest { get; private set; }
         public bool Success { get; private set; }
     }
 
     public class DownloadStartedEventArgs : EventArgs
     {
-        public DownloadStartedEventArgs(MgmtManifestBase manifest) { Manifest = manifest; }
+        public DownloadStartedEventArgs(MgmtManifestBase manifest)
+        {
+            Manifest = manifest;
+        }
         public MgmtManifestBase Manifest { get; private set; }
     }
 
@@ -50,13 +65,19 @@ namespace melmenex.uab
 
     public class TaskEventArgs : EventArgs
     {
-        public TaskEventArgs(UpdaterTask task) { Task = task; }
+        public TaskEventArgs(UpdaterTask task)
+        {
+            Task = task;
+        }
         public UpdaterTask Task { get; private set; }
     }
 
     public class DownloadTaskErrorEventArgs : TaskEventArgs
     {
-        public DownloadTaskErrorEventArgs(UpdaterTask task, Exception exception) : base(task) { Exception = exception; }
+        public DownloadTaskErrorEventArgs(UpdaterTask task, Exception exception) : base(task)
+        {
+            Exception = exception;
+        }
         public Exception Exception { get; private set; }
     }
 

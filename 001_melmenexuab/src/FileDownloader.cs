@@ -46,7 +46,15 @@ namespace melmenex.uab
 
         public void BeginDownload(UpdaterTask task)
         {
-            new Thread(() => Download(task, TimeSpan.MaxValue)) { Name = "FileDownloader", IsBackground = true }.Start();
+            Thread thread = new Thread(new ParameterizedThreadStart(this.DownloadTask));
+            thread.Name = "FileDownloader";
+            thread.IsBackground = true;
+            thread.Start(task);
+        }
+
+        private void DownloadTask(object task)
+        {
+            Download((UpdaterTask)task, TimeSpan.MaxValue);
         }
 
         public bool CancelDownload(UpdaterTask task)

@@ -13,7 +13,7 @@ namespace melmenex.uab
 
         public FilesCollection(manifestFile[] files)
         {
-            this.files = files ?? new manifestFile[0];
+            this.files = files == null ? new manifestFile[0] : files;
         }
 
         public int Count

@@ -3,7 +3,8 @@ using System;
 namespace melmenex.uab
 {
     /// <summary>
-    /// An update on offer as the user sees it, and the state of its download and activation.
+    /// An update on offer as the user sees it, and the state of its download and activation; of
+    /// its location, size and link the updater keeps none.
     /// </summary>
     [Serializable]
     public class ManifestInfo
@@ -11,15 +12,9 @@ namespace melmenex.uab
         public ManifestInfo(string manifestId, string location, string fileSize, string link)
         {
             ManifestId = manifestId;
-            Location = location;
-            FileSize = fileSize;
-            Link = link;
         }
 
         public string ManifestId { get; private set; }
-        public string Location { get; private set; }
-        public string FileSize { get; private set; }
-        public string Link { get; private set; }
         public UpdateState UpdateState { get; set; }
     }
 }

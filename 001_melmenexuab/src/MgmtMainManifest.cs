@@ -28,7 +28,7 @@ namespace melmenex.uab
 
         public manifest[] IncludedManifests
         {
-            get { return mainManifest.manifests ?? new manifest[0]; }
+            get { return mainManifest.manifests == null ? new manifest[0] : mainManifest.manifests; }
         }
     }
 }

@@ -13,6 +13,11 @@ namespace melmenex.uab
     public class StateInfo
     {
         private const string StateFileName = "state.bin";
+
+        /// <summary>
+        /// Held while a state changes or is saved, by every launcher of the program: they share the file.
+        /// </summary>
+        private static readonly object saving = new object();
         private UpdateState updateState;
         private MgmtManifestBase[] manifests;
         private MgmtMainManifest mainManifest;
@@ -38,7 +43,7 @@ namespace melmenex.uab
 
         public void SaveActualState()
         {
-            lock (this)
+            lock (saving)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(StateFile));
                 using (FileStream stream = File.Create(StateFile))
@@ -75,7 +80,7 @@ namespace melmenex.uab
         /// </summary>
         public void SetUpdateState(UpdateState state, string manifestId, bool success)
         {
-            lock (this)
+            lock (saving)
             {
                 updateState = state;
                 if (manifestId != null && ManifestsToApply != null)
@@ -92,7 +97,7 @@ namespace melmenex.uab
 
         public void DownloadStarted(string manifestId)
         {
-            lock (this)
+            lock (saving)
             {
                 bytesDownloaded[manifestId] = 0;
             }
@@ -100,7 +105,7 @@ namespace melmenex.uab
 
         public void DownloadProgress(string manifestId, long bytes, UpdaterTaskState taskState)
         {
-            lock (this)
+            lock (saving)
             {
                 bytesDownloaded[manifestId] = bytes;
             }
@@ -134,7 +139,9 @@ namespace melmenex.uab
                 manifests = value;
                 mainManifest = null;
                 updateManifests.Clear();
-                foreach (MgmtManifestBase manifest in value ?? new MgmtManifestBase[0])
+                if (value == null)
+                    return;
+                foreach (MgmtManifestBase manifest in value)
                 {
                     if (manifest is MgmtMainManifest)
                         mainManifest = (MgmtMainManifest)manifest;
@@ -146,8 +153,15 @@ namespace melmenex.uab
 
         public ManifestInfo GetManifestInfo(MgmtManifestBase manifest)
         {
-            ManifestInfo info = ManifestsToApply == null ? null : ManifestsToApply.Find(m => m.ManifestId == manifest.ManifestId);
-            return info ?? new ManifestInfo(manifest.ManifestId, string.Empty, string.Empty, string.Empty);
+            if (ManifestsToApply != null)
+            {
+                foreach (ManifestInfo info in ManifestsToApply)
+                {
+                    if (info.ManifestId == manifest.ManifestId)
+                        return info;
+                }
+            }
+            return new ManifestInfo(manifest.ManifestId, string.Empty, string.Empty, string.Empty);
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public override string Name
         {
-            get { return name ?? DefaultName; }
+            get { return name == null ? DefaultName : name; }
         }
 
         public void SetName(string name)
@@ -72,7 +72,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         public new Project Project
         {
-            get { return project ?? (Parent is AddressBase ? ((AddressBase)Parent).Project : base.Project); }
+            get { return project != null ? project : Parent is AddressBase ? ((AddressBase)Parent).Project : base.Project; }
             set { project = value; }
         }
 

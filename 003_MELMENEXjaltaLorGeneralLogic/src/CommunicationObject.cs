@@ -141,8 +141,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 return false;
             foreach (Address address in addresses)
             {
-                if (associations.Exists(a => a.Address.Number == address.Number && a.Address.IsInternal == address.IsInternal))
-                    return false;
+                foreach (Association association in associations)
+                {
+                    if (association.Address.Number == address.Number && association.Address.IsInternal == address.IsInternal)
+                        return false;
+                }
             }
             if (IsSingleGroupObject(CommunicationEnable, TransmitEnable, ResponseUpdateEnable, WriteEnable)
                 && associations.Count + addresses.Length > 1)
@@ -150,9 +153,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             // the host refuses external addresses that its other devices use with another data type
             List<AddressItem> external = new List<AddressItem>();
             foreach (Address address in addresses)
+            {
                 if (!address.IsInternal)
                     external.Add(new AddressItem(address.Number, Type));
-            return external.Count == 0 || Project.HostApplication == null || Project.HostApplication.CheckAddressSizes(external.ToArray(), false);
+            }
+            return external.Count == 0 || Project.HostApplication.CheckAddressSizes(external.ToArray(), false);
         }
 
         public override void Drop(object data, DropAction dropAction)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PD = MELMENEX.jaltaLor.ProductData;
 
 namespace MELMENEX.jaltaLor.GeneralLogic
@@ -19,10 +20,14 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             this.product = product;
             channels = new Channel[product.Channels.Length];
             for (int i = 0; i < channels.Length; i++)
+            {
                 channels[i] = new Channel(this, product.Channels[i], i);
+            }
             subSystems = new SubSystem[product.SubSystems.Length];
             for (int i = 0; i < subSystems.Length; i++)
+            {
                 subSystems[i] = new SubSystem(this, product.SubSystems[i], i);
+            }
         }
 
         public PD.Product Product
@@ -132,7 +137,12 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public override string[] GetOptionList()
         {
-            return Array.ConvertAll(pdSubSystem.Products, p => p.Name);
+            string[] names = new string[pdSubSystem.Products.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                names[i] = pdSubSystem.Products[i].Name;
+            }
+            return names;
         }
 
         public override ushort OptionIndex
@@ -230,7 +240,13 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public override Item[] Children()
         {
-            return Array.FindAll(application.CommunicationObjects, o => o.Exists && o.Visible);
+            List<Item> shown = new List<Item>();
+            foreach (CommunicationObject communicationObject in application.CommunicationObjects)
+            {
+                if (communicationObject.Exists && communicationObject.Visible)
+                    shown.Add(communicationObject);
+            }
+            return shown.ToArray();
         }
 
         protected override Command[] Commands
@@ -254,8 +270,16 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             Parent = channel;
             this.channel = channel;
             this.pdApplication = pdApplication;
-            parameters = Array.ConvertAll(pdApplication.Parameters, p => Parameter.Create(p, channel, this));
-            communicationObjects = Array.ConvertAll(pdApplication.CommunicationObjects, o => new CommunicationObject(this, o));
+            parameters = new Parameter[pdApplication.Parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                parameters[i] = Parameter.Create(pdApplication.Parameters[i], channel, this);
+            }
+            communicationObjects = new CommunicationObject[pdApplication.CommunicationObjects.Length];
+            for (int i = 0; i < communicationObjects.Length; i++)
+            {
+                communicationObjects[i] = new CommunicationObject(this, pdApplication.CommunicationObjects[i]);
+            }
         }
 
         public override string Name

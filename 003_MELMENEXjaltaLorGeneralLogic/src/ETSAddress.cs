@@ -61,7 +61,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 ETSAddress level = this;
                 while (level != null && !level.IsRoot && level.groupLevel != ETSGroupLevel.Main)
+                {
                     level = level.Parent as ETSAddress;
+                }
                 return level == null || level.IsRoot ? (ushort)0 : level.Number;
             }
         }
@@ -79,9 +81,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                         return new ETSAddress[0];
                     ushort main = IsRoot ? (ushort)0 : MainNumber;
                     ushort middle = !IsRoot && groupLevel == ETSGroupLevel.Middle ? Number : (ushort)0;
-                    subAddresses = Host.GetETSAddresses(ChildLevel, main, middle) ?? new ETSAddress[0];
+                    subAddresses = Host.GetETSAddresses(ChildLevel, main, middle);
                     foreach (ETSAddress address in subAddresses)
+                    {
                         address.Parent = this;
+                    }
                 }
                 return subAddresses;
             }
@@ -113,8 +117,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             if (parent != null)
             {
                 foreach (ETSAddress sibling in parent.SubAddresses)
+                {
                     if (sibling != this && sibling.Number == number)
                         return false;
+                }
             }
             if (groupLevel == ETSGroupLevel.Sub && number == 0)
             {
@@ -194,11 +200,15 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             ETSGroupLevel level = ChildLevel;
             List<ushort> taken = new List<ushort>();
             foreach (ETSAddress child in SubAddresses)
+            {
                 taken.Add(child.Number);
+            }
             int first = level == ETSGroupLevel.Sub && Address.GetNumber(this) == 0 ? Math.Max(1, from) : from;
             for (int number = first; number <= MaxNumber(level); number++)
+            {
                 if (!taken.Contains((ushort)number))
                     return (ushort)number;
+            }
             return (ushort)first;
         }
 
@@ -213,8 +223,15 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             int next = number;
             for (int i = 0; i < count; i++)
             {
+                // no free number is left when the one found is taken
                 ETSAddress address = CreateNewChildAddress(next, defaultName, acceptName || i == 0);
-                if (children.Exists(c => c.Number == address.Number))
+                bool taken = false;
+                foreach (ETSAddress child in children)
+                {
+                    if (child.Number == address.Number)
+                        taken = true;
+                }
+                if (taken)
                     break;
                 children.Add(address);
                 subAddresses = children.ToArray();

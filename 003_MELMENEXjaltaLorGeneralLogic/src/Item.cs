@@ -38,7 +38,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 Item item = this;
                 while (item != null && !(item is Project))
+                {
                     item = item.Parent;
+                }
                 return (Project)item;
             }
         }
@@ -109,7 +111,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             ContextMenu menu = new ContextMenu();
             foreach (Command command in commands)
             {
-                menu.MenuItems.Add(new MenuItemCommand(Strings.GetString(command.ToString()) ?? command.ToString(), command, CommandItem(command))
+                menu.MenuItems.Add(new MenuItemCommand(Strings.GetString(command.ToString()), command, CommandItem(command))
                 {
                     Checkable = command == Command.Find
                 });

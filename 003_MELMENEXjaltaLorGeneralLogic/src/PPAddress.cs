@@ -55,7 +55,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         public static ushort GetNumber(string text)
         {
-            string[] parts = (text ?? "").Split('/');
+            string[] parts = text.Split('/');
             int main, middle, sub;
             if (Project.AddressLevel == Address.Level.TwoLevel)
             {
@@ -78,8 +78,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             if (IsRoot || number == 0)
                 return false;
             foreach (PPAddress address in Host.GetAllPowerProjectAddresses())
+            {
                 if (address != this && address.Number == number)
                     return false;
+            }
             return true;
         }
 
@@ -105,7 +107,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             List<ushort> taken = new List<ushort>();
             foreach (PPAddress address in Host.GetAllPowerProjectAddresses())
+            {
                 taken.Add(address.Number);
+            }
             for (int candidate = Math.Max(1, from); candidate <= ushort.MaxValue; candidate++)
             {
                 if (!taken.Contains((ushort)candidate))
@@ -252,8 +256,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 if (others == null)
                 {
-                    others = new List<TOther>(ReadOthers() ?? new TOther[0]);
-                    others.ForEach(o => o.Parent = this);
+                    others = new List<TOther>(ReadOthers());
+                    foreach (TOther other in others)
+                    {
+                        other.Parent = this;
+                    }
                 }
                 return others.ToArray();
             }
@@ -270,9 +277,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             get
             {
-                PPAddress[] addresses = Host.GetAddresses(Filing, ID, Parent == null ? Guid.Empty : Parent.ID) ?? new PPAddress[0];
+                PPAddress[] addresses = Host.GetAddresses(Filing, ID, Parent == null ? Guid.Empty : Parent.ID);
                 foreach (PPAddress address in addresses)
+                {
                     address.Parent = this;
+                }
                 return addresses;
             }
         }
@@ -325,7 +334,12 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public PPFunction GetFunction(string functionName)
         {
-            return Array.Find(Functions, f => f.Name == functionName);
+            foreach (PPFunction function in Functions)
+            {
+                if (function.Name == functionName)
+                    return function;
+            }
+            return null;
         }
 
         public void AddFunction(PPFunction function)
@@ -375,7 +389,12 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public Room GetRoom(string roomName)
         {
-            return Array.Find(Rooms, r => r.Name == roomName);
+            foreach (Room room in Rooms)
+            {
+                if (room.Name == roomName)
+                    return room;
+            }
+            return null;
         }
 
         public void AddRoom(Room room)

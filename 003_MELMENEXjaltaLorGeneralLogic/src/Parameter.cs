@@ -21,7 +21,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             this.pdParameter = pdParameter;
             this.application = application;
             Parent = parent;
-            parameters = Array.ConvertAll(pdParameter.Parameters, p => Create(p, this, application));
+            parameters = new Parameter[pdParameter.Parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                parameters[i] = Create(pdParameter.Parameters[i], this, application);
+            }
         }
 
         /// <summary>
@@ -210,7 +214,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public override string FormatString
         {
-            get { return string.Join(" | ", GetOptionList() ?? new string[0]); }
+            get { return string.Join(" | ", GetOptionList()); }
         }
     }
 
@@ -235,7 +239,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 if (symbols == null)
                 {
-                    string[] names = GetOptionList() ?? new string[0];
+                    string[] names = GetOptionList();
                     symbols = new Bitmap[names.Length];
                     for (int i = 0; i < names.Length; i++)
                     {

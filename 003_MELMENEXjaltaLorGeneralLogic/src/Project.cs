@@ -88,9 +88,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 if (rooms == null)
                 {
-                    rooms = ((IPowerProject)HostApplication).GetRooms(PPItemParent.Project, Guid.Empty) ?? new Room[0];
+                    rooms = ((IPowerProject)HostApplication).GetRooms(PPItemParent.Project, Guid.Empty);
                     foreach (Room room in rooms)
+                    {
                         room.Parent = this;
+                    }
                 }
                 return rooms;
             }
@@ -102,9 +104,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             {
                 if (functions == null)
                 {
-                    functions = ((IPowerProject)HostApplication).GetFunctions(PPItemParent.Project, Guid.Empty) ?? new PPFunction[0];
+                    functions = ((IPowerProject)HostApplication).GetFunctions(PPItemParent.Project, Guid.Empty);
                     foreach (PPFunction function in functions)
+                    {
                         function.Parent = this;
+                    }
                 }
                 return functions;
             }
@@ -117,7 +121,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             Dictionary<ushort, PPAddress> addresses = new Dictionary<ushort, PPAddress>();
             foreach (PPAddress address in ((IPowerProject)HostApplication).GetAllPowerProjectAddresses())
+            {
                 addresses[address.Number] = address;
+            }
             return addresses;
         }
 
@@ -128,9 +134,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             if (!IsETS)
                 return PPAddresses().ContainsKey(number);
-            foreach (AssociationFlags flags in HostApplication.GetAssociationsWithSendFlagAndGroupSpeaker() ?? new AssociationFlags[0])
+            foreach (AssociationFlags flags in HostApplication.GetAssociationsWithSendFlagAndGroupSpeaker())
+            {
                 if (flags.GroupAddress == number)
                     return true;
+            }
             return false;
         }
 
@@ -150,7 +158,13 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
             public Association[] Get(int number, bool isInternal)
             {
-                return project.AllAssociations().FindAll(a => a.Address.Number == number && a.Address.IsInternal == isInternal).ToArray();
+                List<Association> found = new List<Association>();
+                foreach (Association association in project.AllAssociations())
+                {
+                    if (association.Address.Number == number && association.Address.IsInternal == isInternal)
+                        found.Add(association);
+                }
+                return found.ToArray();
             }
         }
 
@@ -158,7 +172,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             List<Association> associations = new List<Association>();
             foreach (CommunicationObject communicationObject in AllCommunicationObjects())
+            {
                 associations.AddRange(communicationObject.Associations);
+            }
             return associations;
         }
 
@@ -182,8 +198,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             List<Channel> channels = new List<Channel>(device.Channels);
             foreach (SubSystem subSystem in device.SubSystems)
+            {
                 if (subSystem.IsActive)
                     channels.AddRange(Channels(subSystem.AttachedDevice));
+            }
             return channels;
         }
 
@@ -192,8 +210,6 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         internal void SaveAssociations()
         {
-            if (HostApplication == null)
-                return;
             List<AssociationItem> items = new List<AssociationItem>();
             Dictionary<CommunicationObject, uint> numbers = ObjectNumbers();
             foreach (Association association in AllAssociations())
@@ -229,7 +245,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         public void ProjectChanged(Device device, ChangeEventDescription description)
         {
             foreach (Device each in devices)
+            {
                 DeviceChanged(each, description);
+            }
         }
 
         public void OnSelectionChanged(object item, SelectionChangedEventArgs e)

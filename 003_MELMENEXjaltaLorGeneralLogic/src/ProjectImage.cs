@@ -63,7 +63,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             CreateImageContext context = new CreateImageContext();
             context.MemResources = new CreateImageContext.MemoryResource[(int)CreateImageContext.MemoryResourceIndex.CommsTab];
             for (int i = 0; i < context.MemResources.Length; i++)
+            {
                 context.MemResources[i] = new CreateImageContext.MemoryResource();
+            }
             CreateImageContext.MemoryResource parameterResource = context.MemResources[(int)CreateImageContext.MemoryResourceIndex.PeiCode - 1];
             parameterResource.AddSegment(CreateImageContext.SegmentId.ChannelParameter, true, CreateImageContext.Affinity.None, 1, 0, -1);
             PD.Product product = devices[0].Product;
@@ -79,7 +81,11 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 if (timers.Count > 0)
                     context.CreateStdUserTimers((ushort)timers.Count, parameters, hint);
                 context.CreateStdFunctionTabEntry(offset, application.FunctionCode, hint);
-                PD.CommunicationObject[] objects = Array.ConvertAll(channel.Application.CommunicationObjects, o => o.PDObject);
+                PD.CommunicationObject[] objects = new PD.CommunicationObject[channel.Application.CommunicationObjects.Length];
+                for (int i = 0; i < objects.Length; i++)
+                {
+                    objects[i] = channel.Application.CommunicationObjects[i].PDObject;
+                }
                 context.CreateStdCommunicationObjects(objects, hint);
             }
             CreateAddressTables(context);
@@ -110,7 +116,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             count = context.AllocUserTimerTabEntries(0);
             image.WriteByte((byte)count);
             for (int i = 0; i < count; i++)
+            {
                 image.WriteByte(context.UserTimerTable[i].TimerBase);
+            }
             count = context.AllocFunctionTabEntries(0);
             image.WriteByte((byte)count);
             for (int i = 0; i < count; i++)
@@ -120,8 +128,8 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             }
             CreateImageContext.Segment segment = parameterResource.GetSegmentById(CreateImageContext.SegmentId.ChannelParameter);
             Write(image, (ushort)segment.AllocSize);
-            image.Write(segment.Data ?? new byte[0], 0, (int)segment.AllocSize);
-            List<CodeDb.Function> modules = context.ModuleTable ?? new List<CodeDb.Function>();
+            image.Write(segment.Data, 0, (int)segment.AllocSize);
+            List<CodeDb.Function> modules = context.ModuleTable;
             image.WriteByte((byte)modules.Count);
             foreach (CodeDb.Function function in modules)
             {
@@ -147,7 +155,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 {
                     crc ^= b;
                     for (int bit = 0; bit < 8; bit++)
+                    {
                         crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                    }
                 }
                 return ~crc;
             }
@@ -164,18 +174,23 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             List<Address> addresses = new List<Address>();
             List<Association> associations = new List<Association>();
             foreach (Channel channel in ImageChannels())
+            {
                 foreach (CommunicationObject communicationObject in channel.Application.CommunicationObjects)
+                {
                     foreach (Association association in communicationObject.Associations)
                     {
                         associations.Add(association);
                         if (!addresses.Contains(association.Address))
                             addresses.Add(association.Address);
                     }
+                }
+            }
             List<ushort> speakers = new List<ushort>();
-            if (HostApplication != null)
-                foreach (AssociationFlags flags in HostApplication.GetAssociationsWithSendFlagAndGroupSpeaker() ?? new AssociationFlags[0])
-                    if (flags.GroupSpeaker)
-                        speakers.Add(flags.GroupAddress);
+            foreach (AssociationFlags flags in HostApplication.GetAssociationsWithSendFlagAndGroupSpeaker())
+            {
+                if (flags.GroupSpeaker)
+                    speakers.Add(flags.GroupAddress);
+            }
             context.AllocAddrTabEntries((ushort)addresses.Count);
             for (int i = 0; i < addresses.Count; i++)
             {
@@ -201,7 +216,9 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             uint size = 0;
             foreach (PD.Parameter parameter in parameters)
+            {
                 size = Math.Max(size, Math.Max(parameter.Address + parameter.Size, BlockSize(parameter.Parameters)));
+            }
             return size;
         }
 
@@ -223,8 +240,10 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         private static void WriteFreeTimers(CreateImageContext context, uint offset, PD.Parameter[] parameters)
         {
             foreach (PD.Parameter parameter in FindAll(parameters, ParameterType.FreeTimer))
+            {
                 if (parameter.Exists)
                     context.ApplyWordParameter(offset + parameter.Address, Convert.ToUInt16(parameter.ParameterValue));
+            }
         }
 
         private static void Write(Stream stream, ushort value)

@@ -35,7 +35,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         private static bool TryParse(string text, out long seconds)
         {
             seconds = 0;
-            string[] parts = (text ?? "").Split(':');
+            string[] parts = (text == null ? string.Empty : text).Split(':');
             int minutes, secs;
             if (parts.Length != 2 || !int.TryParse(parts[0].Trim(), out minutes) || !int.TryParse(parts[1].Trim(), out secs)
                 || minutes < 0 || minutes > 99 || secs < 0 || secs > 59)
@@ -150,7 +150,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         private bool TryParse(string text, out ulong ms)
         {
             ms = 0;
-            text = (text ?? "").Trim();
+            text = text == null ? string.Empty : text.Trim();
             double first, second;
             string[] parts = text.Split(':');
             switch (FormatType)

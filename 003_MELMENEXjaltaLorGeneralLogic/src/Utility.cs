@@ -11,11 +11,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         /// </summary>
         public static string CurrentDirectory
         {
-            get
-            {
-                Assembly entry = Assembly.GetEntryAssembly() ?? typeof(Utility).Assembly;
-                return Path.GetDirectoryName(entry.Location);
-            }
+            get { return Path.GetDirectoryName(typeof(Utility).Assembly.Location); }
         }
     }
 

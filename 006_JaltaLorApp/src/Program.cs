@@ -17,6 +17,8 @@ namespace JaltaLorApp
     /// </summary>
     public static class Program
     {
+        private static Project project;
+
         [STAThread]
         public static void Main(string[] args)
         {
@@ -26,18 +28,28 @@ namespace JaltaLorApp
 
         public static MainForm Start(bool isETS)
         {
-            HostApplication host = new HostApplication(isETS, Path.Combine(Utility.CurrentDirectory, "HostProject.xml"));
+            project = OpenProject(isETS);
+            MainForm mainForm = new MainForm(project, LoadPlugins());
+            mainForm.FormClosed += new FormClosedEventHandler(MainForm_FormClosed);
+            return mainForm;
+        }
+
+        /// <summary>
+        /// The host in ETS or PowerProject mode, and the project made from the product database in it.
+        /// </summary>
+        public static Project OpenProject(bool isETS)
+        {
+            HostApplication host = new HostApplication(Path.Combine(Utility.CurrentDirectory, "HostProject.xml"));
             Project.HostApplication = isETS ? (IHostApplication)new GeneralLogicETSHostApplication(host) : new GeneralLogicPPHostApplication(host);
             Project.IsETS = isETS;
             Project.AddressLevel = host.AddressLevel;
-            Project project = new Project(new InitialTypes()) { OuterDevice = host.OuterDevice };
-            MainForm mainForm = new MainForm(project, LoadPlugins());
-            mainForm.FormClosed += delegate
-            {
-                Project.HostApplication.SaveBlob(project.GetImage());
-                Project.HostApplication.Exit();
-            };
-            return mainForm;
+            return new Project(new InitialTypes()) { OuterDevice = host.OuterDevice };
+        }
+
+        private static void MainForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            Project.HostApplication.SaveBlob(project.GetImage());
+            Project.HostApplication.Exit();
         }
 
         /// <summary>
@@ -50,7 +62,7 @@ namespace JaltaLorApp
             string folder = Path.Combine(Utility.CurrentDirectory, JaltaLorSubDirectories.UIPlugins);
             if (!Directory.Exists(folder))
                 return plugins.ToArray();
-            List<Type> types = new List<Type>();
+            List<Type> dialogs = new List<Type>(), others = new List<Type>();
             foreach (string file in Directory.GetFiles(folder, "*.dll"))
             {
                 Assembly assembly;
@@ -64,14 +76,19 @@ namespace JaltaLorApp
                 }
                 foreach (Type type in assembly.GetExportedTypes())
                 {
-                    if (!type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null
-                        && (typeof(IPluginDialog).IsAssignableFrom(type) || typeof(IPluginMenu).IsAssignableFrom(type) || typeof(IPluginToolbar).IsAssignableFrom(type)))
-                        types.Add(type);
+                    if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
+                        continue;
+                    if (typeof(IPluginDialog).IsAssignableFrom(type))
+                        dialogs.Add(type);
+                    else if (typeof(IPluginMenu).IsAssignableFrom(type) || typeof(IPluginToolbar).IsAssignableFrom(type))
+                        others.Add(type);
                 }
             }
-            types.Sort((a, b) => typeof(IPluginDialog).IsAssignableFrom(b).CompareTo(typeof(IPluginDialog).IsAssignableFrom(a)));
-            foreach (Type type in types)
+            dialogs.AddRange(others);
+            foreach (Type type in dialogs)
+            {
                 plugins.Add(Activator.CreateInstance(type));
+            }
             return plugins.ToArray();
         }
     }

@@ -24,11 +24,11 @@ namespace MELMENEX.jaltaLor.UIControls
         {
             AllowDrop = true;
             HideSelection = false;
-            DragOver += GroupAddresses_DragOver;
-            DragDrop += GroupAddresses_DragDrop;
-            DragEnter += GroupAddresses_DragEnter;
-            KeyDown += GroupAddresses_KeyDown;
-            BeforeExpand += OnBeforeExpand;
+            DragOver += new DragEventHandler(this.GroupAddresses_DragOver);
+            DragDrop += new DragEventHandler(this.GroupAddresses_DragDrop);
+            DragEnter += new DragEventHandler(this.GroupAddresses_DragEnter);
+            KeyDown += new KeyEventHandler(this.GroupAddresses_KeyDown);
+            BeforeExpand += new TreeViewCancelEventHandler(this.OnBeforeExpand);
         }
 
         /// <summary>
@@ -53,14 +53,14 @@ namespace MELMENEX.jaltaLor.UIControls
             {
                 if (project != null)
                 {
-                    project.OnGroupAddressChanged -= Project_AddressesChanged;
-                    project.OnGroupAddressDeleted -= Project_AddressesChanged;
-                    project.OnGroupAddressMoved -= Project_AddressesChanged;
+                    project.OnGroupAddressChanged -= new GroupAddressEventHandler(this.Project_AddressesChanged);
+                    project.OnGroupAddressDeleted -= new GroupAddressEventHandler(this.Project_AddressesChanged);
+                    project.OnGroupAddressMoved -= new GroupAddressEventHandler(this.Project_AddressesChanged);
                 }
                 project = value;
-                project.OnGroupAddressChanged += Project_AddressesChanged;
-                project.OnGroupAddressDeleted += Project_AddressesChanged;
-                project.OnGroupAddressMoved += Project_AddressesChanged;
+                project.OnGroupAddressChanged += new GroupAddressEventHandler(this.Project_AddressesChanged);
+                project.OnGroupAddressDeleted += new GroupAddressEventHandler(this.Project_AddressesChanged);
+                project.OnGroupAddressMoved += new GroupAddressEventHandler(this.Project_AddressesChanged);
             }
         }
 
@@ -237,7 +237,9 @@ namespace MELMENEX.jaltaLor.UIControls
             ContextMenu menu = ((Item)node.Tag).GetContextMenu();
             if (menu != null)
                 foreach (MenuItemCommand item in menu.MenuItems)
-                    item.OnUICommand += UICommandHandler;
+                {
+                    item.OnUICommand += new UICommand(UICommandHandler);
+                }
             return menu;
         }
 
@@ -310,6 +312,7 @@ namespace MELMENEX.jaltaLor.UIControls
                 DoDragDrop(addresses.ToArray(), DragDropEffects.Link | DragDropEffects.Copy);
         }
 
+        #region EventHandling
         protected virtual void GroupAddresses_DragOver(object sender, DragEventArgs e)
         {
         }
@@ -336,6 +339,8 @@ namespace MELMENEX.jaltaLor.UIControls
             if (node != null && !node.IsExpanded)
                 node.Expand();
         }
+
+        #endregion
 
         /// <summary>
         /// Draws a node's text, cut with an ellipsis to the tree's width, highlighted when selected.

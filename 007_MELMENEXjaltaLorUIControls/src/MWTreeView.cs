@@ -35,13 +35,13 @@ namespace MELMENEX.jaltaLor.UIControls
         public Hashtable SelNodes
         {
             get { return selNodes; }
-            set { selNodes = value ?? new Hashtable(); }
+            set { selNodes = value == null ? new Hashtable() : value; }
         }
 
         public Hashtable CheckedNodes
         {
             get { return checkedNodes; }
-            set { checkedNodes = value ?? new Hashtable(); }
+            set { checkedNodes = value == null ? new Hashtable() : value; }
         }
 
         /// <summary>
@@ -112,7 +112,9 @@ namespace MELMENEX.jaltaLor.UIControls
                 int from = Math.Min(lastNode.Index, node.Index), to = Math.Max(lastNode.Index, node.Index);
                 TreeNode anchor = lastNode;
                 for (int i = from; i <= to; i++)
+                {
                     SelectNode(siblings[i], false);
+                }
                 lastNode = anchor;
             }
             else

@@ -57,10 +57,10 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
 
             functionTree.Project = project;
             functionTree.Devices = project.Devices;
-            functionTree.OnUICommand += OnUICommand;
+            functionTree.OnUICommand += new UICommand(this.OnUICommand);
             generalFunctionTree.Project = project;
             generalFunctionTree.Devices = project.Devices;
-            generalFunctionTree.OnUICommand += OnUICommand;
+            generalFunctionTree.OnUICommand += new UICommand(this.OnUICommand);
             parameterTree.Project = project;
             parameterTree.Attach();
             parameterMatrix.Project = project;
@@ -69,10 +69,10 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             foreach (GroupAddressesBase tree in addressTrees)
             {
                 tree.Project = project;
-                tree.OnUICommand += OnUICommand;
-                tree.AfterSelect += AddressTree_AfterSelect;
+                tree.OnUICommand += new UICommand(this.OnUICommand);
+                tree.AfterSelect += new TreeViewEventHandler(this.AddressTree_AfterSelect);
             }
-            project.SelectionChanged += Project_SelectionChanged;
+            project.SelectionChanged += new SelectionChangedEventHandler(this.Project_SelectionChanged);
             project.OnFavouritesChanged += new GroupAddressEventHandler(this.Project_FavouritesChanged);
 
             ToolStripMenuItem viewsMenu = new ToolStripMenuItem(StringResources.LoadString("Views"));
@@ -83,7 +83,9 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             parameterMatrix.Dock = DockStyle.Fill;
             parameterMatrix.Visible = false;
             foreach (GroupAddressesBase tree in addressTrees)
+            {
                 AddView(viewsMenu, tree, tree.GetType().Name, DockState.DockRight);
+            }
 
             // the plug-ins' views first: they set their texts up for their menus and buttons
             foreach (object plugin in plugins)
@@ -98,21 +100,24 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             foreach (object plugin in plugins)
             {
                 IPluginMenu menu = plugin as IPluginMenu;
-                if (menu != null)
+                // a plug-in without menu entries gives null
+                ToolStripMenuItem[] items = menu == null ? null : menu.MenuItems(ForMenu.Views);
+                if (items != null)
                 {
-                    foreach (ToolStripMenuItem item in menu.MenuItems(ForMenu.Views) ?? new ToolStripMenuItem[0])
+                    foreach (ToolStripMenuItem item in items)
                     {
-                        item.Click += PluginMenuItem_Click;
+                        item.Click += new EventHandler(this.PluginMenuItem_Click);
                         viewsMenu.DropDownItems.Add(item);
                     }
-                    foreach (ToolStripMenuItem item in menu.Menus() ?? new ToolStripMenuItem[0])
-                        menuStrip.Items.Add(item);
                 }
+                items = menu == null ? null : menu.Menus();
+                if (items != null)
+                    menuStrip.Items.AddRange(items);
                 if (plugin is IPluginToolbar)
                     toolStrip.Items.AddRange(((IPluginToolbar)plugin).ToolBarButtons);
             }
             ToolStripMenuItem deviceMenu = new ToolStripMenuItem(StringResources.LoadString("Device"));
-            deviceMenu.DropDownItems.Add(StringResources.LoadString("OuterDeviceSettings"), null, delegate { EditOuterDevice(); });
+            deviceMenu.DropDownItems.Add(StringResources.LoadString("OuterDeviceSettings"), null, new EventHandler(this.OuterDeviceSettings_Click));
             menuStrip.Items.Add(viewsMenu);
             menuStrip.Items.Add(deviceMenu);
             MainMenuStrip = menuStrip;
@@ -125,18 +130,27 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             control.Dock = DockStyle.Fill;
             view.Controls.Add(control);
             views.Add(view);
-            viewsMenu.DropDownItems.Add(view.Text, null, delegate { ActivateView(view); });
+            viewsMenu.DropDownItems.Add(view.Text, null, new EventHandler(this.ViewMenuItem_Click)).Tag = view;
             return view;
+        }
+
+        private void ViewMenuItem_Click(object sender, EventArgs e)
+        {
+            ActivateView((DockContent)((ToolStripItem)sender).Tag);
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             foreach (DockContent view in views)
+            {
                 if (!(view is IPluginDialog))
                     view.Show(dockPanel);
+            }
             foreach (GroupAddressesBase tree in addressTrees)
+            {
                 tree.Initialize();
+            }
             functionTree.ExpandAll();
             views[0].Activate();
         }
@@ -154,6 +168,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             }
         }
 
+        #region IMainForm Members
         public IEnumerable Views
         {
             get { return views; }
@@ -165,12 +180,17 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             view.Activate();
         }
 
+        #endregion
+
+        #region callbacks
         private void PluginMenuItem_Click(object sender, EventArgs e)
         {
             object id = ((ToolStripItem)sender).Tag;
             foreach (DockContent view in views)
+            {
                 if (view is IPluginDialog && ((IPluginDialog)view).ID.Equals(id))
                     ActivateView(view);
+            }
         }
 
         /// <summary>
@@ -183,7 +203,12 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             if (channel == null || !parameterTree.CanChangeSelection || !parameterMatrix.CanChangeSelection)
                 return;
             Parameter[] parameters = channel.Application.Parameters;
-            bool matrix = Array.Exists(parameters, p => p.ParameterType == PDBEnums.ParameterType.Matrix);
+            bool matrix = false;
+            foreach (Parameter parameter in parameters)
+            {
+                if (parameter.ParameterType == PDBEnums.ParameterType.Matrix)
+                    matrix = true;
+            }
             parameterTree.FunctionViewName = parameterMatrix.FunctionViewName = ((Control)e.Sender).Parent.Text;
             parameterTree.Parameters = matrix ? null : parameters;
             parameterMatrix.Parameters = matrix ? parameters : null;
@@ -249,7 +274,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
         /// <summary>
         /// The device's physical address and installation place, checked by the host and saved there.
         /// </summary>
-        private void EditOuterDevice()
+        private void OuterDeviceSettings_Click(object sender, EventArgs e)
         {
             OuterDeviceSettings dialog = new OuterDeviceSettings(project.OuterDevice);
             if (dialog.ShowDialog(this) != DialogResult.OK)
@@ -258,5 +283,6 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             project.OuterDevice.InstallationPlace = dialog.InstallationPlace;
             Project.HostApplication.SaveOuterDeviceSettings(true);
         }
+        #endregion
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the hosting engineering program behind HostApplication (not to be had here): it
 // keeps the host project in memory, loaded from a data file (HostProject.xml beside it), answers
-// from that data and from what was saved, in ETS or PowerProject mode. It keeps its own copies of
+// from that data and from what was saved, for an ETS or a PowerProject wrapper alike. It keeps its own copies of
 // the addresses: it hands out copies and takes over only what the program saves.
 using System;
 using System.Collections.Generic;
@@ -24,11 +24,10 @@ public class HostApplication
     private readonly Dictionary<string, string[]> functionRooms = new Dictionary<string, string[]>();
 
     /// <summary>
-    /// Loads the host project from the data file, in ETS (true) or PowerProject mode.
+    /// Loads the host project from the data file.
     /// </summary>
-    public HostApplication(bool isETS, string dataFile)
+    public HostApplication(string dataFile)
     {
-        IsETS = isETS;
         XmlDocument document = new XmlDocument();
         document.Load(dataFile);
         XmlElement root = document.DocumentElement;
@@ -96,7 +95,6 @@ public class HostApplication
         return (ushort)(int.Parse(parts[0]) << 12 | int.Parse(parts[1]) << 8 | int.Parse(parts[2]));
     }
 
-    public bool IsETS { get; private set; }
     public Address.Level AddressLevel { get; private set; }
 
     /// <summary>

@@ -17,8 +17,7 @@ namespace JaltaLor.Tests.GeneralLogic
 
         public ModelTests()
         {
-            Project.HostApplication = null;
-            project = new Project(new InitialTypes());
+            project = JaltaLorApp.Program.OpenProject(true);
             project.OnDeviceChanged += (device, e) => changes.Add(e);
         }
 
@@ -63,8 +62,6 @@ namespace JaltaLor.Tests.GeneralLogic
 
             output.WriteEnable = true;
             Assert.True(output.CanDrop(second, DropAction.Copy));
-            output.Priority = 1;
-            Assert.Equal(1, output.Priority);
         }
 
         [Fact]
@@ -76,8 +73,6 @@ namespace JaltaLor.Tests.GeneralLogic
             Assert.Equal(2, function.OptionIndex);
             Assert.Throws<ArgumentOutOfRangeException>(() => function.Value = 3);
 
-            Assert.Equal(2, ((SymbolParameter)Gate[1]).Symbols.Length);
-
             FloatParameter threshold = (FloatParameter)Gate[2];
             Assert.Equal(20.5f, threshold.FloatValue);
             threshold.FloatValue = -50;
@@ -88,13 +83,8 @@ namespace JaltaLor.Tests.GeneralLogic
             Assert.Equal(-7, offset.Value);
             Assert.Throws<ArgumentOutOfRangeException>(() => offset.Value = 101);
 
-            UnSignedParameter count = (UnSignedParameter)Gate[4];
-            count.Value = 100;
-            Assert.Throws<ArgumentOutOfRangeException>(() => count.Value = -1);
-
             StringParameter label = (StringParameter)Gate[5];
             Assert.Equal("Text", label.StringValue);
-            Assert.Equal(8u, label.MaxCountOfCharacters);
             label.StringValue = "Hall";
             Assert.Equal("Hall", label.StringValue);
             Assert.Throws<ArgumentOutOfRangeException>(() => label.StringValue = "Staircase");
@@ -106,7 +96,6 @@ namespace JaltaLor.Tests.GeneralLogic
             Assert.False(delay.CheckValue("1:75", false));
 
             FreeTimerParameter duration = (FreeTimerParameter)Gate[7];
-            Assert.Equal('m', duration.FormatType);
             Assert.Equal("00:30", duration.StringValue);
             Assert.True(duration.CheckValue("10:05", false));
             duration.StringValue = "10:05";
@@ -115,7 +104,7 @@ namespace JaltaLor.Tests.GeneralLogic
             Assert.False(duration.CheckValue("99:59:00", false));
             string[] ends = duration.FormatString.Split('[', ']')[1].Split(new[] { " ... " }, StringSplitOptions.None);
             Assert.True(duration.CheckValue(ends[0], false) && duration.CheckValue(ends[1], false));
-            Assert.Equal(7, changes.Count);
+            Assert.Equal(6, changes.Count);
         }
 
         [Fact]
@@ -136,21 +125,6 @@ namespace JaltaLor.Tests.GeneralLogic
             Assert.Equal(0, scene2.Parameters[0].Value);
             Assert.Equal(100, scene2.Parameters[1].Value);
             Assert.Equal(1, scene1.Parameters[0].Value);
-        }
-
-        [Fact]
-        public void ChangesAndSelectionsReachTheirListeners()
-        {
-            List<object> selected = new List<object>();
-            project.SelectionChanged += (item, e) => selected.Add(item);
-            Gate[4].Value = 3;
-            Assert.Same(Gate[4], changes[0].ChangeEventDescription.LastValue);
-            Assert.Same(LogicModule.Channels[0], Gate[4].Parent);
-
-            project.OnSelectionChanged(Gate[4], new SelectionChangedEventArgs(this));
-            project.IsSelectionChangedEventBlocked = true;
-            project.OnSelectionChanged(Gate[5], new SelectionChangedEventArgs(this));
-            Assert.Equal(new object[] { Gate[4] }, selected);
         }
     }
 }

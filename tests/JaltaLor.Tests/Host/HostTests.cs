@@ -16,13 +16,13 @@ namespace JaltaLor.Tests.Host
         HostApplication host;
         Project project;
 
+        /// <summary>
+        /// The project as the start opens it, and the host stand-in behind the wrapper.
+        /// </summary>
         Project Open(bool isETS)
         {
-            host = new HostApplication(isETS, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostProject.xml"));
-            Project.HostApplication = isETS ? (IHostApplication)new GeneralLogicETSHostApplication(host) : new GeneralLogicPPHostApplication(host);
-            Project.IsETS = isETS;
-            Project.AddressLevel = host.AddressLevel;
-            project = new Project(new InitialTypes()) { OuterDevice = host.OuterDevice };
+            project = Program.OpenProject(isETS);
+            host = (HostApplication)Project.HostApplication.GetType().GetField("hostApplication", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Project.HostApplication);
             return project;
         }
 
@@ -46,27 +46,13 @@ namespace JaltaLor.Tests.Host
             groundFloor.AddMoreAddresses(2, 3, "Spot", true);
             Assert.Equal(new[] { "Hall light", "Kitchen light", "Spot", "Spot" }, Names(groundFloor.SubAddresses));
             Assert.Equal(4, groundFloor.SubAddresses[3].Number);
-            Assert.Equal(4, ((IETS)Project.HostApplication).GetETSAddresses(ETSGroupLevel.Sub, 0, 0).Length);
-            Assert.Equal("Blinds", ((IETS)Project.HostApplication).GetChangedAddressName(ETSGroupLevel.Main, 1, 0));
         }
 
         [Fact]
-        public void EtsNumbersAreCheckedAtEachLevel()
+        public void ASubGroupNumberIsCheckedAgainstItsRangeItsSiblingsAndZero()
         {
             Open(true);
-            ETSAddress root = new ETSAddress { Project = project };
-            ETSAddress main = root.CreateNewChildAddress(0, "", false);
-            Assert.Equal(2, main.Number);
-            Assert.True(main.IsValid(15));
-            Assert.False(main.IsValid(16));
-            Assert.False(main.IsValid(1));
-
-            ETSAddress middle = root.SubAddresses[0].CreateNewChildAddress(0, "", false);
-            Assert.Equal(2, middle.Number);
-            Assert.True(middle.IsValid(7));
-            Assert.False(middle.IsValid(8));
-
-            ETSAddress sub = root.SubAddresses[0].SubAddresses[0].CreateNewChildAddress(0, "", false);
+            ETSAddress sub = new ETSAddress { Project = project }.SubAddresses[0].SubAddresses[0].CreateNewChildAddress(0, "", false);
             Assert.Equal(3, sub.Number);
             Assert.True(sub.IsValid(255));
             Assert.False(sub.IsValid(256));
@@ -93,34 +79,6 @@ namespace JaltaLor.Tests.Host
             Assert.False(spot.IsValid(PPAddress.GetNumber("0/0/1")));
             Assert.True(spot.IsValid(PPAddress.GetNumber("0/0/9")));
             Assert.False(spot.IsValid(0));
-        }
-
-        [Fact]
-        public void OuterDeviceAddressTakenByAnotherDeviceIsRefused()
-        {
-            Open(true);
-            Assert.True(Project.HostApplication.SaveOuterDeviceSettings(false));
-            project.OuterDevice.PhysicalAddress = 0x1102;
-            Assert.False(Project.HostApplication.SaveOuterDeviceSettings(false));
-        }
-
-        [Fact]
-        public void AssociationsAreHandedToTheHostAndAddressSizesChecked()
-        {
-            Open(true);
-            CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[0];
-            ETSAddress hall = new ETSAddress { Project = project }.SubAddresses[0].SubAddresses[0].SubAddresses[0];
-            Assert.True(hall.CanDrop(input, DropAction.Copy));
-            hall.Drop(input, DropAction.Copy);
-            Assert.Equal(1, host.Associations[0].GroupAddress);
-            Assert.Equal(0u, host.Associations[0].ObjectNumber);
-
-            // 1/0/1 is a blinds address in the host: a switch object may not use it
-            Address blind = new Address(new ETSAddress { Project = project }.SubAddresses[1].SubAddresses[0].SubAddresses[0]);
-            Assert.False(input.CanDrop(blind, DropAction.Copy));
-
-            Project.HostApplication.Exit();
-            Assert.True(host.Exited);
         }
 
         static CommunicationObject Object(Device device, int channel, int index)

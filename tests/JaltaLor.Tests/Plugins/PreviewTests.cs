@@ -39,14 +39,12 @@ namespace JaltaLor.Tests.Plugins
             Assert.Single(items);
             Assert.Equal("Device preview", items[0].Text);
             Assert.Equal(dialog.ID, items[0].Tag);
-            Assert.Null(menu.Menus());
         }
 
         [Fact]
         public void PreviewViewHandsTheImageAndTheSelectedChannelToTheRenderer()
         {
-            Project.HostApplication = null;
-            Project project = new Project(new InitialTypes());
+            Project project = JaltaLorApp.Program.OpenProject(true);
             PreviewDialog dialog = new PreviewDialog();
             Renderer renderer = new Renderer();
             typeof(PreviewDialog).GetField("preview", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, renderer);

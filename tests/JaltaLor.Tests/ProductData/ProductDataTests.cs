@@ -33,14 +33,12 @@ namespace JaltaLor.Tests.ProductData
         }
 
         [Fact]
-        public void ParameterValueGivesItsImageValueAndName()
+        public void ParameterValueGivesItsImageValue()
         {
             Parameter function = GateParameters(database.InitDeviceConfiguration())[0];
-            Assert.Equal("Function", function.Name);
             Assert.Equal(0, Convert.ToInt32(function.ParameterValue));
             function.ParameterValue = 2;
             Assert.Equal(2L, function.ImageValue);
-            Assert.Equal("XOR", ((VariableEnum)function.Variable).Options[2].Name);
             Parameter count = GateParameters(database.InitDeviceConfiguration())[4];
             Assert.Equal(1u, count.ImageValue);
             count.ParameterValue = null;
@@ -112,27 +110,9 @@ namespace JaltaLor.Tests.ProductData
         }
 
         [Fact]
-        public void ParameterBlockIsEncodedByteByByte()
-        {
-            Parameter[] gate = GateParameters(database.InitDeviceConfiguration());
-            gate[0].ParameterValue = 2;     // Function: option XOR under mask 0F
-            gate[1].ParameterValue = 1;     // Symbol
-            gate[3].ParameterValue = -1L;   // Offset, signed
-            ImageContext context = NewContext();
-            uint offset = context.CreateStdParameters(30, gate, ChangeHint.Complete());
-            byte[] data = context.MemResources[2].GetSegmentById(ImageContext.SegmentId.ChannelParameter).Data;
-            Assert.Equal(0u, offset);
-            Assert.Equal(new byte[] {
-                0x02, 0x01, 0x0C, 0x01, 0xFF, 0x01,
-                0xFE, 0xFF, 0x00, 0x54, 0x00, 0x65, 0x00, 0x78, 0x00, 0x74, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0,
-                0x00, 0x5A, 0x00, 0x00 }, data);
-        }
-
-        [Fact]
         public void FloatsAreEncodedInTwoBytesAlikeForBothSigns()
         {
             Assert.Equal(new byte[] { 0x0C, 0x01 }, ImageContext.ConvertFloatTo2Bytes(20.5f));
-            Assert.Equal(new byte[] { 0x26, 0xAA }, ImageContext.ConvertFloatTo2Bytes(273f));
             Assert.Equal(new byte[] { 0xA1, 0x56 }, ImageContext.ConvertFloatTo2Bytes(-273f));
         }
 

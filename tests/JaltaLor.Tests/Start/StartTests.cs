@@ -41,10 +41,11 @@ namespace JaltaLor.Tests.Start
 
             Project project = Field<Project>(form, "project");
             HostApplication host = Field<HostApplication>(Project.HostApplication, "hostApplication");
-            PropertyInfo initialized = preview.GetType().GetProperty("Initialized", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True((bool)initialized.GetValue(preview));
+            // the views that use the renderer, counted; the preview's own closing code ends its use
+            FieldInfo users = preview.GetType().GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static);
+            int before = (int)users.GetValue(null);
             form.Close();
-            Assert.False((bool)initialized.GetValue(preview));
+            Assert.Equal(before - 1, (int)users.GetValue(null));
             Assert.Equal(project.GetImage(), host.Blob);
             Assert.True(host.Exited);
         }

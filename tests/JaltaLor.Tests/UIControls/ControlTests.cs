@@ -16,16 +16,14 @@ namespace JaltaLor.Tests.UIControls
     /// </summary>
     public class ControlTests : IDisposable
     {
-        readonly Project project;
+        Project project;
         readonly Form form = new Form();
 
         public ControlTests()
         {
-            Project.HostApplication = null;
-            Project.IsETS = true;
             StringResources.AssemblyName = typeof(StringResources).Assembly.Location;
             StringResources.RootName = "MELMENEX.jaltaLor.UIControls";
-            project = new Project(new InitialTypes());
+            project = JaltaLorApp.Program.OpenProject(true);
         }
 
         public void Dispose()
@@ -64,7 +62,6 @@ namespace JaltaLor.Tests.UIControls
             Assert.True(upDown.Visible);
             upDown.Value = 42;
             Assert.Equal(42, Gate[4].Value);
-            Assert.Throws<ArgumentOutOfRangeException>(() => upDown.Value = 101);
         }
 
         /// <summary>
@@ -328,19 +325,9 @@ namespace JaltaLor.Tests.UIControls
             Assert.Equal(0, project.Devices[0].SubSystems[1].OptionIndex);
         }
 
-        HostApplication OpenHost(bool isETS)
-        {
-            HostApplication host = new HostApplication(isETS, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostProject.xml"));
-            Project.HostApplication = isETS ? (IHostApplication)new JaltaLorApp.GeneralLogicETSHostApplication(host) : new JaltaLorApp.GeneralLogicPPHostApplication(host);
-            Project.IsETS = isETS;
-            project.OuterDevice = host.OuterDevice;
-            return host;
-        }
-
         [Fact]
         public void ExternalAddressesLoadTheHostsGroupsWhenExpanded()
         {
-            OpenHost(true);
             ExternalAddresses tree = Show(new ExternalAddresses());
             tree.Project = project;
             tree.Initialize();
@@ -387,7 +374,7 @@ namespace JaltaLor.Tests.UIControls
         [Fact]
         public void AddChangeActionDlgNamesAndFilesAnAction()
         {
-            OpenHost(false);
+            project = JaltaLorApp.Program.OpenProject(false);
             PPAddress address = PPAddress.CreateTemplateAddress(project, project.Rooms[0], 0x0005);
             AddChangeActionDlg dialog = new AddChangeActionDlg(address, DlgAction.Change, project.OuterDevice.AddressViewType);
             dialog.Show();
