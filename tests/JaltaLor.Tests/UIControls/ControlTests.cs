@@ -44,6 +44,14 @@ namespace JaltaLor.Tests.UIControls
 
         Parameter[] Gate { get { return project.Devices[0].Channels[0].Application.Parameters; } }
 
+        FunctionTree ShowFunctionTree()
+        {
+            FunctionTree tree = Show(new FunctionTree());
+            tree.Project = project;
+            tree.Devices = project.Devices;
+            return tree;
+        }
+
         [Fact]
         public void ParameterTreeEditChangesTheParameter()
         {
@@ -266,9 +274,7 @@ namespace JaltaLor.Tests.UIControls
         [Fact]
         public void FunctionTreesShowTheDevicesAndFollowTheirChanges()
         {
-            FunctionTree tree = Show(new FunctionTree());
-            tree.Project = project;
-            tree.Devices = project.Devices;
+            FunctionTree tree = ShowFunctionTree();
             Assert.Equal(new[] { "Logic module", "Area 1", "Area 2", "Area 3" }, new[] { Name(tree, 0), Name(tree, 1), Name(tree, 2), Name(tree, 3) });
             tree.ExpandAll();
             Assert.True(FindRow(tree, "Output") > 0);
@@ -286,9 +292,7 @@ namespace JaltaLor.Tests.UIControls
         [Fact]
         public void SearchMarksTheObjectsOfAModuleLinkedToTheAddressAndClearsTheMarks()
         {
-            FunctionTree tree = Show(new FunctionTree());
-            tree.Project = project;
-            tree.Devices = project.Devices;
+            FunctionTree tree = ShowFunctionTree();
             project.Devices[0].SubSystems[0].AttachOption(1);
             Address address = new Address(true) { Parent = project }.CreateNewChildAddress("", false, 3);
             address.Drop(project.Devices[0].SubSystems[0].AttachedDevice.Channels[0].Application.CommunicationObjects[0], DropAction.Copy);
@@ -311,9 +315,7 @@ namespace JaltaLor.Tests.UIControls
         [Fact]
         public void ACancelledEditOfARefusedOptionLeavesTheAreaAsItWas()
         {
-            FunctionTree tree = Show(new FunctionTree());
-            tree.Project = project;
-            tree.Devices = project.Devices;
+            FunctionTree tree = ShowFunctionTree();
             project.Devices[0].SubSystems[0].AttachOption(2);
             int row = FindRow(tree, "Area 2"), column = FindColumn(tree, row, "Not used");
             WithDialog<SourceLibrary.Windows.Forms.DropDownCustom>(() => tree[row, column].StartEdit(new Position(row, column), null), dropDown =>
