@@ -266,6 +266,19 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             }
         }
 
+        /// <summary>
+        /// The item of the other kind filed under this one with the name given, or null.
+        /// </summary>
+        protected TOther FindOther(string name)
+        {
+            foreach (TOther other in Others)
+            {
+                if (other.Name == name)
+                    return other;
+            }
+            return null;
+        }
+
         protected void AddOther(TOther other)
         {
             Others.GetType();
@@ -334,12 +347,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public PPFunction GetFunction(string functionName)
         {
-            foreach (PPFunction function in Functions)
-            {
-                if (function.Name == functionName)
-                    return function;
-            }
-            return null;
+            return FindOther(functionName);
         }
 
         public void AddFunction(PPFunction function)
@@ -389,12 +397,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
 
         public Room GetRoom(string roomName)
         {
-            foreach (Room room in Rooms)
-            {
-                if (room.Name == roomName)
-                    return room;
-            }
-            return null;
+            return FindOther(roomName);
         }
 
         public void AddRoom(Room room)
