@@ -122,6 +122,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
             Dictionary<ushort, PPAddress> addresses = new Dictionary<ushort, PPAddress>();
             foreach (PPAddress address in ((IPowerProject)HostApplication).GetAllPowerProjectAddresses())
             {
+                address.Parent = this;
                 addresses[address.Number] = address;
             }
             return addresses;

@@ -387,6 +387,24 @@ namespace JaltaLor.Tests.UIControls
             Assert.Equal(0x0005, address.Number);
         }
 
+        [Fact]
+        public void ChangingAnActionFromItsLinkRenamesTheLinkAndTheHostsAddress()
+        {
+            project = JaltaLorApp.Program.OpenProject(false);
+            CommunicationObject input = project.Devices[0].Channels[0].Application.CommunicationObjects[1];
+            project.Rooms[0].Addresses[0].Drop(input, DropAction.Copy);
+            FunctionTree tree = ShowFunctionTree();
+            tree.ExpandAll();
+            MenuItem change = NameCell(tree, "0/0/1 Hall light").ContextMenuItems.Cast<MenuItemCommand>().Single(m => m.Command == Command.ChangeGA);
+            WithDialog<AddChangeActionDlg>(change.PerformClick, dialog =>
+            {
+                Find<TextBox>(dialog, t => t.Text == "Hall light").Text = "Hall main light";
+                Button(dialog, "OK").PerformClick();
+            });
+            Assert.Equal("0/0/1 Hall main light", input.Associations[0].Name);
+            Assert.Equal("Hall main light", project.PPAddresses()[1].Name);
+        }
+
         static string Name(TreeGrid tree, int row)
         {
             for (int c = 0; c < tree.ColumnsCount; c++)
