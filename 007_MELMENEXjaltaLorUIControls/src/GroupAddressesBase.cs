@@ -190,11 +190,16 @@ namespace MELMENEX.jaltaLor.UIControls
         {
             TreeNode[] shown = new TreeNode[Nodes.Count];
             Nodes.CopyTo(shown, 0);
+            // Mono collapses the selected node when it is taken out of the tree
+            TreeNode selected = SelectedNode;
+            bool selectedExpanded = selected != null && selected.IsExpanded;
             Nodes.Clear();
             ClearSelNodes();
             rootNode = null;
             LoadAddresses(RootNode);
             Adopt(Nodes, shown);
+            if (selectedExpanded)
+                selected.Expand();
         }
 
         private void Adopt(TreeNodeCollection nodes, TreeNode[] shown)

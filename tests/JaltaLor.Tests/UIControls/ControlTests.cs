@@ -338,6 +338,9 @@ namespace JaltaLor.Tests.UIControls
             root.Nodes[0].Expand();
             root.Nodes[0].Nodes[0].Expand();
             Assert.Equal("0/0/2 Kitchen light", root.Nodes[0].Nodes[0].Nodes[1].Text);
+            tree.SelectedNode = root;
+            project.GroupAddressChanged((Item)root.Tag, 0);
+            Assert.True(tree.Nodes[0].IsExpanded && tree.Nodes[0].Nodes[0].IsExpanded);
         }
 
         static void DropOn(TreeView tree, TreeNode node, params AddressBase[] addresses)
