@@ -150,7 +150,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         {
             if (Parent == oldParent)
                 Parent = newParent;
-            Host.SavePowerProjectAddresses(new PPAddress[] { this });
+            Save();
         }
 
         protected internal override Address LinkAddress
@@ -216,7 +216,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                     IsNew = true
                 };
                 added.Add(address);
-                Host.SavePowerProjectAddresses(new PPAddress[] { address });
+                address.Save();
                 next++;
             }
             project.GroupAddressChanged(parent, number);
