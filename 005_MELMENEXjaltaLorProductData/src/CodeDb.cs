@@ -29,6 +29,7 @@ namespace MELMENEX.jaltaLor.ProductData
             if (stream != null)
             {
                 xDoc.Load(stream);
+                stream.Close();
             }
             else
             {

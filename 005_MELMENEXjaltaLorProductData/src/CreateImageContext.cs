@@ -691,13 +691,13 @@ namespace MELMENEX.jaltaLor.ProductData {
                         if (deviceConfigSize != 0 && !deviceConfigReserved)
                         {
                             // allocate device config as first block
-                            allocedData = AllocParameters((uint)configSize);
-                            allocedData = AllocParameters((uint)(cBytes + 4));
+                            allocedData = AllocParameters((uint)configSize, seg.SegmentId);
+                            allocedData = AllocParameters((uint)(cBytes + 4), seg.SegmentId);
                             deviceConfigReserved = true;
                         }
                         else
                         {
-                            allocedData = AllocParameters((uint)(cBytes + 4));
+                            allocedData = AllocParameters((uint)(cBytes + 4), seg.SegmentId);
                             // The pointer is relative to the end of the parameter block and the
                             // configuration block, e.g. data at 0x60, offset 0x10, cbParams 0x30,
                             // configSize 0x12 gives 0x0E.
@@ -808,10 +808,6 @@ namespace MELMENEX.jaltaLor.ProductData {
             MemoryResource peiDataResource = this.MemResources[(int)MemoryResourceIndex.PeiCode - 1];
             Segment seg = peiDataResource.GetSegmentById(SegmentId.ChannelParameter);
 
-            // The low byte of val and mask is first merged into the first byte; both branches
-            // below then rewrite that byte.
-            seg.Data[offset] = (byte)((seg.Data[offset] & ~mask) | (val & mask));
-
             if (BigEndian)
             {
                 // Merges each byte separately under its own half of the mask, in the order
@@ -832,9 +828,7 @@ namespace MELMENEX.jaltaLor.ProductData {
         /// </summary>
         public uint AllocAndSavePtrInParam(MemoryResourceIndex mr, SegmentId segId, uint cbData, uint offsParam, RelocKind rk, ChangeHint hint)
         {
-            // Unlike the other lookups, mr is used directly as the array index without subtracting
-            // one.
-            MemoryResource mrTarget = this.MemResources[(int)mr];
+            MemoryResource mrTarget = this.MemResources[(int)mr - 1];
             Segment segTarget = mrTarget.GetSegmentById( segId );
 
             uint offsData = segTarget.AllocData(cbData);
@@ -1170,11 +1164,11 @@ namespace MELMENEX.jaltaLor.ProductData {
 
                 // Exponent 15 with anything but a zero negative mantissa is read as the positive
                 // limit value 0x7ff, not scaled by 100.
-                if (exp == 0xf && (mant != 0x00 || (mant == 0 && sign == 0)))
+                if (exp == 0xf && ((mant & 0x7ff) != 0x00 || sign == 0))
                 {
                     res = 0x7ff;
                 }
-                else if (exp == 0xf && mant == 0 && sign == 1)
+                else if (exp == 0xf && (mant & 0x7ff) == 0 && sign == 1)
                 {
                     res = -0x800;
                 }

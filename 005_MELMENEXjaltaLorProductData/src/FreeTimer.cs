@@ -207,10 +207,10 @@ namespace MELMENEX.jaltaLor.ProductData
 
 			do
 			{
-				// Unsigned arithmetic: when step exceeds the time the code adds instead of
-				// subtracting to avoid wrapping below zero.
+				// Unsigned arithmetic: a time below one step cannot step down without wrapping
+				// below zero, so it is left as it is, as at the bounds.
 				if(step > timeValue)
-					timeValue = timeValue + step;
+					return;
 				else
 					timeValue = timeValue - step;
 

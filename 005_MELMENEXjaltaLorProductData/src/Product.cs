@@ -408,8 +408,8 @@ namespace MELMENEX.jaltaLor.ProductData {
         #region private
 
         /// <summary>
-        /// The partner's area is looked up by address. If it holds only its idle first option, the
-        /// partner must be one of that area's options. Otherwise the product placed there must
+        /// The partner's area is looked up by address. If it holds nothing or only its idle first
+        /// option, the partner must be one of that area's options. Otherwise the product placed there must
         /// equal the partner.
         /// </summary>
         private bool CanAdd(PartnerInArea partnerInArea) {
@@ -418,7 +418,7 @@ namespace MELMENEX.jaltaLor.ProductData {
             ushort areaIndex = SubSystemIndex(partnerInArea.Address);
             Product product = UsedProducts[areaIndex];
 
-            bool idel = IsInactiv(product, SubSystems[areaIndex].Products);
+            bool idel = product == null || IsInactiv(product, SubSystems[areaIndex].Products);
             if ((idel && CheckOption(SubSystems[areaIndex], partnerInArea.Partner))
                 || (!idel && product.Equals(partnerInArea.Partner))) {
                 return true;

@@ -66,6 +66,10 @@ namespace JaltaLor.Tests.ProductData
                 () => duration.CalculateTime(ref time, duration.Range.Options, 1, 255, out factor, out range));
             Assert.Contains("99999999", e.Message);
             Assert.Throws<ArgumentException>(() => duration.CalculateTime(ref time, new Options(), 1, 255, out factor, out range));
+            ulong delta;
+            time = 50;
+            duration.PreviousStep(ref time, out delta, duration.Range.Options, 1, 255, out factor, out range);
+            Assert.Equal(50ul, time);
         }
 
         [Fact]
@@ -100,6 +104,8 @@ namespace JaltaLor.Tests.ProductData
             Assert.True(logicModule.CanAdd(area3, new ExtensionModule()));
             logicModule.UsedProducts[0] = new InputModule();
             Assert.True(logicModule.CanAdd(area3, new ExtensionModule()));
+            logicModule.UsedProducts[0] = null;
+            Assert.True(logicModule.CanAdd(area3, new ExtensionModule()));
 
             Product partner = area3.PartnerInAreas[0].AttachPartner();
             Assert.True(partner.Disable);
@@ -114,6 +120,28 @@ namespace JaltaLor.Tests.ProductData
         {
             Assert.Equal(new byte[] { 0x0C, 0x01 }, ImageContext.ConvertFloatTo2Bytes(20.5f));
             Assert.Equal(new byte[] { 0xA1, 0x56 }, ImageContext.ConvertFloatTo2Bytes(-273f));
+            Assert.Equal(-0x800, ImageContext.Convert2BytesToFloat(ImageContext.ConvertFloatTo2Bytes(-1e9f)));
+        }
+
+        [Fact]
+        public void ParameterBytesStayInTheirSegmentAndMask()
+        {
+            ImageContext context = NewContext();
+            ImageContext.MemoryResource pei = context.MemResources[(int)ImageContext.MemoryResourceIndex.PeiCode - 1];
+            pei.AddSegment(ImageContext.SegmentId.GlobalParameter, true, ImageContext.Affinity.None, 1, 0, -1);
+            Parameter text = new DbParameter(0, 8, 0, 0, null, ParameterType.ManufacturerExtension, null, null);
+            text.ParameterValue = "A";
+            context.CreateStdGlobalParameters(null, 2, new Parameter[] { text }, ChangeHint.Complete());
+            byte[] global = pei.GetSegmentById(ImageContext.SegmentId.GlobalParameter).Data;
+            Assert.Equal(new byte[] { 0, 0, 0xFE, 0xFF, 0, 0x41, 0, 0 }, new ArraySegment<byte>(global, 0, 8));
+
+            uint word = context.AllocParameters(2);
+            context.ApplyWordParameter(word, 0x1234, 0x00FF);
+            byte[] channel = pei.GetSegmentById(ImageContext.SegmentId.ChannelParameter).Data;
+            Assert.Equal(new byte[] { 0, 0x34 }, new ArraySegment<byte>(channel, (int)word, 2));
+
+            Assert.Equal(8u, context.AllocAndSavePtrInParam(ImageContext.MemoryResourceIndex.PeiCode,
+                ImageContext.SegmentId.GlobalParameter, 4, word, ImageContext.RelocKind.Abs16M, ChangeHint.Complete()));
         }
 
         [Fact]
