@@ -71,7 +71,8 @@ namespace MELMENEX.jaltaLor.GeneralLogic
         }
 
         /// <summary>
-        /// A group address other than 0 that no other push-button address holds.
+        /// A group address other than 0 that no other push-button address holds; the host hands out
+        /// copies, so an address with this one's number is this one.
         /// </summary>
         public override bool IsValid(ushort number)
         {
@@ -79,7 +80,7 @@ namespace MELMENEX.jaltaLor.GeneralLogic
                 return false;
             foreach (PPAddress address in Host.GetAllPowerProjectAddresses())
             {
-                if (address != this && address.Number == number)
+                if (address.Number != Number && address.Number == number)
                     return false;
             }
             return true;

@@ -209,10 +209,12 @@ namespace MELMENEX.jaltaLor.UIControls
 
         /// <summary>
         /// Writes the choices back into the address. Count and default name are only filled for
-        /// AddNew.
+        /// AddNew. A refused number keeps the dialog open and the address as it was.
         /// </summary>
         void OKButton_Click(object sender, EventArgs e)
         {
+            NumberValidating();
+            if (!OKButton.Enabled) return;
             comboBoxSource = (ComboBoxSource)eibTypeComboBox.SelectedItem;
             address.ObjectType = (ObjectType)Enum.ToObject(typeof(ObjectType), comboBoxSource.index);
 
@@ -255,8 +257,6 @@ namespace MELMENEX.jaltaLor.UIControls
                     break;
             }
 
-            NumberValidating();
-
             address.Number = PPAddress.GetNumber(numberTextBox.Text);
             if (dlgAction == DlgAction.AddNew)
             {
@@ -282,6 +282,7 @@ namespace MELMENEX.jaltaLor.UIControls
                     address.SetName(nameTextBox.Text);
                 }
             }
+            DialogResult = DialogResult.OK;
         }
 
         void cancelButton_Click(object sender, EventArgs e)

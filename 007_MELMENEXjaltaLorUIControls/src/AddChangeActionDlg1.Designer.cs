@@ -86,7 +86,7 @@ namespace MELMENEX.jaltaLor.UIControls
             // 
             // OKButton
             // 
-            this.OKButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.OKButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.OKButton.Location = new System.Drawing.Point(302, 219);
             this.OKButton.Name = "OKButton";
             this.OKButton.Size = new System.Drawing.Size(75, 23);

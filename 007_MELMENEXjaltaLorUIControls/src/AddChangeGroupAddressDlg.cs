@@ -58,8 +58,8 @@ namespace MELMENEX.jaltaLor.UIControls {
 		}
 
 		/// <summary>
-		/// Reads the controls into fields. OKButton has DialogResult.OK, so the form closes after
-		/// this handler returns.
+		/// Reads the controls into fields and closes the form with DialogResult.OK; a number that
+		/// does not parse or that IsValid rejects keeps it open with the error shown.
 		/// </summary>
 		private void OKButton_Click(object sender, System.EventArgs e) {
 			count = (int)countNumericUpDown.Value;
@@ -68,17 +68,19 @@ namespace MELMENEX.jaltaLor.UIControls {
 			defaultName = nameTxtBox.Text;
 
 			if(isInternal) {
-				ushort newNumber = System.Convert.ToUInt16(addressTxtBox.Text);
+				ushort newNumber;
+				bool parsed = System.UInt16.TryParse(addressTxtBox.Text, out newNumber);
 
 				// The number is written only when it differs from the current one and IsValid
 				// accepts it.
-				if(((AddressBase)address).Number != newNumber) {
-					if(((AddressBase)address).IsValid(newNumber)) {
+				if(!parsed || ((AddressBase)address).Number != newNumber) {
+					if(parsed && ((AddressBase)address).IsValid(newNumber)) {
 						((AddressBase)address).Number = newNumber;
 					}
 					else {
 						this.errorProvider.SetError(this.addressTxtBox, StringResources.LoadString("{F7892898-1DBD-460c-AEE9-602957925CDE}"));
 						this.addressTxtBox.Focus();
+						return;
 					}
 				}
 
@@ -104,9 +106,9 @@ namespace MELMENEX.jaltaLor.UIControls {
 				if(Address.IsNew || ((AddressBase)Address).IsInternal) {
 					// Add new address or changing an internal address to a normal one
 
-					ushort newAddress = System.Convert.ToUInt16(addressTxtBox.Text);
+					ushort newAddress;
 
-					if(((AddressBase)address).IsValid(newAddress)) {
+					if(System.UInt16.TryParse(addressTxtBox.Text, out newAddress) && ((AddressBase)address).IsValid(newAddress)) {
 						// ETSAddress stores the value as Number, while Address stores it as
 						// SubGroup.
 						if(address is ETSAddress) {
@@ -119,6 +121,7 @@ namespace MELMENEX.jaltaLor.UIControls {
 					else {
 						this.errorProvider.SetError(this.addressTxtBox, StringResources.LoadString("{F7892898-1DBD-460c-AEE9-602957925CDE}"));
 						this.addressTxtBox.Focus();
+						return;
 					}
 				}
 
@@ -136,6 +139,7 @@ namespace MELMENEX.jaltaLor.UIControls {
 					defaultName = ((AddressBase)address).DefaultName;
 				}
 			}
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private void OnLoad(object sender, System.EventArgs e) {
@@ -194,9 +198,9 @@ namespace MELMENEX.jaltaLor.UIControls {
 				this.intervalLabel.Text					= "[" + 0 + "..." + 16383 + "]";
 				this.addressTxtBox.Text					= ((AddressBase)address).Number.ToString();
 				acceptDefaultNamesCheckBox.Text				= StringResources.LoadString("{81468FEF-1C51-4111-AF07-3319A0D2205E}");
-				// Caps the batch by the internal addresses already present. With 100 existing, the
-				// maximum is 32767 - 100 = 32667.
-				countNumericUpDown.Maximum					= System.Int16.MaxValue-((Project)address.Parent).InternalAddresses.Count;
+				// Caps the batch by the free numbers of the range. With 100 existing, the maximum is
+				// 16384 - 100 = 16284.
+				countNumericUpDown.Maximum					= 16384-((Project)address.Parent).InternalAddresses.Count;
 
 			}
 			else {	// Normal addresses
@@ -509,7 +513,7 @@ namespace MELMENEX.jaltaLor.UIControls {
 			// 
 			// OKButton
 			// 
-			this.OKButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.OKButton.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.OKButton.Location = new System.Drawing.Point(169, 142);
 			this.OKButton.Name = "OKButton";
 			this.OKButton.Size = new System.Drawing.Size(75, 23);

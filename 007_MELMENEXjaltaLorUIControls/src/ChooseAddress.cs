@@ -98,6 +98,7 @@ namespace MELMENEX.jaltaLor.UIControls
 					}
 					else
 						commandEventArgs.Cancel = true;
+					dlg.Dispose();
 
 					// This also runs after a cancel. The selected node is the one a right click
 					// picked in chooseAddresses_MouseClick.

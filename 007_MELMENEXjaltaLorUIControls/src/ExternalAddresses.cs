@@ -650,7 +650,7 @@ namespace MELMENEX.jaltaLor.UIControls
 									// When neither the room nor the function changed, the edit is
 									// reported as a change. Otherwise the address is moved only in
 									// the views where that room or function is its tree parent,
-									// and the move is then reported.
+									// and only then is a move reported.
 									if(oldFunction == ((PPAddress)addr).Function && oldRoom == ((PPAddress)addr).Room)
 									{
 										Project.GroupAddressChanged((Item)addr, oldNumber);
@@ -680,7 +680,8 @@ namespace MELMENEX.jaltaLor.UIControls
 									{
 										addr.SetName(addr.DefaultName);
 									}								
-									Project.GroupAddressMoved((Item)addr, oldNumber, ((Item)addr).Parent);
+									if(oldFunction != ((PPAddress)addr).Function || oldRoom != ((PPAddress)addr).Room)
+										Project.GroupAddressMoved((Item)addr, oldNumber, ((Item)addr).Parent);
 								}
 								else return;
 							}
@@ -800,8 +801,7 @@ namespace MELMENEX.jaltaLor.UIControls
 									// with another PP address by Number only, so an existing node
 									// with the same number is reused instead of being duplicated.
 									TreeNode newParentNode = FindTreeNode(parent, ga, -1);
-									if(newParentNode == null) newParentNode = CreateNode(ga);
-									parent.Nodes.Add(newParentNode);
+									if(newParentNode == null) parent.Nodes.Add(CreateNode(ga));
 								}
 							}
 							break;
@@ -834,8 +834,7 @@ namespace MELMENEX.jaltaLor.UIControls
 								foreach (PPAddress ga in pPAddresses)
 								{
 									TreeNode newParentNode = FindTreeNode(parent, ga, -1);
-									if(newParentNode == null) newParentNode = CreateNode(ga);
-									parent.Nodes.Add(newParentNode);
+									if(newParentNode == null) parent.Nodes.Add(CreateNode(ga));
 								}
 							}
 							break;

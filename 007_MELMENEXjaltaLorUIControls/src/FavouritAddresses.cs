@@ -476,6 +476,8 @@ namespace MELMENEX.jaltaLor.UIControls
                         adrB.IsFavourite = false;
                         if (adrB.IsInternal)
                             Project.InternalFavourites.Remove(adrB.Number);
+                        else if (Project.IsETS)
+                            Project.ExternalFavourites.Remove(Address.GetNumber((ETSAddress)adrB));
                         else
                         {
                             Project.ExternalFavourites.Remove(adrB.Number);

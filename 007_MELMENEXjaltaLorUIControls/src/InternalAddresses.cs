@@ -210,6 +210,7 @@ namespace MELMENEX.jaltaLor.UIControls
                             // can skip its follow-up tree updates.
                             commandEventArgs.Cancel = true;
                         }
+                        dlg.Dispose();
                     }
                     break;
                 case Command.Change:
@@ -219,7 +220,7 @@ namespace MELMENEX.jaltaLor.UIControls
                         {
                             commandEventArgs.Cancel = true;
                         }
-
+                        dlg.Dispose();
                     } break;
                 case Command.Delete:
                     // PreDelete returns true when the delete should not go ahead, and that value
@@ -443,7 +444,9 @@ namespace MELMENEX.jaltaLor.UIControls
                                 {
                                     dlg = new AddChangeActionDlg((PPAddress)address, DlgAction.Change, this.Project.OuterDevice.AddressViewType);
                                 }
-                                if (dlg.ShowDialog() != DialogResult.OK)
+                                bool accepted = dlg.ShowDialog() == DialogResult.OK;
+                                dlg.Dispose();
+                                if (!accepted)
                                 {
                                     return;
                                 }

@@ -230,6 +230,45 @@ namespace JaltaLor.Tests.UIControls
             number.Text = "16383";
             dialog.ValidateChildren();
             Assert.True(Button(dialog, "OK").Enabled);
+
+            // OK on a refused number keeps the dialog open and the number as it was
+            Assert.Equal(new[] { DialogResult.None }, ResultsOfOK(new AddChangeGroupAddressDlg(address, DlgAction.AddNew, true), "16384"));
+            Assert.Equal(5, address.Number);
+            ETSAddress kitchen = new ETSAddress { Project = project }.SubAddresses[0].SubAddresses[0].SubAddresses[1];
+            kitchen.IsNew = true;
+            Assert.Equal(new[] { DialogResult.None, DialogResult.None },
+                ResultsOfOK(new AddChangeGroupAddressDlg(kitchen, DlgAction.Change, false), "1", "x"));
+            Assert.Equal(2, kitchen.Number);
+        }
+
+        /// <summary>
+        /// Shows the dialog modally, types each number in turn into its number box, then a name
+        /// (which enables OK again) and clicks OK; gives the dialog's result after each click
+        /// (Abort for an exception), then closes it.
+        /// </summary>
+        static DialogResult[] ResultsOfOK(Form dialog, params string[] numbers)
+        {
+            DialogResult[] results = new DialogResult[numbers.Length];
+            WithDialog<Form>(() => dialog.ShowDialog(), shown =>
+            {
+                TextBox box = Find<TextBox>(shown, t => t.Name == "addressTxtBox");
+                for (int i = 0; i < numbers.Length; i++)
+                {
+                    box.Text = numbers[i];
+                    Find<TextBox>(shown, t => t.Name == "nameTxtBox").Text = "Stairs";
+                    try
+                    {
+                        Button(shown, "OK").PerformClick();
+                        results[i] = shown.DialogResult;
+                    }
+                    catch (FormatException)
+                    {
+                        results[i] = DialogResult.Abort;
+                    }
+                }
+                shown.DialogResult = DialogResult.Cancel;
+            }, dialog.GetType().Name);
+            return results;
         }
 
         [Fact]
@@ -362,8 +401,8 @@ namespace JaltaLor.Tests.UIControls
             new Address(true) { Parent = started }.AddMoreAddresses(1, "Gate link", true, 10);
             DropOn(favourites, favourites.Nodes[0], started.InternalAddresses[10]);
             Assert.True(favourites.Nodes[0].IsExpanded);
-            DropOn(favourites, favourites.Nodes[0], new ETSAddress { Project = started }.SubAddresses[0].SubAddresses[0].SubAddresses[0]);
-            Assert.Equal(new[] { "Hall light [0/0/1]", "Gate link [10]" }, new[] { favourites.Nodes[0].Nodes[0].Text, favourites.Nodes[0].Nodes[1].Text });
+            DropOn(favourites, favourites.Nodes[0], new ETSAddress { Project = started }.SubAddresses[0].SubAddresses[1].SubAddresses[0]);
+            Assert.Equal(new[] { "Bedroom light [0/1/1]", "Gate link [10]" }, new[] { favourites.Nodes[0].Nodes[0].Text, favourites.Nodes[0].Nodes[1].Text });
             foreach (TreeNode node in favourites.Nodes[0].Nodes)
             {
                 ContextMenu menu = (ContextMenu)Call(favourites, "GetContextMenuForNode", node);
@@ -373,6 +412,7 @@ namespace JaltaLor.Tests.UIControls
             favourites.SelectNode(favourites.Nodes[0].Nodes[0], false);
             Call(favourites, "GroupAddresses_KeyDown", favourites, new KeyEventArgs(Keys.Delete));
             Assert.Equal("Gate link [10]", favourites.Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
+            Assert.Empty(started.ExternalFavourites);
             main.Close();
         }
 
@@ -383,6 +423,12 @@ namespace JaltaLor.Tests.UIControls
             PPAddress address = PPAddress.CreateTemplateAddress(project, project.Rooms[0], 0x0005);
             AddChangeActionDlg dialog = new AddChangeActionDlg(address, DlgAction.Change, project.OuterDevice.AddressViewType);
             dialog.Show();
+            TextBox number = Find<TextBox>(dialog, t => t.Text == address.FormattedNumber);
+            number.Text = "x";
+            Button(dialog, "OK").PerformClick();
+            Assert.Equal(0x0005, address.Number);
+            number.Text = address.FormattedNumber;
+            dialog.ValidateChildren();
             Find<TextBox>(dialog, t => t.Text == "").Text = "Spot";
             Button(dialog, "OK").PerformClick();
             Assert.Equal("Spot", address.Name);
