@@ -13,8 +13,8 @@ namespace MELMENEX.jaltaLor.UIControls
 
 		static SourceGrid2.VisualModels.Common visualColumnHeaderModel;
 		/// <summary>
-		/// Created once on first use and shared by every header built here, so a change to it
-		/// reaches all of them.
+		/// Created once on first use; every header built here takes its own copy, so each keeps
+		/// the back color it was given.
 		/// </summary>
 		static SourceGrid2.VisualModels.Common VisualColumnHeaderModel
 		{
@@ -42,7 +42,7 @@ namespace MELMENEX.jaltaLor.UIControls
 		{
 			this.Value = name;
 
-			this.VisualModel = VisualColumnHeaderModel;
+			this.VisualModel = (SourceGrid2.VisualModels.Common)VisualColumnHeaderModel.Clone(false);
 			this.VisualModel.BackColor = backColor;
 
 			// Headers marked unselectable get the library's Unselectable behavior. Sorting is

@@ -126,7 +126,7 @@ namespace MELMENEX.jaltaLor.UIControls
 
 
 				//calculate the total height of the dropdown list ( width of each item * total items + IntegralHeight )
-				int totalItemsHeight		=	listBox.GetItemRectangle(0).Height;
+				int totalItemsHeight		=	listBox.ItemHeight;
 				totalItemsHeight			*=	listBox.Items.Count;
 				// Height is one item's height times the count plus one pixel; for example, 13 × 10
 				// + 1 = 131.
@@ -147,6 +147,7 @@ namespace MELMENEX.jaltaLor.UIControls
 					if (measureSize.Width > actualWith)
 						actualWith		=	(int)measureSize.Width;
 				}
+				g.Dispose();
 
 				//apply the final measures
 				listBox.ClientSize		=	new Size(

@@ -36,7 +36,7 @@ namespace MELMENEX.jaltaLor.UIControls
 			{
 				// Parsed with the current culture; text that cannot be parsed rejects the value.
 				// Tag must be a FloatParameter.
-				float value = float.Parse(((SourceGrid2.ValidatingEventArgs) e).NewValue.ToString());
+				float value = float.Parse(Convert.ToString(((SourceGrid2.ValidatingEventArgs) e).NewValue));
 				// Both bounds are inclusive, so with Min 0 and Max 10 the values 0 and 10 pass and
 				// 10.5 fails.
 				if(value < param.Min || value > param.Max)
@@ -49,6 +49,10 @@ namespace MELMENEX.jaltaLor.UIControls
 				}
 			}
 			catch(FormatException)
+			{
+				isValid = false;
+			}
+			catch(OverflowException)
 			{
 				isValid = false;
 			}

@@ -159,7 +159,7 @@ namespace MELMENEX.jaltaLor.UIControls
 							SetState( row, state );
 							// The subsystems still attached are inserted again below the device
 							// row.
-							if( device.AttachedDevice.SubSystems.Length > 0 )
+							if( device.AttachedDevice != null && device.AttachedDevice.SubSystems.Length > 0 )
 							{
 								row++;
 								InsertSubSystems( ref row, device.AttachedDevice );

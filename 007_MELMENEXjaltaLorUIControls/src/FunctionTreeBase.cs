@@ -120,10 +120,9 @@ namespace MELMENEX.jaltaLor.UIControls
 							startItem = startItem.Parent;
 					}
 					row = GetRow(startItem);
-					// Falls back to the channel row when the device or subsystem row is not shown.
-					// When the parameter has no application this line dereferences a null
-					// Application.
-					if(row == -1)
+					// Falls back to the channel row when the device or subsystem row is not shown
+					// and the parameter has an application.
+					if(row == -1 && parameter.Application != null)
 						row = GetRow(parameter.Application.Channel);
 					if(row > -1)
 					{
@@ -138,13 +137,14 @@ namespace MELMENEX.jaltaLor.UIControls
 						}
 
 						treeItem = GetTreeItem(row);
-						if(treeItem.State == TreeItem.TreeItemState.Open)
+						bool wasOpen = treeItem.State == TreeItem.TreeItemState.Open;
+						if(wasOpen)
 						{
 							InternalCollapseNode(row, treeItem, false);
 						}
 						TreeItem.TreeItemState state = (treeItem.Item.HasChildren) ? TreeItem.TreeItemState.Closed : TreeItem.TreeItemState.None;
 						SetState(row, state);
-						if(treeItem.State == TreeItem.TreeItemState.Open)
+						if(wasOpen)
 						{
 							ExpandNode(ref row, treeItem);
 						}
@@ -203,6 +203,12 @@ namespace MELMENEX.jaltaLor.UIControls
 					}
 
 					row = GetRow(channel);
+					if(row == -1)
+					{
+						// The channel has no rows in this grid; listeners still see it selected.
+						project.OnSelectionChanged(channel, new SelectionChangedEventArgs(this));
+						break;
+					}
 					treeItem = GetTreeItem(row);
 					if(parentCollapse is Device && ((Device)parentCollapse).Product.SpecialProduct && eventArgs.ChangeEventDescription.Specifier != ChangeEventSpecifier.ChannelAppDelete)
 					{

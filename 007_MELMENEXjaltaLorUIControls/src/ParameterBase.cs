@@ -130,8 +130,8 @@ namespace MELMENEX.jaltaLor.UIControls
         {
             StringBuilder parametersPath = new StringBuilder();
             GetNames(ref parametersPath, parameter.Parent);
-            // Example: function "Main" with parents "A" then "B" under the project gives
-            // "Main->A->B".
+            // Example: function "Main" with parents "A" under "B" under "C", where C sits directly
+            // under the project, gives "Main->B->A".
             parametersPath.Insert(0, string.Format("{0}->", functionViewName));
             InsertHeader(parametersPath.ToString(), grid);
             // InsertHeader always puts the new row at index 0, so the caller's row counter is

@@ -318,7 +318,7 @@ namespace MELMENEX.jaltaLor.UIControls {
           visualModel.Image = item.Image;
 
           if (item.Bold) {
-            visualModel.Font = new Font(visualModel.GetCellFont().FontFamily, 10f);
+            visualModel.Font = new Font(visualModel.GetCellFont().FontFamily, 10f, FontStyle.Bold);
           }
         }
         break;
@@ -422,7 +422,7 @@ namespace MELMENEX.jaltaLor.UIControls {
       }
 			this.Columns[maxIndent + 1].Width = nameColumnWidth;
       // column width for indentation behind the names
-      for (int i = this.maxIndent + 1; i <= 2 * this.maxIndent + 1; i++) {
+      for (int i = this.maxIndent + 2; i <= 2 * this.maxIndent + 1; i++) {
         this.Columns[i].Width = standardWidth;
         // Columns to the right up to indentation cannot be resized
         this.Columns[i].AutoSizeMode = SourceGrid2.AutoSizeMode.None;

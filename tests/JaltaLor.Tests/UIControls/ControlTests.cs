@@ -147,6 +147,11 @@ namespace JaltaLor.Tests.UIControls
             PopUp(matrix, headerRow, column3)[2].PerformClick();
             Assert.Equal(0, scene3.Parameters[0].Value);
             Assert.Equal("Off", matrix[headerRow + 1, column3].Value);
+
+            // a header of another colour, as another view builds it, leaves the matrix's headers
+            Color headerColor = matrix[headerRow, column3].VisualModel.BackColor;
+            new MELMENEX.jaltaLor.UIControls.ColumnHeader("Type", true, Color.Red);
+            Assert.Equal(headerColor, matrix[headerRow, column3].VisualModel.BackColor);
         }
 
         /// <summary>
