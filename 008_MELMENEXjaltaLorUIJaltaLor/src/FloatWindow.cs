@@ -6,7 +6,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
 {
 	/// <summary>
 	/// Supplies floating windows to the DockPanel with a 210x230 minimum size, 2-pixel padding and
-	/// a start position centred on the parent.
+	/// a start position centred on the parent, or given by the bounds where there are some.
 	/// </summary>
 	internal class FloatWindowFactory : DockPanelExtender.IFloatWindowFactory
 	{
@@ -20,13 +20,14 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
 		}
 
 		/// <summary>
-		/// Same settings as the overload above; bounds give the initial position and size.
+		/// Same settings as the overload above, but the start position stays manual, so the bounds
+		/// give the initial position and size.
 		/// </summary>
 		public FloatWindow CreateFloatWindow(DockPanel dockPanel, DockPane pane, Rectangle bounds)
 		{
 			FloatWindow window = new MyFloatWindow(dockPanel, pane, bounds);
 			window.MinimumSize = new System.Drawing.Size(210, 230);
-			window.StartPosition = FormStartPosition.CenterParent;
+			window.StartPosition = FormStartPosition.Manual;
 			window.Padding = new Padding(2);
 			return window;
 		}

@@ -38,6 +38,9 @@ namespace JaltaLor.Tests.Start
             Assert.Same(form, toolStrip.Parent);
             toolStrip.Items[0].PerformClick();
             Assert.Equal(DockState.DockLeft, preview.MainDialog.DockState);
+            views[0].DockHandler.FloatAt(new System.Drawing.Rectangle(300, 200, 400, 300));
+            System.Windows.Forms.Application.DoEvents();
+            Assert.Equal(new System.Drawing.Point(300, 200), views[0].DockHandler.FloatPane.FloatWindow.Location);
 
             Project project = Field<Project>(form, "project");
             HostApplication host = Field<HostApplication>(Project.HostApplication, "hostApplication");
