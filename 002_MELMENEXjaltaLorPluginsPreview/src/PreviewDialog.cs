@@ -103,6 +103,7 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
                 System.Drawing.Rectangle r = new System.Drawing.Rectangle(0, 0, 200, 2 * SystemFonts.CaptionFont.Height);
                 // Until Init succeeds, a text message is drawn instead of the native preview.
                 e.Graphics.DrawString(StringResources.LoadString("{E4525F60-0252-4e41-9E04-C8E2B7EA1504}"), SystemFonts.CaptionFont, SystemBrushes.ControlText, e.Graphics.VisibleClipBounds);
+                sf.Dispose();
             }
         }
 
@@ -244,7 +245,11 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
             // only move the renderer to their own window and add one to the count.
             if (!this.Initialized)
             {
-                Initialized = this.Preview.Init(hWnd);
+                // A refused Init leaves the count as it was, so the next view tries again.
+                if (this.Preview.Init(hWnd))
+                {
+                    Initialized = true;
+                }
             }
             else
             {

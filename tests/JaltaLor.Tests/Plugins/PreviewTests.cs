@@ -24,7 +24,8 @@ namespace JaltaLor.Tests.Plugins
             public readonly List<Tuple<byte[], uint, int>> Drawn = new List<Tuple<byte[], uint, int>>();
             public Version Version { get { return new Version(); } }
             public string Name { get { return "renderer"; } }
-            public bool Init(IntPtr hWnd) { return true; }
+            public bool Refuses;
+            public bool Init(IntPtr hWnd) { return !Refuses; }
             public void SetWindowParent(IntPtr hWnd) { }
             public void Draw(IntPtr hDC, byte[] image, uint imageVersion, int channel) { Drawn.Add(Tuple.Create(image, imageVersion, channel)); }
             public void Exit() { }
@@ -69,6 +70,22 @@ namespace JaltaLor.Tests.Plugins
                 Assert.Equal(-1, renderer.Drawn[renderer.Drawn.Count - 1].Item3);
                 form.Hide();
             }
+        }
+
+        [Fact]
+        public void ARefusedInitLeavesTheRendererToTheNextView()
+        {
+            FieldInfo users = typeof(PreviewDialog).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static);
+            int before = (int)users.GetValue(null);
+            users.SetValue(null, 0);
+            FieldInfo preview = typeof(PreviewDialog).GetField("preview", BindingFlags.NonPublic | BindingFlags.Instance);
+            PreviewDialog refused = new PreviewDialog(), next = new PreviewDialog();
+            preview.SetValue(refused, new Renderer { Refuses = true });
+            preview.SetValue(next, new Renderer());
+            Assert.False(((IPluginPreview)refused).Init(IntPtr.Zero));
+            Assert.True(((IPluginPreview)next).Init(IntPtr.Zero));
+            Assert.Equal(1, (int)users.GetValue(null));
+            users.SetValue(null, before);
         }
 
         static void Paint(Control control)
