@@ -85,10 +85,12 @@ namespace melmenex.uab
         private void OnUpdateStateChanged(UpdateState updateState, string manifestId, bool success)
         {
             // Raised on the updater worker threads, so handlers in a Windows Forms host must
-            // marshal calls back to the UI thread.
-            if (this.updateStateChanged != null)
+            // marshal calls back to the UI thread; the handlers are read once, as the host may
+            // unsubscribe meanwhile.
+            UpdateStateChangedEventHandler handlers = this.updateStateChanged;
+            if (handlers != null)
             {
-                this.updateStateChanged(this, new UpdateStateChangedEventArgs(updateState, manifestId, success));
+                handlers(this, new UpdateStateChangedEventArgs(updateState, manifestId, success));
             }
         }
 

@@ -38,8 +38,10 @@ namespace melmenex.uab
 
                 // auslesen der Appconfiguration.xml
                 XmlSerializer ser = new XmlSerializer(typeof(configuration));
-                StreamReader reader = new StreamReader(AppConfigurationFile);
-                AppConfiguration = ser.Deserialize(reader) as configuration;
+                using (StreamReader reader = new StreamReader(AppConfigurationFile))
+                {
+                    AppConfiguration = ser.Deserialize(reader) as configuration;
+                }
             }
         }
 
