@@ -33,17 +33,13 @@ namespace melmenex.uab
 
         public enum ProcessMethod
         {
-            Synchron, // 0
-            Asynchron // 1
+            Synchron,
+            Asynchron
         }
 
-        /// <summary>
-        /// Never assigned, so it keeps the default value of 0, which is the success code of
-        /// InternetAttemptConnect.
-        /// </summary>
-        private static readonly int ERROR_SUCCESS;
+        private const int ERROR_SUCCESS = 0;
         private UpdateStateChangedEventHandler updateStateChanged;
-        private Thread PoolingThread;
+        private Thread poolingThread;
 
         [DllImport("wininet.dll")]
         private static extern bool InternetGetConnectedState(out int Description, int ReservedValue);
@@ -98,7 +94,7 @@ namespace melmenex.uab
 
         private void ApplicationUpdater_DownloadCompleted(object sender, ManifestEventArgs e)
         {
-            System.Console.WriteLine("Download Complete : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Download Complete : {0}", e.Manifest.ManifestId);
             bool success = true;
             // This checks the signature of every downloaded file before the state is set to
             // DownloadCompleted.
@@ -137,14 +133,14 @@ namespace melmenex.uab
 
         private void updater_ActivationCompleted(object sender, ActivationCompleteEventArgs e)
         {
-            System.Console.WriteLine("Activation Complete : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Activation Complete : {0}", e.Manifest.ManifestId);
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationCompleted, e.Manifest.ManifestId, e.Success);
             OnUpdateStateChanged(UpdateState.ActivationCompleted, e.Manifest.ManifestId, e.Success);
         }
 
         private void updater_DownloadError(object sender, ManifestErrorEventArgs e)
         {
-            System.Console.WriteLine("Download Error : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Download Error : {0}", e.Manifest.ManifestId);
             bool success = false;
             this.ActualStateInfo.SetUpdateState(UpdateState.DownloadError, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.DownloadError, e.Manifest.ManifestId, success);
@@ -152,7 +148,7 @@ namespace melmenex.uab
 
         private void updater_DownloadProgress(object sender, DownloadProgressEventArgs e)
         {
-            System.Console.WriteLine("Download Progress for manifest: " + e.Manifest.ManifestId + "- Files: " + e.FilesTransferred + "/" + e.FilesTotal + " - Bytes: " + e.BytesTransferred + "/" + e.BytesTotal);
+            Console.WriteLine("Download Progress for manifest: " + e.Manifest.ManifestId + "- Files: " + e.FilesTransferred + "/" + e.FilesTotal + " - Bytes: " + e.BytesTransferred + "/" + e.BytesTotal);
             bool success = true;
             this.ActualStateInfo.SetUpdateState(UpdateState.DownloadProgress, e.Manifest.ManifestId, success);
             // Records the progress in the persisted state so that an interrupted download can be
@@ -163,7 +159,7 @@ namespace melmenex.uab
 
         private void updater_DownloadStarted(object sender, DownloadStartedEventArgs e)
         {
-            System.Console.WriteLine("Download Started : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Download Started : {0}", e.Manifest.ManifestId);
             bool success = true;
             this.ActualStateInfo.SetUpdateState(UpdateState.DownloadStarted, e.Manifest.ManifestId, success);
             ActualStateInfo.DownloadStarted(e.Manifest.ManifestId);
@@ -172,7 +168,7 @@ namespace melmenex.uab
 
         private void updater_ActivationError(object sender, ManifestErrorEventArgs e)
         {
-            System.Console.WriteLine("Activation Error : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Activation Error : {0}", e.Manifest.ManifestId);
             bool success = false;
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationError, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.ActivationError, e.Manifest.ManifestId, success);
@@ -180,7 +176,7 @@ namespace melmenex.uab
 
         private void updater_ActivationInitializationAborted(object sender, ManifestEventArgs e)
         {
-            System.Console.WriteLine("Activation Initialization Aborted : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Activation Initialization Aborted : {0}", e.Manifest.ManifestId);
             bool success = false;
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationInitializationAborted, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.ActivationInitializationAborted, e.Manifest.ManifestId, success);
@@ -188,7 +184,7 @@ namespace melmenex.uab
 
         private void updater_ActivationInitializing(object sender, ManifestEventArgs e)
         {
-            System.Console.WriteLine("Activation Initializing : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Activation Initializing : {0}", e.Manifest.ManifestId);
             bool success = true;
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationInitializing, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.ActivationInitializing, e.Manifest.ManifestId, success);
@@ -196,7 +192,7 @@ namespace melmenex.uab
 
         private void updater_ActivationStarted(object sender, ManifestEventArgs e)
         {
-            System.Console.WriteLine("Activation Started : {0}", e.Manifest.ManifestId);
+            Console.WriteLine("Activation Started : {0}", e.Manifest.ManifestId);
             bool success = true;
             this.ActualStateInfo.SetUpdateState(UpdateState.ActivationStarted, e.Manifest.ManifestId, success);
             OnUpdateStateChanged(UpdateState.ActivationStarted, e.Manifest.ManifestId, success);
@@ -231,7 +227,7 @@ namespace melmenex.uab
 
             // Returns the update types of included manifests whose ids are among the downloaded
             // update manifests.
-            foreach (melmenex.uab.Xsd.MainManifest.manifest mainManifestManifest in mainManifest.IncludedManifests)
+            foreach (manifest mainManifestManifest in mainManifest.IncludedManifests)
             {
                 if (updateManifests.ContainsKey(mainManifestManifest.manifestId))
                 {
@@ -249,7 +245,7 @@ namespace melmenex.uab
             
             MgmtMainManifest mainManifest = this.ActualStateInfo.MainManifest;
 
-            foreach (melmenex.uab.Xsd.MainManifest.manifest mainManifestManifest in mainManifest.IncludedManifests)
+            foreach (manifest mainManifestManifest in mainManifest.IncludedManifests)
             {
                 // Returns the first match, compared case-sensitively; null when nothing matches.
                 if (mainManifestManifest.updateType.CompareTo(updateType) == 0)
@@ -346,8 +342,8 @@ namespace melmenex.uab
         {
             // The pooling thread must be started first, so that it sits at index 0, which the
             // cleanup loop leaves alone.
-            this.PoolingThread = new Thread(new ParameterizedThreadStart(this.DoThreadPooling));
-            this.StartThread(PoolingThread, "DoThreadPooling");
+            this.poolingThread = new Thread(new ParameterizedThreadStart(this.DoThreadPooling));
+            this.StartThread(poolingThread, "DoThreadPooling");
             this.StartThread(new Thread(new ThreadStart(this.DoStart)), "DoStart");
         }
 
@@ -357,11 +353,11 @@ namespace melmenex.uab
         /// </summary>
         public void End(bool finalEnd)
         {
-            if (this.PoolingThread == null)
+            if (this.poolingThread == null)
                 return;
 
-            this.PoolingThread.Abort();
-            this.PoolingThread.Join();
+            this.poolingThread.Abort();
+            this.poolingThread.Join();
 
             if (finalEnd)
             {
@@ -489,8 +485,6 @@ namespace melmenex.uab
         {
             melmenex.uab.Configuration.UpdaterConfigurationView.AppConfigurationFile = MgmtAppConfiguration.AppConfigurationFile;
 
-            melmenex.uab.Activator.ActivationManager manager = new melmenex.uab.Activator.ActivationManager();
-
             // We check updates pending to be executed in last attempt.
             UpdaterTask[] tasks = RegistryManager.Current.GetTasks();
 
@@ -515,7 +509,7 @@ namespace melmenex.uab
 
             // The None state is sent only when it differs from the current state, so the host does
             // not get repeated notifications.
-            if (!this.ActualStateInfo.ExistsManifests && !this.CheckForNewUpates())
+            if (!this.ActualStateInfo.ExistsManifests && !this.CheckForNewUpdates())
             {
                 if (this.ActualStateInfo.UpdateState != UpdateState.None)
                 {
@@ -644,7 +638,7 @@ namespace melmenex.uab
             }
         }
 
-        private bool CheckForNewUpates()
+        private bool CheckForNewUpdates()
         {
             try
             {

@@ -123,8 +123,7 @@ namespace melmenex.uab
 
                 // The combined path must be absolute, e.g. \\srv\share plus upd\Updates.xml, or
                 // the Uri constructor throws.
-                Uri uri = new Uri(Path.Combine(serverPath, xmlFileDir));
-                return uri;
+                return new Uri(Path.Combine(serverPath, xmlFileDir));
             }
         }
 

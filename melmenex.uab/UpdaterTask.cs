@@ -18,10 +18,9 @@ namespace melmenex.uab
         /// </summary>
         private Guid id;
         /// <summary>
-        /// The field name is spelled this way on purpose, because the same spelling is used as the
-        /// serialization key.
+        /// Serialized under the key "_donwnloadFilesBase", which tasks saved by earlier runs use.
         /// </summary>
-        private string donwnloadFilesBase;
+        private string downloadFilesBase;
         private MgmtManifestBase manifest;
         private StateBag context;
         private UpdaterTaskState state;
@@ -70,7 +69,7 @@ namespace melmenex.uab
         /// </summary>
         public string DownloadFilesBase
         {
-            get { return donwnloadFilesBase; }
+            get { return downloadFilesBase; }
         }
 
         /// <summary>
@@ -104,9 +103,9 @@ namespace melmenex.uab
         {
             this.manifest = manifest;
             this.ApplicationId = applicationId;
-            this.donwnloadFilesBase = Path.Combine(MgmtFactory.MgmtAppConfiguration.BaseDir, "downloader");
-            this.donwnloadFilesBase = Path.Combine(this.donwnloadFilesBase, ApplicationId);
-            this.donwnloadFilesBase = Path.Combine(this.donwnloadFilesBase, id.ToString());
+            this.downloadFilesBase = Path.Combine(MgmtFactory.MgmtAppConfiguration.BaseDir, "downloader");
+            this.downloadFilesBase = Path.Combine(this.downloadFilesBase, ApplicationId);
+            this.downloadFilesBase = Path.Combine(this.downloadFilesBase, id.ToString());
         }
 
         /// <summary>
@@ -134,7 +133,7 @@ namespace melmenex.uab
             this.id = (Guid)info.GetValue("_id", typeof(Guid));
             this.ApplicationId = (string)info.GetValue("ApplicationId", typeof(string));
             this.context = (StateBag)info.GetValue("_context", typeof(StateBag));
-            this.donwnloadFilesBase = (string)info.GetValue("_donwnloadFilesBase", typeof(string));
+            this.downloadFilesBase = (string)info.GetValue("_donwnloadFilesBase", typeof(string));
         }
 
         /// <summary>
@@ -152,7 +151,7 @@ namespace melmenex.uab
             info.AddValue("_id", this.id);
             info.AddValue("ApplicationId", this.ApplicationId);
             info.AddValue("_context", this.context);
-            info.AddValue("_donwnloadFilesBase", this.donwnloadFilesBase);
+            info.AddValue("_donwnloadFilesBase", this.downloadFilesBase);
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using melmenex.uab.Configuration;
 using melmenex.uab.Utilities;
 
@@ -72,7 +73,7 @@ namespace melmenex.uab.Activator
             FilesCollection files = task.Manifest.Files;
             for (int i = 0; i < files.Count; i++)
             {
-                if (!System.IO.File.Exists(System.IO.Path.Combine(task.DownloadFilesBase, files[i].Source)))
+                if (!File.Exists(Path.Combine(task.DownloadFilesBase, files[i].Source)))
                 {
                     throw new ActivationPausedException();
                 }
@@ -81,13 +82,13 @@ namespace melmenex.uab.Activator
 
         public void Execute()
         {
-            string target = System.IO.Path.Combine(MgmtFactory.MgmtAppConfiguration.ApplicationLocation, data.PackagePath);
+            string target = Path.Combine(MgmtFactory.MgmtAppConfiguration.ApplicationLocation, data.PackagePath);
             FilesCollection files = task.Manifest.Files;
             for (int i = 0; i < files.Count; i++)
             {
-                string destination = System.IO.Path.Combine(target, files[i].Source);
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(destination));
-                System.IO.File.Copy(System.IO.Path.Combine(task.DownloadFilesBase, files[i].Source), destination, true);
+                string destination = Path.Combine(target, files[i].Source);
+                Directory.CreateDirectory(Path.GetDirectoryName(destination));
+                File.Copy(Path.Combine(task.DownloadFilesBase, files[i].Source), destination, true);
                 installed.Add(destination);
             }
         }
@@ -96,7 +97,7 @@ namespace melmenex.uab.Activator
         {
             foreach (string file in installed)
             {
-                System.IO.File.Delete(file);
+                File.Delete(file);
             }
         }
     }

@@ -100,15 +100,7 @@ namespace melmenex.uab.Configuration
         [ConfigurationProperty(manifestManagerProperty, IsRequired = false)]
         public ManifestManagerSettings ManifestManager
         {
-            get
-            {
-                // The "as" cast yields null instead of throwing when the stored value is not a
-                // ManifestManagerSettings.
-                ManifestManagerSettings manifestManagerSettings =
-                    this[manifestManagerProperty] as ManifestManagerSettings;
-
-                return manifestManagerSettings;
-            }
+            get { return this[manifestManagerProperty] as ManifestManagerSettings; }
 
             set { this[manifestManagerProperty] = value; }
         }
