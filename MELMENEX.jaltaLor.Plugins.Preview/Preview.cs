@@ -64,7 +64,7 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
             try
             {
                 bool ret = Init(hWnd);
-                Trace.WriteLine(String.Format("IPluginPreview.Init({0}) returns {1}", hWnd, ret.ToString()));
+                Trace.WriteLine(String.Format("IPluginPreview.Init({0}) returns {1}", hWnd, ret));
                 return ret;
             }
             catch (Exception ex)

@@ -99,11 +99,8 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
             }
             else
             {
-                StringFormat sf = new StringFormat();
-                System.Drawing.Rectangle r = new System.Drawing.Rectangle(0, 0, 200, 2 * SystemFonts.CaptionFont.Height);
                 // Until Init succeeds, a text message is drawn instead of the native preview.
                 e.Graphics.DrawString(StringResources.LoadString("{E4525F60-0252-4e41-9E04-C8E2B7EA1504}"), SystemFonts.CaptionFont, SystemBrushes.ControlText, e.Graphics.VisibleClipBounds);
-                sf.Dispose();
             }
         }
 
@@ -259,8 +256,8 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
             // Subscribe for events
             if (this.project != null)
             {
-                Project.OnDeviceChanged += new MELMENEX.jaltaLor.GeneralLogic.DeviceChanged(Project_OnDeviceChanged);
-                Project.SelectionChanged += new MELMENEX.jaltaLor.GeneralLogic.SelectionChangedEventHandler(Project_SelectionChanged);
+                Project.OnDeviceChanged += new DeviceChanged(Project_OnDeviceChanged);
+                Project.SelectionChanged += new SelectionChangedEventHandler(Project_SelectionChanged);
             }
             return Initialized;
         }
@@ -328,9 +325,7 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
         {
             // CodeBase is a URI. LocalPath turns it into a file path whose name without extension
             // becomes the resource root name.
-            Uri uri = new Uri(Assembly.GetExecutingAssembly().CodeBase);
-            string assemblyName = uri.LocalPath;
-            StringResources.AssemblyName = assemblyName;
+            StringResources.AssemblyName = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
             StringResources.RootName = Path.GetFileNameWithoutExtension(StringResources.AssemblyName);
         }
 
@@ -338,20 +333,20 @@ namespace MELMENEX.jaltaLor.Plugins.Preview
         {
             if (attach)
             {
-                MainDialog.SizeChanged += new System.EventHandler(this.MainDialog_SizeChanged);
-                MainDialog.Paint += new System.Windows.Forms.PaintEventHandler(this.MainDialog_Paint);
-                MainDialog.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainDialog_FormClosing);
+                MainDialog.SizeChanged += new EventHandler(this.MainDialog_SizeChanged);
+                MainDialog.Paint += new PaintEventHandler(this.MainDialog_Paint);
+                MainDialog.FormClosing += new FormClosingEventHandler(this.MainDialog_FormClosing);
             } else
             {
-                MainDialog.SizeChanged -= new System.EventHandler(this.MainDialog_SizeChanged);
-                MainDialog.Paint -= new System.Windows.Forms.PaintEventHandler(this.MainDialog_Paint);
-                MainDialog.FormClosing -= new System.Windows.Forms.FormClosingEventHandler(this.MainDialog_FormClosing);
+                MainDialog.SizeChanged -= new EventHandler(this.MainDialog_SizeChanged);
+                MainDialog.Paint -= new PaintEventHandler(this.MainDialog_Paint);
+                MainDialog.FormClosing -= new FormClosingEventHandler(this.MainDialog_FormClosing);
                 // Project must be non-null here, because the subscription in Init was skipped
                 // without it.
                 if (Initialized)
                 {
-                    Project.OnDeviceChanged -= new MELMENEX.jaltaLor.GeneralLogic.DeviceChanged(Project_OnDeviceChanged);
-                    Project.SelectionChanged -= new MELMENEX.jaltaLor.GeneralLogic.SelectionChangedEventHandler(Project_SelectionChanged);
+                    Project.OnDeviceChanged -= new DeviceChanged(Project_OnDeviceChanged);
+                    Project.SelectionChanged -= new SelectionChangedEventHandler(Project_SelectionChanged);
                 }
             }            
         }
