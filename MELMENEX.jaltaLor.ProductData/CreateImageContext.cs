@@ -245,7 +245,7 @@ namespace MELMENEX.jaltaLor.ProductData {
                      allocAddrTabEntries + cnt > AddressTable.Length ) 
                 {
 
-					uint newSize = GetNewAllocSize((uint) allocAddrTabEntries, (uint) cnt);
+					uint newSize = GetNewAllocSize(allocAddrTabEntries, cnt);
                     AddressTabEntry[] newAddressTable = new AddressTabEntry[newSize];
 
                     if ( allocAddrTabEntries != 0 ) {
@@ -303,7 +303,7 @@ namespace MELMENEX.jaltaLor.ProductData {
                 if ( allocCommObjTabEntries == 0 || 
                      allocCommObjTabEntries + cnt > CommObjTable.Length ) 
                 {
-                    uint newSize = GetNewAllocSize((uint) allocCommObjTabEntries, (uint) cnt);
+                    uint newSize = GetNewAllocSize(allocCommObjTabEntries, cnt);
                     CommObjTabEntry[] newCommObjTable = new CommObjTabEntry[newSize];
 
                     if ( allocCommObjTabEntries != 0 ) {
@@ -347,7 +347,7 @@ namespace MELMENEX.jaltaLor.ProductData {
                 if ( allocFunctionTabEntries == 0 || 
                      allocFunctionTabEntries + cnt > FunctionTable.Length ) 
                 {
-                    uint newSize = GetNewAllocSize((uint) allocFunctionTabEntries, (uint) cnt);
+                    uint newSize = GetNewAllocSize(allocFunctionTabEntries, cnt);
                     FunctionTabEntry[] newFunctionTable = 
                         new FunctionTabEntry[newSize];
 
@@ -371,7 +371,7 @@ namespace MELMENEX.jaltaLor.ProductData {
                 if ( allocUserTimerTabEntries == 0 || 
                      allocUserTimerTabEntries + cnt > UserTimerTable.Length ) 
                 {
-                    uint newSize = GetNewAllocSize((uint) allocUserTimerTabEntries, (uint) cnt);
+                    uint newSize = GetNewAllocSize(allocUserTimerTabEntries, cnt);
                     UserTimerTabEntry[] newUserTimerTable = 
                         new UserTimerTabEntry[newSize];
 

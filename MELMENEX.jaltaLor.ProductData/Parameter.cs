@@ -92,7 +92,7 @@ namespace MELMENEX.jaltaLor.ProductData
 							// Mask 0xF0 gives 0x30.
 							long			v = Convert.ToInt64(((VariableEnum)Variable).Options[Convert.ToInt32(ParameterValue)].Value);
 
-							return (long)((v << Shift) & (long)Mask);
+							return (v << Shift) & (long)Mask;
 						case ParameterType.V_WORD:
 							return Convert.ToInt64(ParameterValue);
 						case ParameterType.V_UWORD:
