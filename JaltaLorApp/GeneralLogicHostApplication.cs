@@ -151,7 +151,7 @@ namespace JaltaLorApp
 
         bool IHostApplication.SaveAssociations(AssociationItem[] associations)
         {
-            return hostApplication.SaveAssociations(associations);;
+            return hostApplication.SaveAssociations(associations);
         }
 
         AssociationFlags[] IHostApplication.GetAssociationsWithSendFlagAndGroupSpeaker()
