@@ -25,7 +25,7 @@ namespace MELMENEX.jaltaLor.UIControls
     /// Required designer variable.
     /// </summary>
     private System.ComponentModel.IContainer components;
-    private MELMENEX.jaltaLor.GeneralLogic.CommunicationObject  commmunicationObject;    
+    private MELMENEX.jaltaLor.GeneralLogic.CommunicationObject  communicationObject;    
     
     #region Constructors
     
@@ -138,8 +138,8 @@ namespace MELMENEX.jaltaLor.UIControls
 
     public MELMENEX.jaltaLor.GeneralLogic.CommunicationObject CommunicationObject
     {
-      get { return commmunicationObject; }
-      set { commmunicationObject = value; }
+      get { return communicationObject; }
+      set { communicationObject = value; }
     }
     ImageList imageList;
     /// <summary>
@@ -240,7 +240,6 @@ namespace MELMENEX.jaltaLor.UIControls
       //Flags
       grid.Rows.Insert(++row);
       grid[row, 0] = new UIControls.ColumnHeader(StringResources.LoadString("{92BFB79F-F6F1-404b-9B8D-B43A6B5388C7}"), firstColumn, BackColor);
-      System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
       Common visual = (Common)this.grid[row, 0].VisualModel.Clone(false);
       // Index 1 is the second bitmap loaded into ImageList.
       visual.Image = this.ImageList.Images[1];
