@@ -284,38 +284,38 @@ namespace MELMENEX.jaltaLor.UIControls
 
 			e.Node.ToolTipText = ((Item)((TreeNode)e.Node.Tag).Tag).ToString();
 
-			string theStr;
+			string nodeText;
 
-			theStr = ((Item)((TreeNode)e.Node.Tag).Tag).ToString();
+			nodeText = ((Item)((TreeNode)e.Node.Tag).Tag).ToString();
 
 			if (e.Node.Bounds.X == 0)
-				e.Node.Text = theStr;
+				e.Node.Text = nodeText;
 
 			int wide = this.chooseAddresses.ClientSize.Width - e.Node.Bounds.X;
 
-			if (System.Windows.Forms.TextRenderer.MeasureText(theStr, this.chooseAddresses.Font).Width > wide)
+			if (System.Windows.Forms.TextRenderer.MeasureText(nodeText, this.chooseAddresses.Font).Width > wide)
 			{
-				// ModifyString makes MeasureText write the shortened text into theStr itself. The
+				// ModifyString makes MeasureText write the shortened text into nodeText itself. The
 				// string keeps its length and the visible part ends at the first '\0', which is
 				// cut off below; an index of 0 leaves the string unchanged.
-				System.Windows.Forms.TextRenderer.MeasureText(theStr, this.chooseAddresses.Font, new Size(wide, 0), System.Windows.Forms.TextFormatFlags.ModifyString | System.Windows.Forms.TextFormatFlags.EndEllipsis);
+				System.Windows.Forms.TextRenderer.MeasureText(nodeText, this.chooseAddresses.Font, new Size(wide, 0), System.Windows.Forms.TextFormatFlags.ModifyString | System.Windows.Forms.TextFormatFlags.EndEllipsis);
 
-				int index = theStr.IndexOf("\0");
+				int index = nodeText.IndexOf("\0");
 				if (index > 0)
-					theStr = theStr.Substring(0, index);
+					nodeText = nodeText.Substring(0, index);
 			}
 			// Assigned only on change, since each assignment updates the node.
-			if (!e.Node.Text.Equals(theStr)) e.Node.Text = theStr;
+			if (!e.Node.Text.Equals(nodeText)) e.Node.Text = nodeText;
 
 			if (e.Node.Bounds.X > 0)
 			{
 				if (e.Node.BackColor == SystemColors.Highlight)
 				{
 					e.Graphics.FillRectangle(Brushes.RoyalBlue, e.Bounds);
-					System.Windows.Forms.TextRenderer.DrawText(e.Graphics, theStr, this.chooseAddresses.Font, e.Node.Bounds, SystemColors.HighlightText, System.Windows.Forms.TextFormatFlags.NoPadding);
+					System.Windows.Forms.TextRenderer.DrawText(e.Graphics, nodeText, this.chooseAddresses.Font, e.Node.Bounds, SystemColors.HighlightText, System.Windows.Forms.TextFormatFlags.NoPadding);
 				}
 				else
-					System.Windows.Forms.TextRenderer.DrawText(e.Graphics, theStr, this.chooseAddresses.Font, e.Node.Bounds, SystemColors.ControlText, System.Windows.Forms.TextFormatFlags.NoPadding);
+					System.Windows.Forms.TextRenderer.DrawText(e.Graphics, nodeText, this.chooseAddresses.Font, e.Node.Bounds, SystemColors.ControlText, System.Windows.Forms.TextFormatFlags.NoPadding);
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace MELMENEX.jaltaLor.UIControls
 
 		public virtual BitmapComboBox GetEditorComboBox( Grid grid )
 		{
-			return (BitmapComboBox)(object)GetEditorControl( grid.ScrollablePanel );
+			return (BitmapComboBox)GetEditorControl( grid.ScrollablePanel );
 		}
 
 		public override void InternalStartEdit(ICellVirtual cell, Position position, object startEditValue)
@@ -64,7 +64,7 @@ namespace MELMENEX.jaltaLor.UIControls
 				return;
 			base.InternalStartEdit(cell, position, startEditValue);
 
-			BitmapComboBox comboBox = GetEditorComboBox((Grid)(object)cell.Grid);
+			BitmapComboBox comboBox = GetEditorComboBox((Grid)cell.Grid);
 			// The cell's visual model must be Common; its image becomes the object being edited.
 			Common bitmap = (Common)cell.VisualModel;
 			comboBox.EditObject = bitmap.Image;
@@ -79,7 +79,7 @@ namespace MELMENEX.jaltaLor.UIControls
 	
 		public override object GetEditedValue()
 		{
-			return GetEditorComboBox((Grid)(object)EditCell.Grid).EditObject;
+			return GetEditorComboBox((Grid)EditCell.Grid).EditObject;
 		}
 
 		#endregion //Override

@@ -74,7 +74,7 @@ namespace MELMENEX.jaltaLor.UIControls
 						if(item is ETSAddress)
 						{
 							// Weitere Gruppenadressen hinzufügen
-							((ETSAddress)item.Parent).AddMoreAddresses(((AddChangeGroupAddressDlg)addChangeGroupAddressDlg).Count, ((AddressBase)(ETSAddress)item).Number, ((AddChangeGroupAddressDlg)addChangeGroupAddressDlg).DefaultName, ((AddChangeGroupAddressDlg)addChangeGroupAddressDlg).AcceptDefaultName);						
+							((ETSAddress)item.Parent).AddMoreAddresses(((AddChangeGroupAddressDlg)addChangeGroupAddressDlg).Count, ((ETSAddress)item).Number, ((AddChangeGroupAddressDlg)addChangeGroupAddressDlg).DefaultName, ((AddChangeGroupAddressDlg)addChangeGroupAddressDlg).AcceptDefaultName);						
 						}
 						else
 						{
@@ -82,11 +82,11 @@ namespace MELMENEX.jaltaLor.UIControls
 							item = ((AddChangeActionDlg)addChangeGroupAddressDlg).Address;
 							if(item.Parent is Room)
 							{
-								((Room)item.Parent).AddMoreAddresses(((AddChangeActionDlg)addChangeGroupAddressDlg).Count, ((AddressBase)(PPAddress)item).Number, ((AddChangeActionDlg)addChangeGroupAddressDlg).DefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).AcceptDefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).ObjectType, ((PPAddress)item).Function);
+								((Room)item.Parent).AddMoreAddresses(((AddChangeActionDlg)addChangeGroupAddressDlg).Count, ((PPAddress)item).Number, ((AddChangeActionDlg)addChangeGroupAddressDlg).DefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).AcceptDefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).ObjectType, ((PPAddress)item).Function);
 							}
 							else if(item.Parent is PPFunction)
 							{
-								((PPFunction)item.Parent).AddMoreAddresses(((AddChangeActionDlg)addChangeGroupAddressDlg).Count, ((AddressBase)(PPAddress)item).Number, ((AddChangeActionDlg)addChangeGroupAddressDlg).DefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).AcceptDefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).ObjectType, ((PPAddress)item).Room);
+								((PPFunction)item.Parent).AddMoreAddresses(((AddChangeActionDlg)addChangeGroupAddressDlg).Count, ((PPAddress)item).Number, ((AddChangeActionDlg)addChangeGroupAddressDlg).DefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).AcceptDefaultName, ((AddChangeActionDlg)addChangeGroupAddressDlg).ObjectType, ((PPAddress)item).Room);
 							}
 						}
 					}
@@ -160,14 +160,14 @@ namespace MELMENEX.jaltaLor.UIControls
 					if(MELMENEX.jaltaLor.GeneralLogic.Project.IsETS)
 					{
 						rootObject = new ETSAddress();
-						((AddressBase)(ETSAddress)rootObject).Project = Project;
+						rootObject.Project = Project;
 					}
 					else
 					{
 						rootObject = new PPAddress();
-						((AddressBase)(PPAddress)rootObject).Project = Project;
+						rootObject.Project = Project;
 					}
-					this.rootNode = CreateNode((Item)rootObject);
+					this.rootNode = CreateNode(rootObject);
 					this.Nodes.Add(rootNode);
 				}
 				return rootNode;
@@ -220,12 +220,12 @@ namespace MELMENEX.jaltaLor.UIControls
 					}
 					return null;
 				}
-				else if (((ETSAddress)from.Tag).GroupLevel == ETSGroupLevel.Main && ((AddressBase)(ETSAddress)from.Tag).Number != Address.GetMainGroup((ushort)oldNumber))
+				else if (((ETSAddress)from.Tag).GroupLevel == ETSGroupLevel.Main && ((ETSAddress)from.Tag).Number != Address.GetMainGroup((ushort)oldNumber))
 				{
 					// diese Hauptgruppe passt nicht für die oldNumber
 					return null;
 				}
-				else if (((ETSAddress)from.Tag).GroupLevel == ETSGroupLevel.Middle && ((AddressBase)(ETSAddress)from.Tag).Number != Address.GetMiddleGroup((ushort)oldNumber))
+				else if (((ETSAddress)from.Tag).GroupLevel == ETSGroupLevel.Middle && ((ETSAddress)from.Tag).Number != Address.GetMiddleGroup((ushort)oldNumber))
 				{
 					// diese Mittelgruppe passt nicht für die oldNumber
 					return null;
@@ -233,7 +233,7 @@ namespace MELMENEX.jaltaLor.UIControls
 			}
 			else if (from.Tag is PPAddress && item is PPAddress)
 			{
-				if (((AddressBase)(PPAddress)from.Tag).Number == ((AddressBase)(PPAddress)item).Number)
+				if (((PPAddress)from.Tag).Number == ((PPAddress)item).Number)
 				{
 					return from;
 				}
@@ -243,7 +243,7 @@ namespace MELMENEX.jaltaLor.UIControls
 			{
 				// There is no return null here when the numbers differ. The search falls through,
 				// expands this node and searches its children.
-				if (((AddressBase)(PPAddress)from.Tag).Number == oldNumber)
+				if (((PPAddress)from.Tag).Number == oldNumber)
 				{
 					return from;
 				}
@@ -466,7 +466,7 @@ namespace MELMENEX.jaltaLor.UIControls
 						if (dropNode.Tag != null && droppedObject != null)
 						{
 							// several objects can be droped
-							if (droppedObject.Length == 1 && ((Item)addr).CanDrop((object)droppedObject.GetValue(0), DropAction.Copy) || droppedObject.Length > 1)
+							if (droppedObject.Length == 1 && addr.CanDrop(droppedObject.GetValue(0), DropAction.Copy) || droppedObject.Length > 1)
 							{
 								e.Effect = DragDropEffects.Link;
 							}
@@ -621,7 +621,7 @@ namespace MELMENEX.jaltaLor.UIControls
 						// An address that is new and still has its default name must first be
 						// confirmed in a dialog before objects are linked to it. If the dialog is
 						// cancelled, nothing is linked.
-						if(addr.HasDefaultName && ((Item)addr).IsNew)
+						if(addr.HasDefaultName && addr.IsNew)
 						{
 							// The number is saved before the dialog so the change can be reported
 							// against the old number.
@@ -635,7 +635,7 @@ namespace MELMENEX.jaltaLor.UIControls
 									{
 										addr.SetName(addr.DefaultName);
 									}
-									Project.GroupAddressChanged((Item)addr, oldNumber);
+									Project.GroupAddressChanged(addr, oldNumber);
 								}
 								else return;
 							}
@@ -653,7 +653,7 @@ namespace MELMENEX.jaltaLor.UIControls
 									// and only then is a move reported.
 									if(oldFunction == ((PPAddress)addr).Function && oldRoom == ((PPAddress)addr).Room)
 									{
-										Project.GroupAddressChanged((Item)addr, oldNumber);
+										Project.GroupAddressChanged(addr, oldNumber);
 									}
 									if(oldRoom != ((PPAddress)addr).Room)
 									{
@@ -662,7 +662,7 @@ namespace MELMENEX.jaltaLor.UIControls
 											case Address.ViewType.SearchList:
 											case Address.ViewType.RoomOnly:
 											case Address.ViewType.FunctionRoom:
-												((PPAddress)addr).Move((Item)oldRoom, (Item)((PPAddress)addr).Room);
+												((PPAddress)addr).Move(oldRoom, ((PPAddress)addr).Room);
 												break;
 										}
 									}
@@ -672,7 +672,7 @@ namespace MELMENEX.jaltaLor.UIControls
 										{
 											case Address.ViewType.FunctionOnly:
 											case Address.ViewType.RoomFunction:										
-												((PPAddress)addr).Move((Item)oldFunction, (Item)((PPAddress)addr).Function);
+												((PPAddress)addr).Move(oldFunction, ((PPAddress)addr).Function);
 												break;
 										}
 									}
@@ -681,7 +681,7 @@ namespace MELMENEX.jaltaLor.UIControls
 										addr.SetName(addr.DefaultName);
 									}								
 									if(oldFunction != ((PPAddress)addr).Function || oldRoom != ((PPAddress)addr).Room)
-										Project.GroupAddressMoved((Item)addr, oldNumber, ((Item)addr).Parent);
+										Project.GroupAddressMoved(addr, oldNumber, addr.Parent);
 								}
 								else return;
 							}
@@ -690,9 +690,9 @@ namespace MELMENEX.jaltaLor.UIControls
 						// are skipped and do not stop the others from being linked.
 						foreach (CommunicationObject obj in droppedObject)
 						{
-							if(((Item)addr).CanDrop(obj, DropAction.Copy)) 
+							if(addr.CanDrop(obj, DropAction.Copy)) 
 							{
-								((Item)addr).Drop(obj, DropAction.Copy);
+								addr.Drop(obj, DropAction.Copy);
 							}					
 						}
 					}		
@@ -875,10 +875,10 @@ namespace MELMENEX.jaltaLor.UIControls
 				case Address.ViewType.RoomFunction:
 					foreach (Room room in Project.Rooms)
 					{	
-						TreeNode rootDum = CreateNode(room);
+						TreeNode rootRoom = CreateNode(room);
 						// add dummy children
-						rootDum.Nodes.Add(CreateDummyNode());
-						this.RootNode.Nodes.Add(rootDum);
+						rootRoom.Nodes.Add(CreateDummyNode());
+						this.RootNode.Nodes.Add(rootRoom);
 					}
 					break;
 				case Address.ViewType.FunctionOnly:

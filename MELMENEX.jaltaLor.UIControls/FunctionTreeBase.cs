@@ -273,14 +273,14 @@ namespace MELMENEX.jaltaLor.UIControls
 					// The parent row is kept because ExpandNode moves row past the inserted
 					// children. The first child row is then selected and given focus and a context
 					// menu.
-					int temp = row;
+					int parentRow = row;
 					ExpandNode(ref row, treeItem);
 					RefreshSearch();
 					// sometimes it wont refresh
-					if(temp > -1 && treeItem != null && temp + 1 < RowsCount)
+					if(parentRow > -1 && treeItem != null && parentRow + 1 < RowsCount)
 					{
 						Selection.Clear();
-						row = temp + 1;
+						row = parentRow + 1;
 						treeItem = GetTreeItem(row);
 						this[row, treeItem.NameColumn].Select = true;
 						MouseDownPosition = new Position(row, treeItem.NameColumn);
