@@ -300,16 +300,16 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
             if (FocusOnCancelButton())
                 return;
             
-            string temp = tbAddress.Text;
+            string text = tbAddress.Text;
             // The format check runs first, so IsUnique only ever parses well-formed text.
-            if(!IsValid(temp))
+            if(!IsValid(text))
             {
                 // Cancelling keeps focus in tbAddress until the address is both valid and unique.
                 e.Cancel = true;
                 ShowMessage(StringResources.LoadString("{38882533-31D0-41fb-A456-DD9E8D59302D}"));
                 return;
             }
-            if(!IsUnique(temp))
+            if(!IsUnique(text))
             {
                 e.Cancel = true;
                 ShowMessage(StringResources.LoadString("{05A6B8F0-8CAF-4cff-8C4C-2EB146582C00}"));
@@ -344,11 +344,10 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
         /// </summary>
         public string ConvertToString(int address)
         {
-            byte line = (byte)(address & 0x00FF);
-            byte lineFirst = (byte)((address >> 8) & 0x000F);
+            byte device = (byte)(address & 0x00FF);
+            byte line = (byte)((address >> 8) & 0x000F);
             byte area = (byte)((address >> 12) & 0x000F);
-            string phsAdr = String.Format("{0}.{1}.{2}", area, lineFirst, line);
-            return phsAdr;
+            return String.Format("{0}.{1}.{2}", area, line, device);
         }
         /// <summary>
         /// Inverse of ConvertToString: "1.2.3" gives 1*4096 + 2*256 + 3 = 4611. Missing parts count
@@ -367,7 +366,7 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
                              System.Globalization.NumberStyles.AllowLeadingWhite |
                              System.Globalization.NumberStyles.AllowTrailingWhite);
             }
-            return (int)(addressAsByte[0] * 4096 + addressAsByte[1] * 256 + addressAsByte[2]);
+            return addressAsByte[0] * 4096 + addressAsByte[1] * 256 + addressAsByte[2];
 
         }
 
@@ -377,23 +376,23 @@ namespace MELMENEX.jaltaLor.UIJaltaLor
                 return false;
 
             char[] delimiter = new char[] { '.' };
-            string[] sTemp = address.Split(delimiter);
-            if (sTemp.Length != 3)
+            string[] parts = address.Split(delimiter);
+            if (parts.Length != 3)
                 return false;
 
             try
             {
-                byte[] bTemp = new byte[3];
-                for (int i = 0; i < sTemp.Length; i++)
+                byte[] values = new byte[3];
+                for (int i = 0; i < parts.Length; i++)
                 {
-                    bTemp[i] = Byte.Parse(sTemp[i],
+                    values[i] = Byte.Parse(parts[i],
                                  System.Globalization.NumberStyles.AllowLeadingWhite |
                                  System.Globalization.NumberStyles.AllowTrailingWhite);
 
                 }
-                if (bTemp[0] > 7 || bTemp[0] < 1
-                    || bTemp[1] > 15 || bTemp[1] < 0
-                    || bTemp[0] == 7 && bTemp[1] == 15 && bTemp[2] == 255)
+                if (values[0] > 7 || values[0] < 1
+                    || values[1] > 15 || values[1] < 0
+                    || values[0] == 7 && values[1] == 15 && values[2] == 255)
                     return false;
                 else
                     return true;
